@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SWorker
+{
+    public enum SocialWorkerResult
+    {
+        Success,
+        NotAvailable,
+        Error,
+    }
+}
