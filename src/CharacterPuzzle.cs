@@ -107,8 +107,8 @@ public class CharacterPuzzle : Character {
 	}
 
 	static Clothes.Set CreateCustomerClothes(Character.Type type) {
-		ClothesHead head = ClothesHead.Create(type);
-		ClothesTops tops = ClothesTops.Create();
+		int head = ClothesHead.Create(type);
+		int tops = ClothesTops.Create();
 		return new Clothes.Set(head, tops, -1);
 	}
 

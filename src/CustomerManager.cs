@@ -88,15 +88,15 @@ public class CustomerManager : MonoBehaviour
         3
     },
     {
-        (int)Character.Type.AbCrepeDelivery_Annnta,
+        (int)Character.Type.Pig,
         3
     },
     {
-        (int)Character.Type.AbCrepeDelivery_Boot,
+        (int)Character.Type.Sheep,
         3
     },
     {
-        (int)Character.Type.AbCrepeDelivery_Kanket,
+        (int)Character.Type.Dog,
         3
     }
 };
@@ -182,7 +182,7 @@ public class CustomerManager : MonoBehaviour
         for (int j = 0; j < o.order_customer.Count; j++)
         {
             int num = o.order_customer[j];
-            Data.StoreData.Customer customer = this.GetCustomer(this.data.main_area, num);
+            Data.StoreData.Customer customer = CustomerManager.GetCustomer(this.data.main_area, num);
             this.data.SetState(this.data.main_area, num, this.GetGoToWaitState(customer.state));
             int waitKitchenId = this.GetWaitKitchenId(this.data.main_area, num);
             this.data.SetWaitKitchen((int)this.data.main_area, num, waitKitchenId);
@@ -194,7 +194,7 @@ public class CustomerManager : MonoBehaviour
         for (int k = 0; k < o.wait_customer.Count; k++)
         {
             int num2 = o.wait_customer[k];
-            Data.StoreData.Customer customer2 = this.GetCustomer(this.data.main_area, num2);
+            Data.StoreData.Customer customer2 = CustomerManager.GetCustomer(this.data.main_area, num2);
             this.data.SetState(this.data.main_area, num2, this.GetGoToWaitState(customer2.state));
             Character character2 = Manager.AddCharacter(num2, customer2.type, customer2.id, customer2.clothes, Target.Purpose.CrepeWait);
             character2.SetGraphics();
@@ -224,7 +224,7 @@ public class CustomerManager : MonoBehaviour
         for (int i = 0; i < this.data.store_data[(int)area_id].wait_customer.Count; i++)
         {
             int num = this.data.store_data[(int)area_id].wait_customer[i];
-            Data.StoreData.Customer customer = this.GetCustomer(area_id, num);
+            Data.StoreData.Customer customer = CustomerManager.GetCustomer(area_id, num);
             if (customer.state == Data.StoreData.Customer.eState.WAIT_PROCESSION)
             {
                 this.CheckOrderListEmpty(area_id, num);
@@ -274,7 +274,7 @@ public class CustomerManager : MonoBehaviour
                 fieldCooking.GoOrder(customer_id);
                 return;
             }
-            character.SetPurpose(this.GetPurposePurchase(this.GetCustomer(area_id, customer_id).state), Route.SpecificID.None, false);
+            character.SetPurpose(this.GetPurposePurchase(CustomerManager.GetCustomer(area_id, customer_id).state), Route.SpecificID.None, false);
             return;
         }
         else
@@ -306,7 +306,7 @@ public class CustomerManager : MonoBehaviour
         for (int i = 0; i < this.data.store_data[(int)area_id].order_customer.Count; i++)
         {
             int num = this.data.store_data[(int)area_id].order_customer[i];
-            if (this.GetCustomer(area_id, num).state >= Data.StoreData.Customer.eState.GO_PURCHASE_1 && this.GetCustomer(area_id, num).state <= Data.StoreData.Customer.eState.GO_PURCHASE_3)
+            if (CustomerManager.GetCustomer(area_id, num).state >= Data.StoreData.Customer.eState.GO_PURCHASE_1 && CustomerManager.GetCustomer(area_id, num).state <= Data.StoreData.Customer.eState.GO_PURCHASE_3)
             {
                 if (this.IsCurrentWagon(area_id))
                 {
@@ -321,15 +321,15 @@ public class CustomerManager : MonoBehaviour
                     }
                     else
                     {
-                        character.SetPurpose(this.GetPurposePurchase(this.GetCustomer(area_id, num).state), Route.SpecificID.None, false);
+                        character.SetPurpose(this.GetPurposePurchase(CustomerManager.GetCustomer(area_id, num).state), Route.SpecificID.None, false);
                     }
                 }
                 else
                 {
                     this.data.DecreaseCustomerActionCount(area_id, num);
-                    if (this.GetCustomer(area_id, num).turn_count <= 0)
+                    if (CustomerManager.GetCustomer(area_id, num).turn_count <= 0)
                     {
-                        this.data.SetState(area_id, num, this.GetGoToWaitState(this.GetCustomer(area_id, num).state));
+                        this.data.SetState(area_id, num, this.GetGoToWaitState(CustomerManager.GetCustomer(area_id, num).state));
                         SetOrder(area_id, num);
                     }
                 }
@@ -367,7 +367,7 @@ public class CustomerManager : MonoBehaviour
             if (!this.IsCurrentWagon(area_id))
             {
                 this.data.DecreaseCustomerActionCount(area_id, num);
-                if (this.GetCustomer(area_id, num).turn_count <= 0)
+                if (CustomerManager.GetCustomer(area_id, num).turn_count <= 0)
                 {
                     this.data.DeleteEatingCustomer((int)area_id, num);
                     this.data.ClearCustomerData(area_id, num);
@@ -541,7 +541,7 @@ public class CustomerManager : MonoBehaviour
         this.ReservedCustomer(area_id, customer_id);
         if (this.IsCurrentWagon(area_id))
         {
-            Character character = Manager.AddCharacter(customer_id, this.GetCustomer(area_id, customer_id).type, this.GetCustomer(area_id, customer_id).id, this.GetCustomer(area_id, customer_id).clothes, Target.Purpose.CustomerEnter);
+            Character character = Manager.AddCharacter(customer_id, CustomerManager.GetCustomer(area_id, customer_id).type, CustomerManager.GetCustomer(area_id, customer_id).id, CustomerManager.GetCustomer(area_id, customer_id).clothes, Target.Purpose.CustomerEnter);
             if (character != null)
             {
                 character.SetPurpose(Target.Purpose.CrepeWait, Route.SpecificID.None, false);
@@ -566,7 +566,7 @@ public class CustomerManager : MonoBehaviour
         for (int i = 0; i < this.data.store_data[(int)area_id].order_customer.Count; i++)
         {
             num = this.data.store_data[(int)area_id].order_customer[i];
-            eState = this.GetCustomer(area_id, num).state;
+            eState = CustomerManager.GetCustomer(area_id, num).state;
             list.Add(eState);
         }
         if (!list.Exists((Data.StoreData.Customer.eState p) => p == Data.StoreData.Customer.eState.GO_PURCHASE_1))
@@ -592,15 +592,15 @@ public class CustomerManager : MonoBehaviour
     public int GetWaitKitchenId(Data.AreaData.eArea area_id, int chara_id)
     {
         int result = -1;
-        if (this.GetCustomer(area_id, chara_id).state == Data.StoreData.Customer.eState.WAIT_PURCHASE_1)
+        if (CustomerManager.GetCustomer(area_id, chara_id).state == Data.StoreData.Customer.eState.WAIT_PURCHASE_1)
         {
             result = 0;
         }
-        else if (this.GetCustomer(area_id, chara_id).state == Data.StoreData.Customer.eState.WAIT_PURCHASE_2)
+        else if (CustomerManager.GetCustomer(area_id, chara_id).state == Data.StoreData.Customer.eState.WAIT_PURCHASE_2)
         {
             result = 1;
         }
-        else if (this.GetCustomer(area_id, chara_id).state == Data.StoreData.Customer.eState.WAIT_PURCHASE_3)
+        else if (CustomerManager.GetCustomer(area_id, chara_id).state == Data.StoreData.Customer.eState.WAIT_PURCHASE_3)
         {
             result = 2;
         }
@@ -648,7 +648,7 @@ public class CustomerManager : MonoBehaviour
             return -1;
         }
         like_food = this.DecisionLikeTopping(area_id, type, customer_id);
-        int customerWaitKitchenId = this.GetCustomerWaitKitchenId(area_id, customer_id);
+        int customerWaitKitchenId = CustomerManager.GetCustomerWaitKitchenId(area_id, customer_id);
         if (customerWaitKitchenId == -1)
         {
             return -1;
@@ -686,7 +686,7 @@ public class CustomerManager : MonoBehaviour
         this.data.store_data[(int)area_id].customers[customer_id].request_food = Data.eFoodType.NONE;
         if (this.IsCompleteOrder(area_id, customer_id))
         {
-            int customerWaitKitchenId = this.GetCustomerWaitKitchenId(area_id, customer_id);
+            int customerWaitKitchenId = CustomerManager.GetCustomerWaitKitchenId(area_id, customer_id);
             this.data.SetWaitKitchen((int)area_id, -1, customerWaitKitchenId);
             this.data.DeleteOrderCustomer((int)area_id, customer_id);
             this.AddEating(area_id, customer_id, eOrder.CREPE, like_food);
@@ -719,7 +719,7 @@ public class CustomerManager : MonoBehaviour
             return -1;
         }
         like_food = (this.data.store_data[(int)area_id].customers[customer_id].request_drink == type);
-        int customerWaitKitchenId = this.GetCustomerWaitKitchenId(area_id, customer_id);
+        int customerWaitKitchenId = CustomerManager.GetCustomerWaitKitchenId(area_id, customer_id);
         if (customerWaitKitchenId == -1)
         {
             return -1;
@@ -751,7 +751,7 @@ public class CustomerManager : MonoBehaviour
     {        
         bool like_food = false;        
         like_food = (this.data.store_data[(int)area_id].customers[customer_id].request_drink == type);
-        int customerWaitKitchenId = this.GetCustomerWaitKitchenId(area_id, customer_id);
+        int customerWaitKitchenId = CustomerManager.GetCustomerWaitKitchenId(area_id, customer_id);
         if (customerWaitKitchenId == -1)
         {
             return -1;

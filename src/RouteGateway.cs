@@ -35,7 +35,7 @@ public class RouteGateway : Route {
 				}
 			}
 			// 違うテリトリーにも通知する
-			foreach (var g in territory.gateways) {
+			foreach (RouteGateway g in territory.gateways) {
 				// 背後のゲートウェイ、循環するゲートウェイには送らない
 				if (g != this && connect_gateway.territory != g.connect_gateway.territory) {
 					g.AddNode(node, invoker);
@@ -60,7 +60,7 @@ public class RouteGateway : Route {
 				}
 			}
 			// 違うテリトリーにも通知する
-			foreach (var g in territory.gateways) {
+			foreach (RouteGateway g in territory.gateways) {
 				// 背後のゲートウェイには送らない
 				if (g != this && connect_gateway.territory != g.connect_gateway.territory) {
 					g.RemoveNode(node, invoker);

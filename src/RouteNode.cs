@@ -78,7 +78,7 @@ public class RouteNode : Route {
 
 	// 占有されているか
 	public bool IsOccupied(Entity entity = null) {
-		if (entity == null || entity.usage == RouteAction.Usage.Normal) {
+		if (entity == null || entity.usage == Entity.Usage.Character) {
 			return (this.character != null || this.furnitures.Count > 0);
 		} else {
 			return this.character != null;
@@ -125,7 +125,7 @@ public class RouteNode : Route {
 			if (fp.type != FurnitureParts.SortType.Child) {
 				fp.SetList(fp.relation_id);
 				motion_parts.Add(fp);
-				if (fp.type == FurnitureParts.SortType.Default) {
+				if (fp.type == FurnitureParts.SortType.Parent) {
 					furniture.GetTerritory().AddFurnitureParts(furniture.type , fp);
 				} else if (fp.type == FurnitureParts.SortType.Shadow) {
 					furniture.GetTerritory().AddFurnitureShadow(fp);

@@ -6,9 +6,9 @@ public class TerritoryVillaHouse : Territory {
 	Color[] fix_color = new Color[(int)Data.VillaData.ColorParts.Max];
 	List<ColorObject>[] color_list = new List<ColorObject>[(int)Data.VillaData.ColorParts.Max];
 	Dictionary<int,int> ColorPartsToVariation = new Dictionary<int,int>{
-		{(int)Data.VillaData.ColorParts.Main, (int)ColorObject.Type.Main},
-		{(int)Data.VillaData.ColorParts.Mat, (int)ColorObject.Type.Mat},
-		{(int)Data.VillaData.ColorParts.Roof, (int)ColorObject.Type.Roof}
+		{(int)Data.VillaData.ColorParts.Main, (int)ColorObject.Type.Variation_1},
+		{(int)Data.VillaData.ColorParts.Mat, (int)ColorObject.Type.Variation_2},
+		{(int)Data.VillaData.ColorParts.Roof, (int)ColorObject.Type.Variation_3}
 	};
 
 	public SpriteRenderer[] sunlights;

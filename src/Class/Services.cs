@@ -1,5 +1,5 @@
 using UnityEngine;
-using Data;
+using static Data;
 
 // 배달, 케이터링 구현
 

@@ -281,9 +281,9 @@ public class FieldDressupDog : Field {
 		for( int i = 0; i < tabs.Length; ++i) {
 			if( tabs[ i] != null) {
 				if( data.store_data[ i].reg == 1) {
-					base.ButtonEnabled( tabs[ i]);
+					Field.ButtonEnabled( tabs[ i]);
 				} else {
-					base.ButtonDisabled( tabs[ i], 0.6f, false);
+					Field.ButtonDisabled( tabs[ i], 0.6f, false);
 				}
 			}
 		}
@@ -294,7 +294,7 @@ public class FieldDressupDog : Field {
 		clothes_set.root.SetActive( true);
 		for( int i = 0; i < clothes_set.hangers.Length; ++i) {
 			if( data.worker[ worker_id].reserved_clothes[ i].IsEnabled()) {
-				base.ButtonEnabled( clothes_set.hangers[ i]);
+				Field.ButtonEnabled( clothes_set.hangers[ i]);
 				clothes_set.hangers[ i].SetMarkColor( new Color( 1.0f, 1.0f, 1.0f, 0.0f));
 			} else {
 				clothes_set.hangers[ i].SetEnabled( true);
@@ -313,7 +313,7 @@ public class FieldDressupDog : Field {
 
 		for( int i = 0; i < tabs.Length; ++i) {
 			if( tabs[ i] != null) {
-				base.ButtonDisabled( tabs[ i], false);
+				Field.ButtonDisabled( tabs[ i], false);
 			}
 		}
 	

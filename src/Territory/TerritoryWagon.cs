@@ -9,11 +9,11 @@ public class TerritoryWagon : Territory
 		color_list = new List<ColorObject>[5];
 		ColorPartsToVariation = new Dictionary<int, int>
 		{
-			{(int)Data.StoreData.WagonColorParts.Main, (int)ColorObject.Type.Main},
-			{(int)Data.StoreData.WagonColorParts.Accent_1, (int)ColorObject.Type.Accent_1},
-			{(int)Data.StoreData.WagonColorParts.Accent_2, (int)ColorObject.Type.Accent_2},
-			{(int)Data.StoreData.WagonColorParts.Accent_3, (int)ColorObject.Type.Accent_3},
-			{(int)Data.StoreData.WagonColorParts.Accent_4, (int)ColorObject.Type.Accent_4}
+			{(int)Data.StoreData.WagonColorParts.Main, (int)ColorObject.Type.Variation_1},
+			{(int)Data.StoreData.WagonColorParts.Accent_1, (int)ColorObject.Type.Variation_2},
+			{(int)Data.StoreData.WagonColorParts.Accent_2, (int)ColorObject.Type.Variation_3},
+			{(int)Data.StoreData.WagonColorParts.Accent_3, (int)ColorObject.Type.Variation_4},
+			{(int)Data.StoreData.WagonColorParts.Accent_4, (int)ColorObject.Type.Variation_5}
 		};
 
 		crepes = new Crepe[3];

@@ -374,7 +374,7 @@ public class Field : Manager
             {
                 if( show_banner_count >= ShowBannerLimit * ( data.purchase[0] == 0 ? 1 : 2 ) )
                 {
-                    Common.SetBannerJallelio( transform, new Vector2( -0.63f, RecommendBannerY[(int)type] ), data.lang );
+                    Common.SetBannerPixelfarm( transform, new Vector2( -0.63f, RecommendBannerY[(int)type] ), data.lang );
                     show_banner_count = 0;
                     ShowBannerLimitLong = 20;
                 }
@@ -383,7 +383,7 @@ public class Field : Manager
             {
                 if( show_banner_count >= ShowBannerLimitLong * ( data.purchase[0] == 0 ? 1 : 2 ) )
                 {
-                    Common.SetBannerJallelio( transform, new Vector2( -0.63f, RecommendBannerY[(int)type] ), data.lang );
+                    Common.SetBannerPixelfarm( transform, new Vector2( -0.63f, RecommendBannerY[(int)type] ), data.lang );
                     show_banner_count = 0;
                     ShowBannerLimitLong = 20;
                 }
@@ -552,7 +552,7 @@ public class Field : Manager
                 driver_icon = parent.GetComponent<SpriteRenderer>();
             }
         }
-        public void Add( Transform contents, int delivery_id, float ui_pos_y )
+        public void Add( Transform contents, int delivery_id, float ui_pos_y = 0.0f )
         {
             contents.SetParent( boxes[delivery_id].transform );
             Utils.SetPosition( contents, new Vector2( 0, ui_pos_y ) );

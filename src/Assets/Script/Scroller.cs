@@ -383,7 +383,7 @@ public class Scroller : MonoBehaviour
 		return contents_list;
 	}
 
-	public List<Contents> GetContents(bool all_contents) {
+	public List<Contents> GetContents(bool all_contents = false) {
 		List<Contents> contents_list = new List<Contents> ();
 		foreach (Group group in groups) {
 			if (all_contents || group.root.gameObject.activeSelf) {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-using Drink = Data.StoreData.Drink;
+using StoreDrink = Data.StoreData.Drink;
 
 public class DrinkManager
 {
@@ -24,15 +24,15 @@ public class DrinkManager
 		}
 	}
 
-	private static void _monitoring(Drink drink, int index)
+	private static void _monitoring(StoreDrink drink, int index)
 	{
-		if(drink.state == Drink.eState.POURING)
+		if(drink.state == StoreDrink.eState.POURING)
 		{
 			OnPouring(drink, index);
 		}
 	}
 
-	private static void OnPouring(Drink drink, int index)
+	private static void OnPouring(StoreDrink drink, int index)
 	{
 		if(Manager.IsRestart())++store.plates[index].restart_count;
 		
@@ -45,21 +45,21 @@ public class DrinkManager
 		}
 	}
 
-	public static void Pouring(Drink drink, int timer)
+	public static void Pouring(StoreDrink drink, int timer)
 	{
 		drink.SetFillupTime(timer);
 
-		drink.SetState(Drink.eState.POURING);
+		drink.SetState(StoreDrink.eState.POURING);
 	}
 
-	public static void Complete(Drink drink)
+	public static void Complete(StoreDrink drink)
 	{
-		drink.SetState(Drink.eState.COMPLETE);
+		drink.SetState(StoreDrink.eState.COMPLETE);
 	}
 
 	//破棄
-	public static void Clean(Drink drink)
+	public static void Clean(StoreDrink drink)
 	{
-		drink.SetState(Drink.eState.NONE);
+		drink.SetState(StoreDrink.eState.NONE);
 	}
 }

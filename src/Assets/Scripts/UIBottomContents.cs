@@ -180,7 +180,7 @@ public class UIBottomContents : MonoBehaviour {
                         ReleaseBusyIcon(button_works);
                     }
                 }
-                else if (button_works.button.state == ButtonObject.State.Normal)
+                else if (button_works.button.state == ButtonObject.State.Convex)
                 {
                     if (!Services.CanRequestCatering(m.main_dog) || m.main_dog.IsStatusRecoverState())
                     {
@@ -231,7 +231,7 @@ public class UIBottomContents : MonoBehaviour {
 		}
 	}
 	void UpdateWorkIcon (WorkIcon icon, bool status_fault) {
-		if (icon.button.state == ButtonObject.State.Normal && m.scene_type != Manager.SceneType.Villa)
+		if (icon.button.state == ButtonObject.State.Convex && m.scene_type != Manager.SceneType.Villa)
         {
             if ((icon.busy == null && (status_fault || (Services.IsMainCatering() && !CanMainCateringCancel()))) || m.main_dog.IsStatusRecoverState())
             {
@@ -698,13 +698,13 @@ public class UIBottomContents : MonoBehaviour {
 		Field field = UI.GetField ();
 		WorkIcon target = null;
 		if( field != null ){
-			if (field.type == Field.Type.Kitchen)
+			if (field.type == Field.Type.Cooking)
             {
 				target = icon_works [(int)WorkType.Cooking];
 			}else if (field.type == Field.Type.Flyers)
             {
 				target = icon_works [(int)WorkType.Flyer];
-			}else if (field.type >= Field.Type.Harvest0 && field.type <= Field.Type.Harvest4)
+			}else if (field.type >= Field.Type.HarvestStrawberry && field.type <= Field.Type.HarvestMushroom)
             {
 				target = icon_works [(int)WorkType.Harvest];
 			}
@@ -762,7 +762,7 @@ public class UIBottomContents : MonoBehaviour {
 			c.SetPurposePos (Target.Purpose.Wagon);
             Utils.CheckAdd(m.dogs, c);
 			c.SetPurpose(Target.Purpose.Villa);
-		} else if (m.scene_type == Manager.SceneType.Main) {
+		} else if (m.scene_type == Manager.SceneType.Store) {
             m.data.SetState(status_dog_id, ParttimeManager.eState.NONE);
         }
         m.data.SetWorkPlace(status_dog_id, Data.ePlace.VILLA_AREA);

@@ -95,6 +95,10 @@ public static class Utils {
 	#endregion
 
 	#region アニメーション系
+	public static void Play(UnityEngine.Animation anim, string name, float speed = 1.0f) {
+		Play(anim, name, speed, (speed < 0.0f) ? 1.0f : 0.0f);
+	}
+
 	public static void Play(UnityEngine.Animation anim, string name, float speed, float normalized_time) {
 		anim[name].speed = speed;
 		anim[name].normalizedTime = normalized_time;
@@ -115,7 +119,7 @@ public static class Utils {
 	/// <summary>
 	/// アニメーションを再生する
 	/// </summary>
-	public static void Play(Animator self, string name, float speed) {
+	public static void Play(Animator self, string name, float speed = 1.0f) {
 		play(self, name, speed, 0.0f);
 	}
 

@@ -29,6 +29,10 @@ public class FurnitureParts : SortObject {
 	private SpriteRenderer sr;
 	private Renderer renderer;
 
+	public void SetList() {
+		SetList(this.relation_id);
+	}
+
 	public void SetList(int relation_id) {
 		this.relation_id = relation_id;
 		this.SetRenderer ();

@@ -277,7 +277,7 @@ public class CharacterUI : Character
                 Field field = UI.GetField();
                 if (field != null)
                 {
-                    if (field.type == Field.Type.Main)
+                    if (field.type == Field.Type.Cooking)
                     {
                         _setUIPose(force, UIPose.Cooking);
                     }
@@ -285,7 +285,7 @@ public class CharacterUI : Character
                     {
                         _setUIPose(force, UIPose.Flyers);
                     }
-                    else if ((field.type >= Field.Type.Harvest_1) && (field.type <= Field.Type.Harvest_5))
+                    else if ((field.type >= Field.Type.HarvestStrawberry) && (field.type <= Field.Type.HarvestMushroom))
                     {
                         _setUIPose(force, UIPose.Harvest);
                     }

@@ -131,11 +131,11 @@ public class Character : Entity {
 		{ (int)Target.Purpose.Flyers,			new PurposeUnit(State.None,			new Utils.MinMax( 2,  5 ), -1, 10,	CharacterParts.Pose.Stay_1,		PrepareSetFlyers, EventSetFlyers,						CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.Lunch,			new PurposeUnit(State.Lunch,		null,							 1, 10,	CharacterParts.Pose.Lunch_1,	PrepareLunch,	null,									CharacterParts.Pose.Sitting_1	)},
 		{ (int)Target.Purpose.Wagon,			new PurposeUnit(State.Stay,			new Utils.MinMax(-1, -1 ), -1, 10,	CharacterParts.Pose.None,		null,	null,									CharacterParts.Pose.None		)},
-		{ (int)Target.Purpose.Rest,				new PurposeUnit(State.Stay,			new Utils.MinMax( 5, 10 ), 10,  5,	CharacterParts.Pose.Sitting_1,	null,	null,									CharacterParts.Pose.Sitting_1	)},
+		{ (int)Target.Purpose.Sitting,			new PurposeUnit(State.Stay,			new Utils.MinMax( 5, 10 ), 10,  5,	CharacterParts.Pose.Sitting_1,	null,	null,									CharacterParts.Pose.Sitting_1	)},
 		{ (int)Target.Purpose.Sleep,			new PurposeUnit(State.Sleep,		null,							25, 5,	CharacterParts.Pose.Sleep_1,	null,	EventSetBed,							CharacterParts.Pose.Sitting_1	)},
 		{ (int)Target.Purpose.Pocket,			new PurposeUnit(State.Stay,			new Utils.MinMax( 0,  2 ), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetWagon,							CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.Shower,			new PurposeUnit(State.Shower,		new Utils.MinMax(12, -1 ), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetShower,							CharacterParts.Pose.Stay_1		)},
-		{ (int)Target.Purpose.Procession,		new PurposeUnit(State.Stay,			new Utils.MinMax( 2,  5 ), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetProcession,						CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.CrepeWait,		new PurposeUnit(State.Stay,			new Utils.MinMax( 2,  5 ), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetProcession,						CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.CrepeBuy_1,		new PurposeUnit(State.CrepeBuy,		new Utils.MinMax(-1, -1 ), -1,  5,	CharacterParts.Pose.Stay_1,		PrepareSetOrder, EventSetOrder,							CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.CrepeEating,		new PurposeUnit(State.CrepeEating,	null,							30, 10,	CharacterParts.Pose.Lunch_1,	PrepareCrepeEating,	null,								CharacterParts.Pose.Sitting_1	)},
 		{ (int)Target.Purpose.CateringBikeOn,	new PurposeUnit(State.None,			null,							20, 10,	CharacterParts.Pose.Stay_1,		null,	EventCateringBikeOff,					CharacterParts.Pose.Stay_1		)},
@@ -154,7 +154,7 @@ public class Character : Entity {
 		{ (int)Target.Purpose.ExitHarvest,		new PurposeUnit(State.None,			null,							-1, 10,	CharacterParts.Pose.Stay_1,		null,				EventSetExitHarvest,					CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.CustomerEnter,	new PurposeUnit(State.None,			null,							-1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetCustomerEnter,					CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.CrepeBuy_2,		new PurposeUnit(State.CrepeBuy,		new Utils.MinMax(-1, -1), -1,  5,	CharacterParts.Pose.Stay_1,		PrepareSetOrder, EventSetOrder,							CharacterParts.Pose.Stay_1		)},
-		{ (int)Target.Purpose.FlyerPoint_1,		new PurposeUnit(State.None,			null,							-1, 10,	CharacterParts.Pose.Stay_1,		null,	EventSetFlyerPoint,						CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.FlyerPoint,		new PurposeUnit(State.None,			null,							-1, 10,	CharacterParts.Pose.Stay_1,		null,	EventSetFlyerPoint,						CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.FlyerGate_1,		new PurposeUnit(State.None,			null,							-1,  5,	CharacterParts.Pose.Stay_1,		null,	EventFlyerGate,							CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.FlyerGate_2,		new PurposeUnit(State.None,			null,							-1,  5,	CharacterParts.Pose.Stay_1,		null,	EventFlyerGate,							CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.Chase,			new PurposeUnit(State.None,			null,							-1, 10,	CharacterParts.Pose.Stay_1,		PrepareChase,	EventChase,								CharacterParts.Pose.Stay_1		)},
@@ -170,17 +170,23 @@ public class Character : Entity {
 		{ (int)Target.Purpose.Villa,			new PurposeUnit(State.None,			new Utils.MinMax( 0,  2 ), -1, 10,	CharacterParts.Pose.Stay_1,		PrepareSetVilla,	EventSetVilla,							CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.Storage,			new PurposeUnit(State.None,			new Utils.MinMax( 1, -1 ), -1, 10,	CharacterParts.Pose.Stay_1,		null,	EventStoracte,							CharacterParts.Pose.Stay_1		)},
 		// tutorial
-		{ (int)Target.Purpose.Tutorial_5,		new PurposeUnit(State.None,			new Utils.MinMax( 1000, -1), -1, 10,CharacterParts.Pose.Stay_1,		null,	EventTutorialFinished,					CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.TutorialFinished,	new PurposeUnit(State.None,			new Utils.MinMax( 1000, -1), -1, 10,CharacterParts.Pose.Stay_1,		null,	EventTutorialFinished,					CharacterParts.Pose.Stay_1		)},
 		// making character
 		{ (int)Target.Purpose.CharacterSetting,	new PurposeUnit(State.None,			null,							-1, 10,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
-		{ (int)Target.Purpose.Puzzler_CustomerIn,	new PurposeUnit(State.None,			null,							-1, 10,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerEnter,			CharacterParts.Pose.Stay_1		)},
-		{ (int)Target.Purpose.Puzzler_WagonIn,	new PurposeUnit(State.None,			new Utils.MinMax(5, -1), -1, 10,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleWagon,					CharacterParts.Pose.Stay_1		)},
-		{ (int)Target.Purpose.Puzzler_CustomerWait_1,new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerWait,				CharacterParts.Pose.Stay_1		)},
-		{ (int)Target.Purpose.Puzzler_CustomerWait_2,new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerWait,				CharacterParts.Pose.Stay_1		)},
-		{ (int)Target.Purpose.Puzzler_CustomerWait_3,new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerWait,				CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.PuzzleCustomerEnter,	new PurposeUnit(State.None,			null,							-1, 10,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerEnter,			CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.PuzzleWagon,	new PurposeUnit(State.None,			new Utils.MinMax(5, -1), -1, 10,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleWagon,					CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.PuzzleCustomerWait_1,new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerWait,				CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.PuzzleCustomerWait_2,new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerWait,				CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.PuzzleCustomerWait_3,new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  5,	CharacterParts.Pose.Stay_1,		null,	EventSetPuzzleCustomerWait,				CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.Tutorial_FarmEcoStrawberry,new PurposeUnit(State.None,	new Utils.MinMax(-1, -1), -1,  0,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.Tutorial_FarmEcoVine,		new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  0,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
 		{ (int)Target.Purpose.Tutorial_Polishing,		new PurposeUnit(State.None,		new Utils.MinMax(-1, -1), -1,  0,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
+		// entering and leaving fields, makeover
+		{ (int)Target.Purpose.AnonymousEnter,	new PurposeUnit(State.None,			null,	-1,  5,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.AnonymousConnectEnter,	new PurposeUnit(State.None,			null,	-1,  5,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.AnonymousExit,	new PurposeUnit(State.None,			null,	-1,  5,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.AnonymousConnectExit,	new PurposeUnit(State.None,			null,	-1,  5,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
+		{ (int)Target.Purpose.Makeover,	new PurposeUnit(State.Stay,			new Utils.MinMax(-1, -1),	-1, 10,	CharacterParts.Pose.Stay_1,		null,	null,									CharacterParts.Pose.Stay_1		)},
 	};
 
 	public static void Init() {
@@ -193,7 +199,7 @@ public class Character : Entity {
 		return character;
 	}
 
-	public static Character Create(Manager m, Type type, int id) {
+	public static Character Create(Manager m, Type type, int id = 0) {
 		Character character	= Create((m != null) ? m.transform : null);
 		character.name 		= Converter.CharacterStr(type) + "_" + id;
 		character.usage		= Usage.Character;
@@ -250,7 +256,7 @@ public class Character : Entity {
 		SetStateStay(CharacterParts.Pose.Stay_1, dir, 1.0f);
 		SetGraphics();
 
-		if(type == Type.Dog && id == data.main_id && (m.scene_type == Manager.SceneType.Market)) {
+		if(type == Type.Dog && id == data.main_id && (m.scene_type == Manager.SceneType.Store)) {
 			PresentTimeLimit	= UnityEngine.Random.Range(180, 300);
 		}
 	}
@@ -261,7 +267,7 @@ public class Character : Entity {
 		for(int p = 0; p < (int)CharacterParts.Parts.Max; ++p) {
 			parts.Add(new CharacterParts(null));
 		}
-		for(int head_parts = (int)CharacterParts.Parts.None; head_parts <= (int)CharacterParts.Parts.Hand; ++head_parts) {
+		for(int head_parts = (int)CharacterParts.Parts.Tongue; head_parts <= (int)CharacterParts.Parts.Bangs; ++head_parts) {
 			parts[head_parts].Enable(this.contents.Find("Parts/Body/Head/" + Converter.PartsStr((CharacterParts.Parts)head_parts)));
 		}
 		parts[(int)CharacterParts.Parts.Head].Enable(contents.Find("Parts/Body/"	+ Converter.PartsStr(CharacterParts.Parts.Head)));
@@ -592,7 +598,7 @@ public class Character : Entity {
 				if(FinishFurnitureEvent()) {
 					ReleaseNode();
 					SetStateMove();
-					if(m.scene_type == Manager.SceneType.Market) {
+					if(m.scene_type == Manager.SceneType.Store) {
 						ResetParttimerAction(id);
 					} else if(m.scene_type == Manager.SceneType.Field) {
 						FieldCooking field	= UI.GetField() as FieldCooking;
@@ -729,7 +735,7 @@ public class Character : Entity {
 
     public void CatchCrepe(CustomerManager.eOrder order, bool like_food = false)
     {
-		if (m.scene_type == Manager.SceneType.Market)
+		if (m.scene_type == Manager.SceneType.Store)
 		{
 			if (!SetPurpose(Target.Purpose.CrepeEating, Route.SpecificID.None))
 			{
@@ -811,7 +817,7 @@ public class Character : Entity {
 		data.worker[id].state	= ParttimeManager.eState.CREPE_EATING;
 		state					= State.Lunch;
 		Vector2 tmp				= new Vector2();
-		if(m.scene_type == Manager.SceneType.Market) {
+		if(m.scene_type == Manager.SceneType.Store) {
 			ParttimeManager.RemoveKitchenParttimer(data.main_area, id);
 			if(!SetPurpose(Target.Purpose.Lunch, Route.SpecificID.None)) {
 				tmp = new Vector2(transform.position.x + 0.02f, transform.position.y);
@@ -1033,7 +1039,7 @@ public class Character : Entity {
 		if(feel != null) {
 			feel.SetMask(SpriteMaskInteraction.None, MaterialData.Type.Character, TargetLayer);
 		}
-		if(visibility && (m.scene_type == Manager.SceneType.Market) && (id == data.main_id) && (present_time > PresentTimeLimit) && AdManager.IsVideoLoadCompleted()) {
+		if(visibility && (m.scene_type == Manager.SceneType.Store) && (id == data.main_id) && (present_time > PresentTimeLimit) && AdManager.IsVideoLoadCompleted()) {
 			present_time	= 0;
 			PresentTimeLimit = UnityEngine.Random.Range(300, 600);
 			if(HasItem(Item.Type.Present) == false) {
@@ -1168,7 +1174,7 @@ public class Character : Entity {
 	}
 
 	private void DropPresentBox() {
-		if((m.scene_type == Manager.SceneType.Market) && HasItem(Item.Type.Present)) {
+		if((m.scene_type == Manager.SceneType.Store) && HasItem(Item.Type.Present)) {
 			ReleaseItem(Item.Type.Present);
 			SetGraphics();
 			m.SetPresentBox(transform.localPosition, territory);
@@ -1390,7 +1396,7 @@ public class Character : Entity {
 
 	static private void EventSetKitchen(Character character) {
 		Manager.SceneType type	= character.m.scene_type;
-		if(type == Manager.SceneType.Market) {
+		if(type == Manager.SceneType.Store) {
 			ParttimeManager.SetState(character.id, ParttimeManager.eState.COOKING);
 			character.SetPurpose(Target.Purpose.None, Route.SpecificID.None);
 
@@ -1417,7 +1423,7 @@ public class Character : Entity {
 
 	static private void EventSetPlate(Character character) {
 		Manager.SceneType type	= character.m.scene_type;
-		if(type == Manager.SceneType.Market) {
+		if(type == Manager.SceneType.Store) {
 			character.SetPurpose(Target.Purpose.None, Route.SpecificID.None);
 
 			FieldCooking field	= UI.GetField() as FieldCooking;
@@ -1458,7 +1464,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetCustomerEnter(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.data.DeleteEatingCustomer((int)character.data.main_area, character.customer_id);
 			character.data.ClearCustomerData(character.data.main_area, character.customer_id);
 			character.m.RemoveCustomer(character.customer_id);
@@ -1471,7 +1477,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetWagon(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			// ChangeTalk
 			if(character.items.FindIndex(new System.Predicate<Item>((Item a) => { return ((a.type == Item.Type.Basket) || (a.type == Item.Type.Flyers)); })) != -1) {
 				character.SetCameBackSpeech();
@@ -1517,7 +1523,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetHarvest(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.SetEnabled(false);
 			ParttimeManager.eState state = character.data.worker[character.id].state;
 			if(state == ParttimeManager.eState.GO_FARM_STRAWBERRY) {
@@ -1563,7 +1569,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetHarvestStrawberry(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.SetEnabled(false);
 			ParttimeManager.SetState(character.id, ParttimeManager.eState.FARM_STRAWBERRY);
 			Field field	= UI.GetField();
@@ -1579,7 +1585,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetHarvestBanana(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.SetEnabled(false);
 			ParttimeManager.SetState(character.id, ParttimeManager.eState.FARM_BANANA);
 			Field field	= UI.GetField();
@@ -1594,7 +1600,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetHarvestGrape(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.SetEnabled(false);
 			ParttimeManager.SetState(character.id, ParttimeManager.eState.FARM_GRAPE);
 			Field field	= UI.GetField();
@@ -1609,7 +1615,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetHarvestFish(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.SetEnabled(false);
 			ParttimeManager.SetState(character.id, ParttimeManager.eState.FARM_FISH);
 			Field field	= UI.GetField();
@@ -1624,7 +1630,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetHarvestMushroom(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.SetEnabled(false);
 			ParttimeManager.SetState(character.id, ParttimeManager.eState.FARM_MUSHROOM);
 			Field field	= UI.GetField();
@@ -1724,7 +1730,7 @@ public class Character : Entity {
 
 	static private void EventSetFlyers(Character character) {
 		Manager.SceneType type	= character.m.scene_type;
-		if(type == Manager.SceneType.Market) {
+		if(type == Manager.SceneType.Store) {
 			if(character.data.worker[character.id].state == ParttimeManager.eState.GO_FLYER) {
 				character.SetEnabled(false);
 				ParttimeManager.SetState(character.id, ParttimeManager.eState.FLYER);
@@ -1773,7 +1779,7 @@ public class Character : Entity {
 	}
 
 	static private void PrepareSetFlyers(Character character) {			// for Flyer Team
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.ReleaseItem();
 			character.AddItem(Item.Type.Flyers);
 		}
@@ -1790,7 +1796,7 @@ public class Character : Entity {
 	}
 
 	static private void PrepareSetHarvest(Character character) {			// for Harvest Team
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.ReleaseItem();
 			character.AddItem(Item.Type.Basket);
 		}
@@ -1801,7 +1807,7 @@ public class Character : Entity {
 	}
 
 	static private void EventSetVilla(Character character) {
-		if(character.m.scene_type == Manager.SceneType.Market) {
+		if(character.m.scene_type == Manager.SceneType.Store) {
 			character.ReleaseItem(Item.Type.Wine);
 			character.data.SetState(character.id, ParttimeManager.eState.NONE);
 			character.SetEnabled(false);
@@ -1938,6 +1944,26 @@ public class Character : Entity {
 			return pos;
 		}
 		return pos;
+	}
+
+	// A free spot in area (Limited: the whole body stays inside area)
+	public bool GetSafetyPoint(Utils.Corner area, int challenge_count, ref Vector2 pos) {
+		return GetSafetyPoint(area, Vector2.zero, challenge_count, ref pos);
+	}
+
+	public bool GetSafetyPointLimited(Utils.Corner area, int challenge_count, ref Vector2 pos) {
+		return GetSafetyPoint(area, region.GetSize() * 0.5f, challenge_count, ref pos);
+	}
+
+	private bool GetSafetyPoint(Utils.Corner area, Vector2 margin, int challenge_count, ref Vector2 pos) {
+		for(int i = 0; i < challenge_count; i++) {
+			Vector2 point	= Utils.Ceil3rd(new Vector3(UnityEngine.Random.Range(area.left + margin.x, area.right - margin.x), UnityEngine.Random.Range(area.bottom + margin.y, area.top - margin.y)));
+			if(AvailablePos(point)) {
+				pos	= point;
+				return true;
+			}
+		}
+		return false;
 	}
 
 	private void SetStateMove() {
@@ -2095,7 +2121,7 @@ public class Character : Entity {
 
 	private void ChkPresentBox() {
 		if((type == Type.Dog) && (id == data.main_id) && Tutorial.IsAchieved(Data.MissionData.CategoryType.Lifework, 2)) {
-			if((m.scene_type == Manager.SceneType.Market) && (m.HasPresentBox() == false) && (HasItem(Item.Type.Present) == false)) {
+			if((m.scene_type == Manager.SceneType.Store) && (m.HasPresentBox() == false) && (HasItem(Item.Type.Present) == false)) {
 				present_time	+= UnityEngine.Time.deltaTime;
 			} else {
 				present_time	 = 0;
@@ -2109,7 +2135,7 @@ public class Character : Entity {
 	//
 	//****************************************************
 	private bool IsThisMaterial(MaterialData.Type material_type) {
-		if(MaterialData.IsThis(MaterialData.Type.CharacterNoLighting, parts[(int)CharacterParts.Parts.None].sr)) {
+		if(MaterialData.IsThis(MaterialData.Type.CharacterNoLighting, parts[(int)CharacterParts.Parts.Tongue].sr)) {
 			Clothes clothes_head	= parts[(int)CharacterParts.Parts.ClothesHead].clothes;
 			if(clothes_head != null) {
 				if(!clothes_head.IsThisMaterial(material_type)) {
@@ -2129,14 +2155,14 @@ public class Character : Entity {
 		if(IsNeedToNoLighting() && !Manager.IsWagonAppearance() && (water_fall == false)) {
 			if(territory.type == Territory.Type.Wagon) {
 				if(!IsThisMaterial(MaterialData.Type.CharacterNoLighting) && territory.OutlineTerritory().Overlap(region.Corner())) {
-					CustomMask(SpriteMaskInteraction.None, MaterialData.Type.CharacterNoLighting, parts[(int)CharacterParts.Parts.None].GetBodyObject().layer);
+					CustomMask(SpriteMaskInteraction.None, MaterialData.Type.CharacterNoLighting, parts[(int)CharacterParts.Parts.Tongue].GetBodyObject().layer);
 				}
 				foreach(Item item in items) {
 					item.SetMaterial(MaterialData.Type.CharacterNoLighting);
 				}
 			} else {
 				if(!IsThisMaterial(MaterialData.Type.Character)) {
-					CustomMask(SpriteMaskInteraction.None, MaterialData.Type.Character, parts[(int)CharacterParts.Parts.None].GetBodyObject().layer);
+					CustomMask(SpriteMaskInteraction.None, MaterialData.Type.Character, parts[(int)CharacterParts.Parts.Tongue].GetBodyObject().layer);
 				}
 				foreach(Item item in items) {
 					item.SetMaterial(MaterialData.Type.Character);
@@ -2417,7 +2443,7 @@ public class Character : Entity {
 		}
 	}
 
-	public void SetStateStay(CharacterParts.Pose pose, Dir dir, float _expire_time) {
+	public void SetStateStay(CharacterParts.Pose pose, Dir dir, float _expire_time = -1.0f) {
 		SetState(State.Stay);
 		SetPose(pose);
 		SetDir(dir, contents);
@@ -2659,7 +2685,7 @@ public class Character : Entity {
 	public void SetSprite(int frame) {
 		SetTongueSprite(frame);
 		for(int parts_head = 0; parts_head < (int)CharacterParts.Parts.Max; ++parts_head) {
-			if(parts_head != (int)CharacterParts.Parts.None) {
+			if(parts_head != (int)CharacterParts.Parts.Tongue) {
 				if(parts[parts_head].enabled) {
 					if(Common.IsHeadParts((CharacterParts.Parts)parts_head) == false || frame == 0) {
 						if(parts[parts_head].clothes == null) {
@@ -2678,19 +2704,19 @@ public class Character : Entity {
 		if(EnabeldTongue[(int)type] && !ignore_tongue_dog.Contains(id)) {
 			if(pose == CharacterParts.Pose.Sleep_1) {
 				if(dir == Dir.Down || dir == Dir.Up) {
-					parts[(int)CharacterParts.Parts.None].sr.sprite = SpriteCharacter.Tongue((int)SpriteCharacter.TongueType.Down);
+					parts[(int)CharacterParts.Parts.Tongue].sr.sprite = SpriteCharacter.Tongue((int)SpriteCharacter.TongueType.Down);
 				} else {
-					parts[(int)CharacterParts.Parts.None].sr.sprite = SpriteCharacter.Tongue((int)SleepSideTongue[((id < 2) ? id : 0)]);
+					parts[(int)CharacterParts.Parts.Tongue].sr.sprite = SpriteCharacter.Tongue((int)SleepSideTongue[((id < 2) ? id : 0)]);
 				}
 			} else {
 				if(dir == Dir.Up || UnityEngine.Random.Range(0, 10) == 1) {
-					parts[(int)CharacterParts.Parts.None].sr.sprite = null;
+					parts[(int)CharacterParts.Parts.Tongue].sr.sprite = null;
 				} else {
-					parts[(int)CharacterParts.Parts.None].sr.sprite = SpriteCharacter.Tongue((dir == Dir.Down) ? (int)SpriteCharacter.TongueType.Down : (int)SpriteCharacter.TongueType.Sit);
+					parts[(int)CharacterParts.Parts.Tongue].sr.sprite = SpriteCharacter.Tongue((dir == Dir.Down) ? (int)SpriteCharacter.TongueType.Down : (int)SpriteCharacter.TongueType.Side);
 				}
 			}
 		} else {
-			parts[(int)CharacterParts.Parts.None].sr.sprite = null;
+			parts[(int)CharacterParts.Parts.Tongue].sr.sprite = null;
 		}
 	}
 
@@ -2789,6 +2815,10 @@ public class Character : Entity {
 			return true;
 		}
 		return false;
+	}
+
+	public bool SetPurpose(Target.Purpose purpose, bool force = false) {
+		return SetPurpose(purpose, Route.SpecificID.None, force);
 	}
 
 	virtual public bool SetPurpose(Target.Purpose purpose, Route.SpecificID id, bool force = false) {
@@ -3170,7 +3200,7 @@ public class Character : Entity {
 		}
 	}
 
-	public void SetDesignedSpeech(Speech.TextPattern text_pattern, float expire_time, UnityEngine.Events.UnityAction<Speech> callback) {
+	public void SetDesignedSpeech(Speech.TextPattern text_pattern, float expire_time, UnityEngine.Events.UnityAction<Speech> callback = null) {
 		if(SetSpeech()) {
 			speech.SetText(text_pattern, 0.1f, expire_time, callback);
 		}

@@ -1612,7 +1612,7 @@ public class UI : MonoBehaviour
 		return UI.instance.ui_crepe_customer;
 	}
 
-	public static bool IsPendingUnlock(Common.Lock.Types type, int id)
+	public static bool IsPendingUnlock(Common.Lock.Types type, int id = 0)
 	{
 		if (UI.instance == null || UI.instance.ui_bottom_contents == null || !UI.instance.ui_bottom_contents.IsPendingUnlock(type, id))
 		{
@@ -2751,7 +2751,7 @@ public class UI : MonoBehaviour
 		{
 			UI.instance.ui_bottom_contents.RemoveUIHarvest();
 		}
-		if (UI.instance.field != null && UI.instance.field.type >= Field.Type.Strawberry && UI.instance.field.type <= Field.Type.Mushroom)
+		if (UI.instance.field != null && UI.instance.field.type >= Field.Type.HarvestStrawberry && UI.instance.field.type <= Field.Type.HarvestMushroom)
 		{
 			UI.CancelCommon(button, next);
 		}

@@ -71,7 +71,7 @@ public class FieldPuzzle : Field
 			this.main_dog.wait_pose = CharacterParts.Pose.Sitting_1;
 			this.main_dog.SetExpireTime( -1 );
 		}
-		if( mode == PuzzleManager.eMode.INIT )
+		if( mode == PuzzleManager.eMode.READY )
 		{
 			// 犬の位置を変更
 			this.main_dog.SetPurposePos( Target.Purpose.Sleep, Route.SpecificID.None );

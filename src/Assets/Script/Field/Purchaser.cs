@@ -247,7 +247,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
         if (setting!=null)
         {
-            if (setting.detail_type == FieldSettings.DetailType.AD_REMOVE)
+            if (setting.detail_type == FieldSettings.DetailType.RemoveAds)
             {
                 setting.SetAdRemoveCheck();
 
@@ -371,17 +371,17 @@ public class Purchaser : MonoBehaviour, IStoreListener
             if (type == eTYPE.PANDA)
             {
                 index = 10;
-                data.SetPurchaseWorkerOnly(PurchaseData.ePurchaseWorker.PANDA);
+                data.SetPurchaseWorkerOnly(Data.PurchaseData.ePurchaseWorker.PANDA);
             }
             else if (type == eTYPE.POLAR_BEAR)
             {
                 index = 11;
-                data.SetPurchaseWorkerOnly(PurchaseData.ePurchaseWorker.POLAR_BEAR);
+                data.SetPurchaseWorkerOnly(Data.PurchaseData.ePurchaseWorker.POLAR_BEAR);
             }
             else if (type == eTYPE.RED_PANDA)
             {
                 index = 12;
-                data.SetPurchaseWorkerOnly(PurchaseData.ePurchaseWorker.RED_PANDA);
+                data.SetPurchaseWorkerOnly(Data.PurchaseData.ePurchaseWorker.RED_PANDA);
             }
 
             if (data.worker[index].level == -1)

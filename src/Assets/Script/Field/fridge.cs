@@ -520,7 +520,7 @@ public class Fridge : MonoBehaviour
 			if(popup_type == PopUp.eType.Stock && dish.count == 1)
 			{
 				var field = UI.GetField();
-				if(field != null && field.type == Field.eFieldType.Cooking)
+				if(field != null && field.type == Field.Type.Cooking)
 				{
 					var f = field as FieldCooking;
 					var crepes = f.GetCrepes();

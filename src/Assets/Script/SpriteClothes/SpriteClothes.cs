@@ -168,7 +168,7 @@ public class SpriteClothes : MonoBehaviour {
 			if( id>instance.head_pajamas.Length-1 ) return null;
 			return GetSet(instance.head_pajamas, id).pose [0].dir [(int)Entity.ConvertDir (dir)].primitive [0].sprite [0];
 		}else
-		if( pose==CharacterParts.Pose.Looking_2 && dir!=Entity.Dir.RIGHT )
+		if( pose==CharacterParts.Pose.Looking_2 && dir!=Entity.Dir.Right )
 		{
 			return null;
 		}
@@ -189,7 +189,7 @@ public class SpriteClothes : MonoBehaviour {
 			if( id>instance.tops_pajamas.Length-1 ) return null;
 			return GetSet(instance.tops_pajamas, id).pose [0].dir [(int)Entity.ConvertDir (dir)].primitive [frame].sprite [TopsToIndex[(int)parts]];
 		}else
-		if( pose==CharacterParts.Pose.Looking_2 && dir!=Entity.Dir.RIGHT )
+		if( pose==CharacterParts.Pose.Looking_2 && dir!=Entity.Dir.Right )
 		{
 			return null;
 		}

@@ -252,7 +252,7 @@ public class Manager : MonoBehaviour
 	public void SetFirstPos(Character dog) {
 		Utils.Corner corner = dog.territory.OutlineTerritory ();
 		Vector2 safety_pos = Vector2.zero;
-		if (dog.GetSafetyPointLimited (corner, 10, out safety_pos)) {
+		if (dog.GetSafetyPointLimited (corner, 10, ref safety_pos)) {
 			Utils.SetPosition (dog.transform, safety_pos);
 		} else {
 			SetAppearRoute (dog);

@@ -150,7 +150,7 @@ public class Entity : SortObject
 
 	protected bool IsNeedToNoLighting()
 	{
-		if ((m.scene_type == Scene.Type.TheTownAndFarmland) &&
+		if ((m.scene_type == Manager.SceneType.Store) &&
 			(m.area == Data.AreaData.eArea.HARBOR))
 		{
 			return true;

@@ -850,7 +850,7 @@ public class UIMission : MonoBehaviour {
 		view.SetEnabled(instance == null) ;
 		Field field = UI.GetField() ;
 		if(field != null) {
-			if(field.type == Field.Type.Home) {
+			if(field.type == Field.Type.Cooking) {
 				view.SetPos(0.63f) ;
 			} else
 			if(field.type == Field.Type.Flyers) {

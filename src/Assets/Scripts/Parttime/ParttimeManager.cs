@@ -300,7 +300,7 @@ public class ParttimeManager : MonoBehaviour {
       // false==はやることがなくひたすら歩いていた時
       if( !set_ret && purpose == Target.Purpose.Sleep ) {
         character.SetPurpose( Target.Purpose.Wagon, Route.SpecificID.None, false );
-      } else if (set_ret && (int)character.GetManager().scene_type == (int)Manager.SceneType.Main) {
+      } else if (set_ret && (int)character.GetManager().scene_type == (int)Manager.SceneType.Store) {
         //明示的に外に散歩にいくのを会話で示す
         if (purpose == Target.Purpose.Flyers || Target.IsHarvest(purpose)) {
           character.SetGoOutSpeech();
@@ -354,7 +354,7 @@ public class ParttimeManager : MonoBehaviour {
   }
 
   static bool IsStayScene( int chara_id ) {
-    if( instance.m.scene_type == Manager.SceneType.Main && instance.worker[chara_id].place == Data.ePlace.FOREST_AREA ) {
+    if( instance.m.scene_type == Manager.SceneType.Store && instance.worker[chara_id].place == Data.ePlace.FOREST_AREA ) {
       return true;
     } else if( instance.m.scene_type == Manager.SceneType.Villa && instance.worker[chara_id].place == Data.ePlace.VILLA_AREA ) {
       return true;

@@ -14,6 +14,7 @@ public class MaterialData : MonoBehaviour {
 		UIOutlineRed,
 		Uniform,
 		BlurNoLighting,
+		UIOutlineMax,
 
 		Max,
 	}

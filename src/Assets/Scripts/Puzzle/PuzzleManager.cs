@@ -718,7 +718,7 @@ public class PuzzleManager : Manager {
 
 	private Panel.eMatch GetMatchItem(Panel.eType type){
 		for(int i = 0; i < fp.customer_list.Count; i++){
-			if(fp.customer_list[i].mode == CharacterPuzzle.eMode.STAY){
+			if(fp.customer_list[i].mode == CharacterPuzzle.eMode.IN){
 				if(fp.customer_list[i].request_food == type){
 					fp.customer_list[i].mode = CharacterPuzzle.eMode.RESERVE;
 					return Panel.eMatch.CREPE;
@@ -1165,7 +1165,7 @@ public class PuzzleManager : Manager {
 		return time;
 	}
 
-	public static void ReLoadScene(Loading.Scene scene, int id) {
+	public static void ReLoadScene(Loading.Scene scene, int id = -1) {
 		Sound.SetBgmNormal();
 		Sound.PlayBgm(Sound.BgmType.Loading);
 		UI.Finished();
@@ -1224,7 +1224,7 @@ public class PuzzleManager : Manager {
 
 	private Color GetHaloColor() {
 		Color c = new Color(0f, 0f, 0f, 0f);
-		if(combo_last_panel.type == Panel.eType.CREPE) {
+		if(combo_last_panel.type == Panel.eType.STRAWBERRY) {
 			c = new Color(0.8773585f, 0.3517711f, 0.3517711f, 0.8f);
 		} else if(combo_last_panel.type == Panel.eType.BANANA) {
 			c = new Color(224f / 255f, 0.8554049f, 90f / 255f, 0.8f);

@@ -220,7 +220,7 @@ public class Common : MonoBehaviour
 
 	public static bool IsHeadParts(CharacterParts.Parts parts)
 	{
-		return parts <= CharacterParts.Parts.EX_HAIR;
+		return parts <= CharacterParts.Parts.Bangs;
 	}
 
 	public static void SetBannerPixelfarm(Transform t, Vector2 pos, Data.eLang lang)

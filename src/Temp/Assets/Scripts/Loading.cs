@@ -194,7 +194,7 @@ public class Loading : MonoBehaviour {
 		}
 	}
 
-	public static void Init(Scene _scene, int _scene_id) {
+	public static void Init(Scene _scene, int _scene_id = -1) {
 		current = _scene;
 		current_id = _scene_id;
 	}

@@ -54,6 +54,12 @@ public class Furniture : Entity
 		return furniture;
 	}
 
+	// Shown in a field's UI, outside the territories
+	public static Furniture Create(Manager m, Type type, int id, Entity.Dir dir, Vector2 pos)
+	{
+		return Create(m, type, id, dir, pos, -1, true);
+	}
+
 	public static Furniture Create(Manager m, Type type, int id, Entity.Dir dir, Vector2 pos, int territory_id, bool ui = false)
 	{
 		GameObject obj = new GameObject();
@@ -105,7 +111,7 @@ public class Furniture : Entity
 		}
 	}
 
-	public void Init(Manager m, Type type, int id)
+	public void Init(Manager m, Type type, int id = -1)
 	{
 		SetManager(m);
 		this.type = type;

@@ -1262,7 +1262,7 @@ public class FieldCooking : Field {
 				worker.dog.SetPurpose(ParttimeManager.GetPurposeFromKitchenId(use_kitchen));
 				data.SetState(worker.dog.id,  ParttimeManager.eState.GO_COOKING);
 			}
-			else if((int)data.worker[worker.dog.id].state >= (int)ParttimeManager.eState.CREPE_SEARCH
+			else if((int)data.worker[worker.dog.id].state >= (int)ParttimeManager.eState.CREPE_EATING
 				&& (int)data.worker[worker.dog.id].state >= (int)ParttimeManager.eState.GIFT_CREPE){
 				RemoveKitchen(worker.dog);
 			}

@@ -13,7 +13,7 @@ public class RouteAction
 
     public RouteAction() { }
     
-    public RouteAction(Transform root, RouteNode node, Entity.Dir dir, CharacterParts.Pose pose, int relation_id, Vector2 pos_offset)
+    public RouteAction(Transform root, RouteNode node, Entity.Dir dir = Entity.Dir.None, CharacterParts.Pose pose = CharacterParts.Pose.None, int relation_id = 0, Vector2 pos_offset = default(Vector2))
     {
         this.root = root;
         this.node = node;

@@ -156,8 +156,8 @@ public class FieldShop : Field {
         public UnityAction action;
         public State state = State.Stay;
         public static readonly Clothes.Set Cloth = new Clothes.Set(
-            Clothes.Type.None, 4,
-            Clothes.Type.None
+            (int)Clothes.Type.None, 4,
+            (int)Clothes.Type.None
         );
         public enum State {
             Wait,
@@ -755,7 +755,7 @@ public class FieldShop : Field {
     private IEnumerator AsyncSetClothes(Data.ShopData.Product product_data, Vector2 pos, int product_id, FloorX floor_x) {
         yield return new WaitForSeconds(0.001f);
         Clothes.Type clothes_type = (Clothes.Type)product_data.type;
-        float price_card_offset_y = (clothes_type == Clothes.Type.Onepiece)? 0.03f : -0.05f;
+        float price_card_offset_y = (clothes_type == Clothes.Type.Head)? 0.03f : -0.05f;
         Product product = SetClothes(clothes_type, product_data, pos, price_card_offset_y);
         product.product_id = product_id;
         product.floor_x = floor_x;
@@ -780,7 +780,7 @@ public class FieldShop : Field {
             furniture_id,
             data.ui_dir,
             Vector2.zero,
-            order_in_layer: -1
+            -1, true
         );
         TouchEvent touch = null;
         FieldShop.Product product;
@@ -809,7 +809,7 @@ public class FieldShop : Field {
     }
     private Product SetClothes(Clothes.Type type, Data.ShopData.Product product_data, Vector2 pos, float price_card_offset_y) {
         CharacterMannequin mannequin = CharacterMannequin.CreateMannequin(this,
-            type == Clothes.Type.Onepiece? 1 : 0, new Clothes.Set(type, product_data.id));
+            type == Clothes.Type.Head? 1 : 0, new Clothes.Set(type, product_data.id));
         mannequin.shadow.enabled = false;
         TouchEvent touch = null;
         Product product;
@@ -828,7 +828,7 @@ public class FieldShop : Field {
             product.bg_object.Add(parts.Find("shadow").GetComponent<Renderer>());
             // HACK:ぬいぐるみサンタだけ表示されていない時にはだけて表示しているhead_shadowを白丸で固定する
             // 拡張性はないがtoddlerのデータが入った時にこの処理をなくすことにしてこのような実装とした
-            if (type == Clothes.Type.Onepiece && product_data.soldout != 1) {
+            if (type == Clothes.Type.Head && product_data.soldout != 1) {
                 product.bg_object.Add(parts.Find("head_shadow").GetComponent<Renderer>());
             }
             product.bg_object.Sort((a, b) => {
@@ -1143,16 +1143,16 @@ public class FieldShop : Field {
             : new Vector2(main_dog.transform.position.x, main_dog.transform.position.y + CLERK_DISTANCE);
         clerk.target = RouteNode.Temporary(this, pos);
         clerk.target.transform.parent = main_dog.transform;
-        clerk.target.AddPurpose(Target.Purpose.Chase, Route.SpecificID.None, action: new RouteAction(m.transform, clerk.target));
+        clerk.target.AddPurpose(Target.Purpose.Chase, Route.SpecificID.None, null, new RouteAction(m.transform, clerk.target));
         GetTerritory(Territory.Type.Anonymous).SetRoute(clerk.target);
-        clerk.character.SetPurpose(Target.Purpose.Chase, Route.SpecificID.None, destroy_target:false);
+        clerk.character.SetPurpose(Target.Purpose.Chase, Route.SpecificID.None);
         clerk.character.RegistEventChase(() => {
             ArrivedTarget();
         });
         clerk.state = Clerk.State.Chase;
     }
     private void RemoveTarget() {
-        clerk.character.SetPurpose(Target.Purpose.None, Route.SpecificID.None, destroy_target: false);
+        clerk.character.SetPurpose(Target.Purpose.None, Route.SpecificID.None);
         if (clerk.target != null) {
             clerk.character.RemoveEventChase();
             GetTerritory(Territory.Type.Anonymous).RemoveRoute(clerk.target);

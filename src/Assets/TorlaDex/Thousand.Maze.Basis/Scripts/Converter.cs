@@ -275,6 +275,7 @@ public class Converter
 		"I'M THE OWNER",		//!<　私はオーナーだよ.
 		"NO GOOD",		//!<　だめだよー.
 		"FINISHED",		//!<　フィニッシュ！！.
+		"ONE MORE",		//!<　もう一回.
 	};
 	public static string TextPatternStr( Speech.TextPattern pattern )
 	{

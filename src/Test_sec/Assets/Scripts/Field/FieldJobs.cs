@@ -274,7 +274,7 @@ public class FieldJobs : Field
         Field.ButtonDisabled(purchase_button, false);
         Data.StoreData  store_data = this.data.store_data[ (int)this.m.area ];
         // 変更を破棄
-        if ( this.m.scene_type == Manager.SceneType.Kitchen )
+        if ( this.m.scene_type == Manager.SceneType.Store )
         {
             for( int j = 0; j < this.add_parttimers.Count; j++ )
             {
@@ -839,7 +839,7 @@ public class FieldJobs : Field
                 }
             }
         }
-        if ( this.m.scene_type == Manager.SceneType.Kitchen )
+        if ( this.m.scene_type == Manager.SceneType.Store )
         {
             Data.StoreData  store_data = this.data.store_data[ (int)this.m.area ];
             List<int>   parttimers = this.save_parttimers[ (int)this.m.area ];
@@ -880,7 +880,7 @@ public class FieldJobs : Field
         SetFixEnabled( false );
         SetOriginal();
         SetSubOriginal();
-        this.main_dog.SetDesignedSpeech( Speech.TextPattern.DELIVERY, ignore_time:-1.0f );
+        this.main_dog.SetDesignedSpeech( Speech.TextPattern.DELIVERY, -1.0f );
         FixMemberIcon();
         return true;
     }
@@ -1000,7 +1000,7 @@ public class FieldJobs : Field
         if ( instance != null )
         {
             StartCoroutine( ShowNote( instance, 3.0f ) );
-            if ( this.m.scene_type == Manager.SceneType.Kitchen
+            if ( this.m.scene_type == Manager.SceneType.Store
                 && area == this.area )
             {
                 this.add_parttimers.Add( instance );

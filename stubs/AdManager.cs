@@ -1,0 +1,61 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+// Stands in for the ad service (rewarded videos and interstitials), which is not rebuilt: no ad ever loads or shows.
+public class AdManager : MonoBehaviour
+{
+	private static AdManager instance = null;
+
+	// How the screen goes back after an interstitial closes (set by UI.CloseField).
+	public bool immediate = false;
+
+	public static AdManager Init(Manager m)
+	{
+		if (instance == null)
+		{
+			GameObject obj = new GameObject("AdManager");
+			instance = obj.AddComponent<AdManager>();
+			DontDestroyOnLoad(obj);
+		}
+		m.ad = instance;
+		return instance;
+	}
+
+	public static void LoadVideo()
+	{
+		Debug.Log("AdManager: the ad service is not rebuilt, no video loads");
+	}
+
+	public static bool IsVideoLoadCompleted()
+	{
+		return false;
+	}
+
+	public static void PlayVideo(UnityAction played, UnityAction failed)
+	{
+		Debug.Log("AdManager: no video to play");
+		failed();
+	}
+
+	public static void LoadInterstitial()
+	{
+		Debug.Log("AdManager: the ad service is not rebuilt, no interstitial loads");
+	}
+
+	public static void IgnoreInterstitialTimer()
+	{
+		Debug.Log("AdManager: interstitial timer ignored, no interstitial to show");
+	}
+
+	// Returns whether an interstitial is shown (the callback then runs when it closes).
+	public static bool ShowInterstitial(UnityAction closed)
+	{
+		Debug.Log("AdManager: no interstitial shown");
+		return false;
+	}
+
+	// Closes an announcement on screen; none is ever shown.
+	public static void ForceCloseAnnoucement()
+	{
+	}
+}
