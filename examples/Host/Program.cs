@@ -36,12 +36,14 @@ public static class Program
 			break;
 		case "wagon":
 			root.AddComponent<FixUI>();
+			root.AddComponent<Tutorial>();
 			Manager wagon = root.AddComponent<Manager>();
 			wagon.scene_type = Manager.SceneType.Store;
 			wagon.area = (Data.AreaData.eArea)int.Parse(name[1]);
 			break;
 		case "villa":
 			root.AddComponent<FixUI>();
+			root.AddComponent<Tutorial>();
 			root.AddComponent<VillaManager>().scene_type = Manager.SceneType.Villa;
 			break;
 		case "puzzle":

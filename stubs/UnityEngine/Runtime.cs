@@ -49,8 +49,8 @@ namespace UnityEngine
 
 		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; } }
-		// The stand-in has no network.
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+		// Reports the device online: the only services reached are the stand-ins here.
+		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
 		// The folder of the save data; the host sets it.
 		public static string persistentDataPath { get { return persistent_data_path; } set { persistent_data_path = value; } }

@@ -12,10 +12,8 @@ public class LinkEvent {
 		"https://example.com/apps/pixelfarm?banner=boy",	// UIRecommend.Type.PixelFarm_Boy (and the Pixel Farm banner)
 		"https://example.com/apps/pixelfarm?banner=cow",	// UIRecommend.Type.PixelFarm_Cow
 	};
-	static readonly string[] TweetText = {
-		"しばいぬたちのクレープ屋さん #shibainu",	// jp  0
-		"The shiba inu crepe wagon #shibainu",	// en  1
-	};
+	public const string TweetTextJapanese = "しばいぬたちのクレープ屋さん #shibainu";
+	public const string TweetTextEnglish = "The shiba inu crepe wagon #shibainu";
 
 	private static Data data;
 
@@ -44,7 +42,7 @@ public class LinkEvent {
 	}
 
 	public static void DoTweet (UI ui) {
-		Application.OpenURL (TweetUrl + System.Uri.EscapeDataString (TweetText [(int)Data.ConvertLang (data.lang)]));
+		Application.OpenURL (TweetUrl + System.Uri.EscapeDataString (data.Lang () == Data.eLang.Japanese ? TweetTextJapanese : TweetTextEnglish));
 	}
 
 	public static void PushedRecommend (int type) {
