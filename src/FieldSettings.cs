@@ -483,10 +483,20 @@ public class FieldSettings : Field
 
 	public void SetAdRemoveCheck()
 	{
+		if ( detail != null && detail_type == DetailType.RemoveAds ) {
+			prices[0].SetText( Purchaser.price[0] );
+			SetbuttonState( DetailType.RemoveAds );
+		}
 	}
 
 	public void SetDonationCheck()
 	{
+		if ( detail != null && detail_type == DetailType.Donate ) {
+			for ( int i = 0; i < 3; ++ i ) {
+				prices[i].SetText( Purchaser.price[i + 1] );
+			}
+			SetbuttonState( DetailType.Donate );
+		}
 	}
 
 	public void DecideNoAds( )

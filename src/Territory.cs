@@ -817,6 +817,13 @@ public partial class Territory : MonoBehaviour
 
     public void SetValidAvailableArea()
     {
+        valid_available_area = new List<Utils.Corner>();
+        setValidAvailableArea(outline);
+        valide_available_inside_index = valid_available_area.Count;
+        foreach (TerritoryRect rect in territory_inside)
+        {
+            setValidAvailableArea(rect);
+        }
     }
 
     private void setValidAvailableArea( TerritoryRect rect )

@@ -150,6 +150,7 @@ public class DateManager : MonoBehaviour
 
 	private void SetMorning()
 	{
+		lighting_routine = Utils.RunCoroutine(this, DaytimeRoutine(), lighting_routine);
 	}
 
 	private void SetDaytime()

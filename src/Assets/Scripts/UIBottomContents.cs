@@ -731,10 +731,17 @@ public class UIBottomContents : MonoBehaviour {
 	}
 
 	void SetInitWorkerIcon() {
+		icon_airplane.button = buttons.Find (b => b.type == ButtonObject.Type.AirPlane);
+		if (m.data.villa_data.visit_list.Contains (status_dog_id)) {
+			icon_airplane.button.SetKeepDepression ();
+		} else if (m.data.villa_data.reg == 0) {
+			SetBusyIcon (icon_airplane);
+		}
 	}
 
 	bool IsStatusFault(){
-		return false;
+		Data.Worker dog = m.data.worker[status_dog_id];
+		return Common.IsStatusFault (dog.state) || Array.IndexOf (dog.status, 0) != -1;
 	}
 	public int GoHoliday() {
         Data.Worker worker = m.data.worker[status_dog_id];
