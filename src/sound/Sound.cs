@@ -188,11 +188,11 @@ public class Sound : MonoBehaviour
 	void Play(AudioClip clip, bool loop)
 	{
 		AudioSource bgm = sources[(int)Type.BGM];
-		bgm.loop = loop;
 		if(bgm.clip == clip && bgm.isPlaying)
 		{
 			return;
 		}
+		bgm.loop = loop;
 		bgm.Stop();
 		bgm.clip = clip;
 		bgm.Play();

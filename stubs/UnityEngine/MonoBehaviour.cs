@@ -150,7 +150,12 @@ namespace UnityEngine
 		{
 			work?.Invoke();
 			isDone = true;
-			on_completed?.Invoke(this);
+			// A script's handler that throws is logged, as in Unity.
+			try {
+				on_completed?.Invoke(this);
+			} catch(Exception e) {
+				Debug.LogException(e);
+			}
 		}
 	}
 }

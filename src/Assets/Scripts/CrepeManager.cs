@@ -43,13 +43,13 @@ public class CrepeManager
 
 		if(DateTime.Now.Ticks + (restart_count * TimeSpan.TicksPerSecond) >= limit)
 		{
+			store.plates[index].restart_count = 0;
 			if(crepe.state == Data.StoreData.Crepe.eState.BAKING)
 			{
-				Baked(crepe, restart_count);
+				Baked(crepe);
 			}
 			else
 			{
-				store.plates[index].restart_count = 0;
 				Burnt(crepe);
 			}
 		}
@@ -63,9 +63,9 @@ public class CrepeManager
 	}
 
 	// 焼き上がり: ここから焦げるまでの時間を計る
-	private static void Baked(Data.StoreData.Crepe crepe, int restart_count)
+	private static void Baked(Data.StoreData.Crepe crepe)
 	{
-		crepe.SetBakingTime(restart_count + BURNT_TIME);
+		crepe.SetBakingTime(BURNT_TIME);
 
 		crepe.SetState(Data.StoreData.Crepe.eState.BAKED);
 	}

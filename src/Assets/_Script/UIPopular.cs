@@ -31,6 +31,7 @@ public class UIPopular : MonoBehaviour {
         {
             if (m.data.date_popular_food != System.DateTime.Now.Day)
             {
+                m.data.date_popular_food = System.DateTime.Now.Day;
                 UpdatePopularFood();
                 m.data.Save();
                 UI.UpdateUICreapeCustomer();

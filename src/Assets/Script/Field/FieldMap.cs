@@ -136,7 +136,7 @@ public class FieldMap : Field
         Loading.Scene next_scene = Loading.Scene.None;
         int scene_id = -1;
 
-        if (scene_type == Manager.SceneType.Field)
+        if (scene_type == Manager.SceneType.Store)
         {
             if ((int)area <= 2)
             {
