@@ -53,6 +53,7 @@ public class Data : MonoBehaviour {
 	private static Data instance = null;
 
 #region Types
+	// FOREST_AREA: the part-timers' name for the wagon
 	public enum ePlace { NONE = -1, WORK_AREA, VILLA_AREA, FOREST_AREA = WORK_AREA }
 	public enum eFoodType { NONE = -1, STRAWBERRY, BANANA, GRAPE, FISH, MUSHROOM, MAX, RICE = STRAWBERRY }
 	public enum DrinkType { None = -1, Coke, Ginger, Grape, Banana, Vanilla, Chocolate, Max, Latte = Coke }
