@@ -1,7 +1,7 @@
+// Stands in for the ad service (rewarded videos and interstitials), which is not rebuilt: no ad ever loads or shows.
 using UnityEngine;
 using UnityEngine.Events;
 
-// Stands in for the ad service (rewarded videos and interstitials), which is not rebuilt: no ad ever loads or shows.
 public class AdManager : MonoBehaviour
 {
 	private static AdManager instance = null;

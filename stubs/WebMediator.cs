@@ -1,6 +1,6 @@
+// Stands in for the web-view/consent plug-in (banner, consent form, device and screen details), which is not rebuilt.
 using UnityEngine;
 
-// Stands in for the web-view/consent plug-in (banner, consent form, device and screen details), which is not rebuilt.
 public class WebMediator
 {
 	public class ScreenInfo
