@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -82,6 +83,20 @@ static class FieldBuild
 		return furniture;
 	}
 
+	public static void Set(object target, string name, object value) {
+		FieldInfo f = null;
+		for(Type t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+		f.SetValue(target, value);
+	}
+
+	// a field as Field.Open makes it (its prefab) and Init gives it the scene's manager
+	public static T Field<T>(Manager m, global::Field.Type type) where T : global::Field {
+		T field = new GameObject(type.ToString()).AddComponent<T>();
+		field.type = type;
+		typeof(global::Field).GetMethod("SetProperty", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(field, new object[] { m });
+		return field;
+	}
+
 	// runs code whose next step needs a prefab; it must get that far
 	public static void UntilPrefab(Action action) {
 		Exception e = Record.Exception(action);
@@ -91,20 +106,50 @@ static class FieldBuild
 
 public class FieldTests : GameTest
 {
+	// the shop as Post leaves it, a product touched (OnTouch); the sales window, select mark and clerk are prefabs
+	static FieldShop Shop(Manager m, Data.ShopType floor, object product) {
+		FieldShop shop = FieldBuild.Field<FieldShop>(m, Field.Type.Shop);
+		shop.floor = floor;
+		FieldBuild.Set(shop, "bg_delivery_video", FieldBuild.Child<SpriteRenderer>(shop.transform, "Frame/bg_delivery_video"));
+		shop.clerk.character = new GameObject("cat").AddComponent<Character>();
+		Transform sales = FieldBuild.Node(shop.transform, "sales");
+		FieldBuild.Child<CustomText>(sales, "price/text");
+		foreach(string name in new[] { "price/bg", "icon", "bg" }) {
+			FieldBuild.Child<SpriteRenderer>(sales, name);
+		}
+		FieldBuild.Button(sales, "ok_button");
+		FieldBuild.Button(sales, "close_button");
+		shop.sales = new Field.Sales(sales.gameObject) { product = product };
+		FieldBuild.Set(shop, "select", new Common.Select { selected = new FieldShop.Product() });
+		return shop;
+	}
+
+	// the stock count on the frame of the storage (Post)
+	static T Storage<T>(Data data, Common.StockImage.Type type) where T : FieldFurniture {
+		T field = FieldBuild.Field<T>(FieldBuild.Manager(data), type == Common.StockImage.Type.Furniture ? Field.Type.Furniture : Field.Type.Clothes);
+		Transform stock = FieldBuild.Node(field.transform, "Frame/stock_area/stock");
+		stock.gameObject.AddComponent<SpriteRenderer>();
+		FieldBuild.Child<SpriteRenderer>(stock, "bg");
+		FieldBuild.Child<CustomText>(stock, "text");
+		FieldBuild.Set(field, "stock_count", new Common.StockImage(type, stock.gameObject, data));
+		return field;
+	}
+
 	[Fact]
 	public void ShopPurchasePaysTheCoinsAndTheDeliveryFillsTheStock() {
-		Data data = FieldBuild.Data();
+		Program.Load("wagon_0");
+		Manager m = Manager.GetSceneManager();
+		Data data = m.data;
 		data.SetCoinCount(3000);
 		data.shop_data.Replace();
-		List<Data.ShopData.Product> line = data.shop_data.products[(int)Data.ShopType.Furniture].list;
-		Data.ShopData.Product product = line[0];
+		Data.ShopData.Product product = data.shop_data.products[(int)Data.ShopType.Furniture].list[0];
 		Furniture.Type type = (Furniture.Type)product.type;
-
-		// FieldShop.FixBuy, then SetProductToSoldout once the box left
 		int price = Price.BuyFurniture(type, product.id);
-		data.furniture_stock.SetDeliveryBox(DateTime.Now.Ticks, type, product.id);
-		data.furniture_stock.AddPurchaseCount();
-		data.SetCoinCount(data.coin - price);
+		FieldShop shop = Shop(m, Data.ShopType.Furniture, FieldBuild.Furniture(m, type, product.id));
+		// the clerk's thanks is a prefab
+		FieldBuild.UntilPrefab(() => shop.FixBuy());
+		Assert.Equal((3000 - price, 1, null), (data.coin, data.furniture_stock.purchase_count, shop.sales));
+		// SetProductToSoldout once the box left (its smoke, a prefab, comes first)
 		data.SetProductSoldout(Data.ShopType.Furniture, 0);
 		data.Save();
 		data = FieldBuild.Restart();
@@ -112,14 +157,16 @@ public class FieldTests : GameTest
 		data.shop_data.Replace();
 		Data.ShopData.Product kept = data.shop_data.products[0].list[0];
 		Assert.Equal((product.type, product.id, 1), (kept.type, kept.id, kept.soldout));
-		Assert.Equal((3000 - price, 1), (data.coin, data.furniture_stock.purchase_count));
+		Assert.Equal((3000 - price, 1, 1), (data.coin, data.furniture_stock.purchase_count, data.MissionAchievement(Data.MissionData.CategoryType.Furniture, 0)));
+		Data.FurnitureStock.DeliveryBox box = Assert.Single(data.furniture_stock.delivery_list);
+		Assert.Equal((type, product.id), (box.type, box.id));
 
-		// FieldFurniture.FinishedAcceptEffect takes the first box into the storage
-		Data.FurnitureStock.DeliveryBox box = data.furniture_stock.delivery_list[0];
-		Assert.True(data.furniture_stock.IsPossibleAdd(box.type, box.id, 1));
-		data.furniture_stock.AddStock(box.type, box.id);
-		data.furniture_stock.RemoveDeliveryBox();
-		Assert.Equal(1, data.furniture_stock.units[product.type].counts[product.id]);
+		// the box accepted: it goes into the storage (the stock's smoke is a prefab)
+		FieldFurniture field = Storage<FieldFurniture>(data, Common.StockImage.Type.Furniture);
+		FieldBuild.Set(field, "furniture_stock", data.furniture_stock);
+		FieldBuild.Set(field, "delivery_boxes", new[] { new FieldFurniture.DeliveryBox { product = new Field.Product(FieldBuild.Furniture(field, type, product.id).gameObject) } });
+		FieldBuild.UntilPrefab(() => field.FinishedAcceptEffect());
+		Assert.Equal((1, 1), (data.furniture_stock.units[product.type].counts[product.id], data.furniture_stock.total_count));
 		Assert.Empty(data.furniture_stock.delivery_list);
 	}
 
@@ -150,41 +197,51 @@ public class FieldTests : GameTest
 
 	[Fact]
 	public void BoughtClothesArriveAsOneItemInTheWardrobeAndSellForAFifth() {
-		Data data = FieldBuild.Data();
+		Program.Load("wagon_0");
+		Manager m = Manager.GetSceneManager();
+		Data data = m.data;
 		data.SetCoinCount(1000);
 		data.shop_data.Replace();
 		Data.ShopData.Product product = data.shop_data.products[(int)Data.ShopType.Clothes].list[0];
 		Clothes.Type type = (Clothes.Type)product.type;
-
-		// FieldShop.FixBuy on the clothes floor
-		data.clothes_stock.SetDeliveryBox(DateTime.Now.Ticks, new Clothes.Set(type, product.id));
 		int price = Price.BuyClothes(type, product.id);
-		data.SetCoinCount(data.coin - price);
-		// FieldClothes.AcceptDeliveryBox, FinishedAcceptEffect
-		Clothes.Set clothes = data.clothes_stock.delivery_list[0].clothes;
+		FieldBuild.UntilPrefab(() => Shop(m, Data.ShopType.Clothes, product).FixBuy());
+		Clothes.Set clothes = Assert.Single(data.clothes_stock.delivery_list).clothes;
 		Assert.Equal((type, product.id), (clothes.GetClothesType(), clothes.GetValue(clothes.GetClothesType())));
-		Assert.True(data.clothes_stock.IsPossibleAdd(type, product.id));
-		data.clothes_stock.AddStock(clothes);
-		data.clothes_stock.RemoveDeliveryBox();
+		Assert.Equal((1000 - price, 1), (data.coin, data.clothes_stock.purchase_count));
+
+		FieldClothes field = Storage<FieldClothes>(data, Common.StockImage.Type.Clothes);
+		FieldBuild.Set(field, "clothes_stock", data.clothes_stock);
+		FieldBuild.UntilPrefab(() => field.FinishedAcceptEffect());
 		Assert.Equal((1, 1), (data.clothes_stock.total_count, data.clothes_stock.units[product.type].counts[product.id]));
-		// FieldDressup.FixSales
-		data.SetCoinCount(data.coin + Price.SalesClothes(type, product.id));
-		data.clothes_stock.DelStock(type, product.id);
-		Assert.Equal((1000 - price + price / 5, 0), (data.coin, data.clothes_stock.total_count));
+		Assert.Empty(data.clothes_stock.delivery_list);
+		// FieldDressup.FixSales pays a fifth back (it starts with its smoke, a prefab)
+		Assert.Equal(price / 5, Price.SalesClothes(type, product.id));
 	}
 
-	// FieldDressup.Fix: the worn piece goes back to the wardrobe; the same piece again takes it off (FieldDressupDog.FixMerge)
-	static void Dress(Data data, int dog, Clothes.Type tab, int new_id) {
-		int old_id = data.worker[dog].clothes.GetValue(tab);
-		data.clothes_stock.AddStock(tab, old_id);
-		Clothes.Set now = data.worker[dog].clothes;
-		if(old_id != new_id) {
-			data.clothes_stock.DelStock(tab, new_id);
-			now.Merge(new Clothes.Set(tab, new_id));
-		} else {
-			now.Merge(new Clothes.Set(tab, Clothes.ClothesMax[(int)tab]));
-		}
-		data.SetClothes(dog, now);
+	// the dressing room as FieldDressup.Init and FieldDressupDog.Post leave it; the dog is the character prefab
+	// (CharacterDressup.CreateDressup): here its parts hold nothing
+	static FieldDressup DressingRoom(Manager m) {
+		FieldDressupDog room = FieldBuild.Field<FieldDressupDog>(m, Field.Type.DressUpDog);
+		Territory inside = FieldBuild.Territory<Territory>(room, Territory.Type.Anonymous, 0);
+		inside.Init(room);
+		CharacterDressup dog = new GameObject("dog_0").AddComponent<CharacterDressup>();
+		dog.SetType(Character.Type.Dog, 0);
+		FieldBuild.Set(dog, "parts", Enumerable.Range(0, (int)CharacterParts.Parts.Max).Select(i => new CharacterParts(null)).ToList());
+		dog.SetTerritory(inside);
+		FieldBuild.Set(room, "current", dog);
+		FieldDressup field = FieldBuild.Field<FieldDressup>(m, Field.Type.DressUp);
+		field.dressup = room;
+		return field;
+	}
+
+	// a mannequin touched (SetSelectContents: its select mark is a prefab), then Fix; the dog's new clothes are prefabs
+	static void Dress(FieldDressup field, Clothes.Type tab, int id) {
+		Clothes.Set clothes = new Clothes.Set(tab, id);
+		FieldBuild.Set(field, "tab", tab);
+		FieldBuild.Set(field, "select", new Common.Select { selected = new FieldMakeover.SelectContents(null, clothes) });
+		FieldBuild.Set(field, "trial_clothes", clothes);
+		FieldBuild.UntilPrefab(() => field.Fix());
 	}
 
 	[Fact]
@@ -193,12 +250,14 @@ public class FieldTests : GameTest
 		data.clothes_stock.AddStock(Clothes.Type.Head, 3);
 		data.clothes_stock.AddStock(Clothes.Type.Head, 7);
 		data.clothes_stock.AddStock(Clothes.Type.Tops, 5);
-		Dress(data, 0, Clothes.Type.Head, 3);
-		Dress(data, 0, Clothes.Type.Tops, 5);
-		Dress(data, 0, Clothes.Type.Head, 7);
+		FieldDressup field = DressingRoom(FieldBuild.Manager(data));
+		Dress(field, Clothes.Type.Head, 3);
+		Dress(field, Clothes.Type.Tops, 5);
+		Dress(field, Clothes.Type.Head, 7);
 		Assert.True(Clothes.Equals(new Clothes.Set(7, 5, -1), data.worker[0].clothes));
 		Assert.Equal((1, 0, 0), (data.clothes_stock.units[0].counts[3], data.clothes_stock.units[0].counts[7], data.clothes_stock.units[1].counts[5]));
-		Dress(data, 0, Clothes.Type.Head, 7);
+		// the same piece again takes it off
+		Dress(field, Clothes.Type.Head, 7);
 		Assert.True(Clothes.Equals(new Clothes.Set(-1, 5, -1), data.worker[0].clothes));
 		Assert.Equal(1, data.clothes_stock.units[0].counts[7]);
 		Assert.True(data.worker[0].clothes.IsEnabled());
