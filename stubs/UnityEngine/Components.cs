@@ -16,15 +16,14 @@ namespace UnityEngine
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
 	}
 
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureFormat { RGB24 = 3 }
+	public enum FilterMode { Point, Bilinear }
 
 	public class Texture2D : Object
 	{
 		public FilterMode filterMode = FilterMode.Bilinear;
 		Color[] pixels;
 
-		internal Texture2D() { }
 		public Texture2D(int width, int height, TextureFormat format, bool mip_chain) { }
 
 		public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
@@ -49,8 +48,8 @@ namespace UnityEngine
 
 	public class Material : Object { }
 
-	public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
-	public enum SpriteDrawMode { Simple, Sliced, Tiled }
+	public enum SpriteMaskInteraction { None, VisibleInsideMask }
+	public enum SpriteDrawMode { Simple, Sliced }
 
 	public class Renderer : Component
 	{
@@ -59,8 +58,7 @@ namespace UnityEngine
 		public int sortingLayerID;
 		public Material sharedMaterial;
 
-		public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
-		public Material[] materials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.Length > 0 ? value[0] : null; } }
+		public string sortingLayerName { set { sortingLayerID = SortingLayer.NameToID(value); } }
 
 		// The world box of what is drawn, from its local box.
 		public Bounds bounds
@@ -92,7 +90,7 @@ namespace UnityEngine
 		public bool flipX, flipY;
 		public SpriteDrawMode drawMode;
 		public SpriteMaskInteraction maskInteraction;
-		// The size drawn by a sliced or tiled sprite; a simple one takes its sprite's size.
+		// The size drawn by a sliced sprite; a simple one takes its sprite's size.
 		public Vector2 size = new Vector2(1f, 1f);
 		Sprite current_sprite;
 
@@ -158,7 +156,6 @@ namespace UnityEngine
 			states.Add(new AnimationState { clip = clip, name = name });
 		}
 
-		public bool Play() { return clip != null && Play(clip.name); }
 		public bool Play(string name)
 		{
 			AnimationState target = this[name];
@@ -241,7 +238,7 @@ namespace UnityEngine
 		public bool isPlaying { get { return playing && !paused || one_shot_left > 0f; } }
 
 		public void Play() { playing = clip != null; paused = false; time = 0f; }
-		public void PlayOneShot(AudioClip clip, float volume_scale = 1f) { if(clip != null) one_shot_left = Math.Max(one_shot_left, clip.length); }
+		public void PlayOneShot(AudioClip clip) { if(clip != null) one_shot_left = Math.Max(one_shot_left, clip.length); }
 		public void Stop() { playing = paused = false; time = 0f; one_shot_left = 0f; }
 		public void Pause() { paused = playing; }
 		public void UnPause() { paused = false; }
@@ -327,7 +324,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RigidbodyType2D { Dynamic, Kinematic, Static }
+	public enum RigidbodyType2D { Kinematic = 1 }
 
 	public class Rigidbody2D : Component
 	{
@@ -346,12 +343,6 @@ namespace UnityEngine
 				foreach(Collider2D c in go.GetComponents<Collider2D>()) if(c.enabled_flag && c.Contains(point)) found.Add(c);
 			}
 			return found.OrderBy(c => c.transform.position.z).ToArray();
-		}
-
-		public static Collider2D OverlapPoint(Vector2 point)
-		{
-			Collider2D[] all = OverlapPointAll(point);
-			return all.Length > 0 ? all[0] : null;
 		}
 	}
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
 		public virtual string name { get { return object_name; } set { object_name = value; } }
 
 		public int GetInstanceID() { return instance_id; }
-		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override bool Equals(object other) { return ReferenceEquals(this, other); }
 		public override int GetHashCode() { return instance_id; }
 
@@ -229,31 +228,24 @@ namespace UnityEngine
 			foreach(Component c in components) if(c is T t) list.Add(t);
 			return list.ToArray();
 		}
-		public T GetComponentInChildren<T>(bool include_inactive = false)
+		public T GetComponentInChildren<T>()
 		{
-			T[] all = GetComponentsInChildren<T>(include_inactive);
+			T[] all = GetComponentsInChildren<T>();
 			return all.Length > 0 ? all[0] : default(T);
 		}
-		public T[] GetComponentsInChildren<T>(bool include_inactive = false)
+		// Active objects only.
+		public T[] GetComponentsInChildren<T>()
 		{
 			var list = new List<T>();
-			if(include_inactive || activeInHierarchy) Collect(list, include_inactive);
+			if(activeInHierarchy) Collect(list);
 			return list.ToArray();
 		}
-		void Collect<T>(List<T> list, bool include_inactive)
+		void Collect<T>(List<T> list)
 		{
 			foreach(Component c in components) if(c is T t) list.Add(t);
 			foreach(Transform child in transform_component.children) {
-				if(include_inactive || child.gameObject.active_self) child.gameObject.Collect(list, include_inactive);
+				if(child.gameObject.active_self) child.gameObject.Collect(list);
 			}
-		}
-		public T GetComponentInParent<T>()
-		{
-			for(Transform t = transform_component; t != null; t = t.parent_transform) {
-				T found = t.gameObject.GetComponent<T>();
-				if(found != null) return found;
-			}
-			return default(T);
 		}
 
 		// Finds an active object by name, or by a path from a root ("a/b").
@@ -289,10 +281,8 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return game_object.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return game_object.GetComponent(type); }
-		public T[] GetComponents<T>() { return game_object.GetComponents<T>(); }
-		public T GetComponentInChildren<T>(bool include_inactive = false) { return game_object.GetComponentInChildren<T>(include_inactive); }
-		public T[] GetComponentsInChildren<T>(bool include_inactive = false) { return game_object.GetComponentsInChildren<T>(include_inactive); }
-		public T GetComponentInParent<T>() { return game_object.GetComponentInParent<T>(); }
+		public T GetComponentInChildren<T>() { return game_object.GetComponentInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>() { return game_object.GetComponentsInChildren<T>(); }
 	}
 
 	public class Behaviour : Component

@@ -39,7 +39,7 @@ namespace UnityEngine
 	}
 
 	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
 
 	public static class Application
 	{
@@ -72,7 +72,7 @@ namespace UnityEngine
 	public static class Screen
 	{
 		public static int width { get; set; } = 750;
-		public static int height { get; set; } = 1334;
+		public static int height { get; } = 1334;
 	}
 
 	public enum KeyCode { Escape = 27, JoystickButton1 = 331 }
@@ -84,8 +84,6 @@ namespace UnityEngine
 		static HashSet<KeyCode> keys_held = new HashSet<KeyCode>(), keys_up = new HashSet<KeyCode>();
 
 		public static Vector3 mousePosition { get; private set; }
-		// The stand-in's screen is worked by a mouse.
-		public static int touchCount { get { return 0; } }
 
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouse_down; }
 		public static bool GetMouseButton(int button) { return button == 0 && mouse_held; }
@@ -157,8 +155,6 @@ namespace UnityEngine
 			names.Add(name);
 			return names.Count - 1;
 		}
-
-		internal static string IDToName(int id) { return id >= 0 && id < names.Count ? names[id] : ""; }
 	}
 
 	// The stand-in holds no assets. Art comes back as a blank placeholder named after its path's last part (one per path);
@@ -190,12 +186,6 @@ namespace UnityEngine
 				cache[key] = found;
 			}
 			return found;
-		}
-
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			T found = typeof(T) == typeof(GameObject) ? null : Load<T>(path);
-			return found == null ? new T[0] : new[] { found };
 		}
 
 		public static AsyncOperation UnloadUnusedAssets()

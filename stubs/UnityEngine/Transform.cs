@@ -13,7 +13,7 @@ namespace UnityEngine
 		Vector3 local_scale = Vector3.one;
 
 		public Vector3 localPosition { get { return local_position; } set { local_position = value; } }
-		public Quaternion localRotation { get { return local_rotation; } set { local_rotation = value; } }
+		public Quaternion localRotation { set { local_rotation = value; } }
 		public Vector3 localScale { get { return local_scale; } set { local_scale = value; } }
 		public Vector3 localEulerAngles { get { return local_rotation.eulerAngles; } set { local_rotation = Quaternion.Euler(value); } }
 
@@ -27,7 +27,6 @@ namespace UnityEngine
 			get { return parent_transform == null ? local_rotation : parent_transform.rotation * local_rotation; }
 			set { local_rotation = parent_transform == null ? value : Quaternion.Inverse(parent_transform.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return parent_transform == null ? local_scale : Vector3.Scale(parent_transform.lossyScale, local_scale); } }
 
 		public Vector3 TransformPoint(Vector3 p)

@@ -25,7 +25,6 @@ public class Data : MonoBehaviour {
 	public const int DishMax = 5;
 	public const int DishCountMax = 9;
 	public const int BasketMax = 8;
-	public const int ReservedClothesMax = 3;
 	public const int LayoutMax = 50;
 	public const int DeliveryMax = 3;
 	public const int DeliveryTime = 600;
@@ -56,11 +55,11 @@ public class Data : MonoBehaviour {
 	// FOREST_AREA: the part-timers' name for the wagon
 	public enum ePlace { NONE = -1, WORK_AREA, VILLA_AREA, FOREST_AREA = WORK_AREA }
 	public enum eFoodType { NONE = -1, STRAWBERRY, BANANA, GRAPE, FISH, MUSHROOM, MAX, RICE = STRAWBERRY }
-	public enum DrinkType { None = -1, Coke, Ginger, Grape, Banana, Vanilla, Chocolate, Max, Latte = Coke }
+	public enum DrinkType { None = -1, Coke, Ginger, Grape, Banana, Vanilla, Chocolate, Latte = Coke }
 	public enum eLang { None = -1, English, Japanese, ChineseSimplified, ChineseTraditional, Korean, German, French, Russian, Italian, Spanish, Thai, Max }
-	public enum eVillaType { NONE = -1, VILLA, MAX }
-	public enum ShopType { Furniture, Clothes, Max }
-	public enum eNEW_PURCHASE_INDEX { PAGE_PURCHASE_SUB, MAX }
+	public enum eVillaType { VILLA }
+	public enum ShopType { Furniture, Clothes }
+	public enum eNEW_PURCHASE_INDEX { PAGE_PURCHASE_SUB }
 
 	public static class AreaData {
 		public enum eArea { NONE = -1, COUNTRYSIDE, TOWN, HARBOR, SPA, MOUNTAINOUS, MAX, NARA = COUNTRYSIDE }
@@ -68,12 +67,12 @@ public class Data : MonoBehaviour {
 
 	public static class CharacterData {
 		public enum eStatus { NONE = -1, HUNGER, SLEEPLINESS, CLEANLINESS, MAX }
-		public enum eSkillType { NONE = -1, COOKING, FLYERS, HARVEST, MAX }
+		public enum eSkillType { COOKING, FLYERS, HARVEST }
 	}
 
 	public static class PurchaseData {
 		public enum Type { ADS, DONATION_1, DONATION_2, DONATION_3, PANDA, POLAR_BEAR, LESSER_PANDA, MAX }
-		public enum ePurchaseWorker { PANDA, POLAR_BEAR, RED_PANDA, MAX }
+		public enum ePurchaseWorker { PANDA, POLAR_BEAR, RED_PANDA }
 	}
 
 	// the store side (wagon) as opposed to the villa
@@ -115,8 +114,8 @@ public class Data : MonoBehaviour {
 
 	public class StoreData {
 		public enum Type { Cooking }
-		public enum StorePartColor { Body, Wall, Floor, Ceiling, Other, Max }
-		public enum WagonColorParts { Main, Accent_1, Accent_2, Accent_3, Accent_4, Max, Inner = Accent_1, Floor = Accent_2 }
+		public enum StorePartColor { Body, Wall, Floor }
+		public enum WagonColorParts { Main, Accent_1, Accent_2, Accent_3, Accent_4, Inner = Accent_1, Floor = Accent_2 }
 
 		public class Crepe {
 			[XmlType("CrepeState")]
@@ -479,19 +478,19 @@ public class Data : MonoBehaviour {
 			units = NewUnits(Clothes.ClothesMax);
 		}
 
-		public bool IsPossibleAdd(Clothes.Type type, int id, int count = 1) {
-			return IsPossible((int)type, id, count);
+		public bool IsPossibleAdd(Clothes.Type type, int id) {
+			return IsPossible((int)type, id, 1);
 		}
-		public void AddStock(Clothes.Type type, int id, int count = 1) {
-			Add((int)type, id, count);
+		public void AddStock(Clothes.Type type, int id) {
+			Add((int)type, id, 1);
 		}
 		public void AddStock(Clothes.Set clothes) {
 			Add((int)Clothes.Type.Head, clothes.head, 1);
 			Add((int)Clothes.Type.Tops, clothes.tops, 1);
 			Add((int)Clothes.Type.Bottoms, clothes.bottoms, 1);
 		}
-		public void DelStock(Clothes.Type type, int id, int count = 1) {
-			Del((int)type, id, count);
+		public void DelStock(Clothes.Type type, int id) {
+			Del((int)type, id, 1);
 		}
 		public void SetDeliveryBox(long time, Clothes.Set clothes) {
 			if(delivery_list.Count < DeliveryMax) {
@@ -513,7 +512,7 @@ public class Data : MonoBehaviour {
 
 	public class MissionData {
 		public enum CategoryType { None = -1, AttractCustomers, MakeCrepe, SalesCrepe, Lifework, Earnings, Customers, Jobs, Furniture, Clothes, Store, Max, Pickup = Lifework }
-		public enum idJobs { ardisia, citrus, Max }
+		public enum idJobs { ardisia, citrus }
 		public static readonly int[] ItemMax = { 1, 3, 1, 3, 3, 2, 2, 4, 4, 4 };
 
 		// 1: achieved, by category and item
@@ -573,14 +572,10 @@ public class Data : MonoBehaviour {
 
 	public class DimensionsMeta {
 		public int id;
-		public Furniture.Dimensions width;
-		public Furniture.Dimensions height;
 		public int collider_width;	// 1/100 units
 
 		public DimensionsMeta(int id, Furniture.Dimensions width, Furniture.Dimensions height, float collider_width) {
 			this.id = id;
-			this.width = width;
-			this.height = height;
 			this.collider_width = (int)Math.Round(collider_width * 100f);
 		}
 	}

@@ -21,9 +21,7 @@ public class Crepe : WagonItem
 	public enum Mode
 	{
 		Cooking,
-		Burnt,
-
-		Max
+		Burnt
 	}
 
 	const int BakingTime = 5;
