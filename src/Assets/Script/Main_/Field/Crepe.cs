@@ -190,18 +190,6 @@ public class Crepe : WagonItem
 		return Area.None;
 	}
 
-	protected override void Enter(Area area, int index)
-	{
-		if(area == Area.Trash)
-		{
-			UI.CrepeFitInTrash();
-		}
-		else
-		{
-			UI.CrepeOutOfArea();
-		}
-	}
-
 	protected override void Drop(Area area, int index)
 	{
 		if(area == Area.Trash)

@@ -118,18 +118,6 @@ public class Drink : WagonItem
 		return index != -1 ? Area.Customer : Area.None;
 	}
 
-	protected override void Enter(Area area, int index)
-	{
-		if(area == Area.Trash)
-		{
-			UI.CrepeFitInTrash();
-		}
-		else
-		{
-			UI.CrepeOutOfArea();
-		}
-	}
-
 	protected override void Drop(Area area, int index)
 	{
 		if(area == Area.Trash)

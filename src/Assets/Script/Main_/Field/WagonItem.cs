@@ -54,7 +54,18 @@ public abstract class WagonItem : MonoBehaviour
 	protected abstract bool CanDrag();
 	protected abstract void CarryStart();
 	protected abstract Area FindArea(Vector2 pos, out int index);
-	protected abstract void Enter(Area area, int index);
+	// the trash lights up under a crepe or a drink (Food has its own areas)
+	protected virtual void Enter(Area area, int index)
+	{
+		if(area == Area.Trash)
+		{
+			UI.CrepeFitInTrash();
+		}
+		else
+		{
+			UI.CrepeOutOfArea();
+		}
+	}
 	protected abstract void Drop(Area area, int index);
 
 	//-------------------------------------------------
