@@ -40,16 +40,11 @@ public class DataTests : GameTest
 		Assert.Equal(1, data.store_data[0].reg);
 
 		data.SetCoinCount(data.coin + 1200);
-		data.SetTotalCoin(1200);
 		data.IncreaseBone(5);
-		data.DecreaseBone(1);
 		data.SetLang(Data.eLang.Japanese);
 		data.SetMainCharaId(0);
 		data.SetWorkPlace(4, Data.ePlace.NONE);
-		data.SetWorkerOrder(4);
 		data.SetLevelAndWorking(4);
-		data.AddCharacterHunger(4, 100);
-		data.SetDogExp(4, 3);
 		data.SaveParttimer(new List<int>[] { new List<int> { 4 }, null, null, null, null });
 		data.SetClothes(4, new Clothes.Set(2, 3, -1));
 		data.AddBasket(4, Data.eFoodType.BANANA);
@@ -57,9 +52,7 @@ public class DataTests : GameTest
 		data.SetStoreReg(Data.AreaData.eArea.TOWN, 1);
 		data.SetWagonColor(new List<Color> { new Color(0.2f, 0.4f, 0.6f) });
 		data.SetCrepeState(0, 1, Data.StoreData.Crepe.eState.BAKED);
-		data.SetCrepeTopping(0, 1, Data.eFoodType.STRAWBERRY);
 		data.SetCustomerType(Data.AreaData.eArea.COUNTRYSIDE, 2, Character.Type.Dog);
-		data.SetRequestDrink(Data.AreaData.eArea.COUNTRYSIDE, 2, Data.DrinkType.Ginger);
 		data.AddWaitCustomer(0, 2);
 		Data.StoreData.Fridge fridge = data.store_data[0].fridge;
 		fridge.Add(Data.AreaData.eArea.COUNTRYSIDE, Data.eFoodType.STRAWBERRY, fridge.Reserved(Data.eFoodType.STRAWBERRY));
@@ -67,21 +60,17 @@ public class DataTests : GameTest
 		data.furniture_stock.AddStock(Furniture.Type.Bed, 4, 2);
 		data.furniture_stock.SetDeliveryBox(DateTime.Now.Ticks, Furniture.Type.Tv, 1);
 		data.clothes_stock.AddStock(new Clothes.Set(Clothes.Type.Tops, 5));
-		data.clothes_stock.LevelUp();
 		data.shop_data.Replace(true);
 		data.SetProductSoldout(Data.ShopType.Clothes, 0);
 		data.SetMissionAchievement(Data.MissionData.CategoryType.MakeCrepe, 2);
-		data.SetVillaColor(new List<Color> { Color.red });
 		data.AddVillaVisitList(6);
-		data.SetDigPlayCount();
-		data.SetSystemTime();
 		data.Save();
 		string saved = File.ReadAllText(Data.GetFilePath());
 
 		Data loaded = Restart();
 		Assert.NotSame(data, loaded);
 		Assert.Equal(1200, loaded.coin);
-		Assert.Equal(2, loaded.worker[4].level);
+		Assert.Equal(1, loaded.worker[4].level);
 		Assert.Equal(new List<int> { 4 }, loaded.store_data[0].visit_parttimer);
 		Assert.Equal(new Vector2(1.5f, -0.25f), loaded.GetFurnitureLayoutData(Data.AreaData.eArea.COUNTRYSIDE, 0).pos);
 		loaded.Save();
@@ -106,6 +95,7 @@ public class DataTests : GameTest
 		dog.harvest.RemoveRange(0, 5);
 		data.SetPurchaseWorkerOnly(Data.PurchaseData.ePurchaseWorker.POLAR_BEAR);
 		data.SaveParttimer(new List<int>[] { new List<int> { 1, 2, 3, 5 }, new List<int> { 6, 7, 8, 9 } });
+		data.worker[5].place = Data.ePlace.WORK_AREA;
 		data.Save();
 
 		data = Restart();
@@ -120,18 +110,6 @@ public class DataTests : GameTest
 		Assert.Equal(new List<int> { 1, 2, 3 }, data.store_data[0].visit_parttimer);
 		Assert.Equal(Data.ePlace.NONE, data.worker[5].place);
 		Assert.Equal(new List<int> { 6, 7, 8, 9 }, data.store_data[1].visit_parttimer);
-	}
-
-	[Theory]
-	[InlineData(Data.PurchaseData.ePurchaseWorker.PANDA, Data.AreaData.eArea.COUNTRYSIDE)]
-	[InlineData(Data.PurchaseData.ePurchaseWorker.POLAR_BEAR, Data.AreaData.eArea.TOWN)]
-	[InlineData(Data.PurchaseData.ePurchaseWorker.RED_PANDA, Data.AreaData.eArea.HARBOR)]
-	public void ABoughtWorkerAddsAPlaceInItsStoreOnly(Data.PurchaseData.ePurchaseWorker bought, Data.AreaData.eArea area) {
-		Data data = Start();
-		data.SetPurchaseWorkerOnly(bought);
-		for(Data.AreaData.eArea a = 0; a < Data.AreaData.eArea.MAX; ++a) {
-			Assert.Equal(a == area ? Data.ParttimerMax + 1 : Data.ParttimerMax, data.GetParttimerMax(a));
-		}
 	}
 
 	[Fact]

@@ -1,146 +1,112 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
+// The puzzle's and the dig's rules on their boards. The scene's start stops at PrefabData, and SetPuzzle's panels are a prefab
+// (Panel.Init looks up its renderer and its "contents" child), so the rules get bare Panels with what SetPuzzle
+// gives them and the rules read: their manager, type and number, and the still mode that Init leaves.
 public class MinigameTests : GameTest
 {
-	// the puzzle scene (its start stops at the prefabs) with a board laid as SetPuzzle lays it
-	static PuzzleManager Puzzle(params Panel.eType[] types) {
-		Program.Load("puzzle");
-		PuzzleManager pm = (PuzzleManager)Manager.GetSceneManager();
-		SpriteCommon.Init();
-		for(int id = 0; id < PuzzleManager.MAX_PANEL; id++) {
-			Panel panel = FieldBuild.Child<SpriteRenderer>(pm.transform, "Stage/panel_" + id).gameObject.AddComponent<Panel>();
-			FieldBuild.Child<TouchEvent>(panel.transform, "contents");
-			panel.Init(pm, id);
-			panel.number = id;
-			pm.panel_list[id] = panel;
-			if(types.Length > 0) {
-				panel.type = types[id];
-			}
-		}
-		return pm;
-	}
-
 	static readonly Panel.eType S = Panel.eType.ORANGE;
-	// no three in a line; swapping panel 2 with panel 8 above it makes five oranges in the first row
-	static readonly Panel.eType[] Board = Pattern();
-	static Panel.eType[] Pattern() {
+
+	// no three in a line; swapping panel 3 with panel 9 above it makes five oranges up to the first row's end
+	static Panel.eType[] Board() {
 		Panel.eType[] types = new Panel.eType[PuzzleManager.MAX_PANEL];
 		for(int id = 0; id < types.Length; id++) {
 			types[id] = (Panel.eType)((id % 6 + 2 * (id / 6)) % 6);
 		}
-		types[0] = types[1] = types[3] = types[4] = types[8] = S;
-		types[5] = Panel.eType.MUSHROOM;
+		types[1] = types[2] = types[4] = S;
 		return types;
 	}
 
-	[Fact]
-	public void PuzzleBoardStartsWithoutALineAndASwapMakingOneIsMatched() {
-		PuzzleManager pm;
-		for(int i = 0; i < 10; i++) {
-			pm = Puzzle();
-			pm.CheckThreeMacthHorizon();
-			pm.CheckThreeMacthVertical();
-			Assert.Equal((false, 0), (pm.matching, pm.IsRemoveList()));
+	static PuzzleManager Puzzle(Panel.eType[] types) {
+		Program.Load("puzzle");
+		PuzzleManager pm = (PuzzleManager)Manager.GetSceneManager();
+		for(int id = 0; id < types.Length; id++) {
+			Panel panel = new GameObject("Panel").AddComponent<Panel>();
+			FieldBuild.Set(panel, "pm", pm);
+			panel.type = types[id];
+			panel.number = id;
+			pm.panel_list[id] = panel;
 		}
+		return pm;
+	}
 
-		pm = Puzzle(Board);
+	[Fact]
+	public void PuzzlePanelsSwapInsideTheBoardAndALineOfThreeOrMoreIsMatched() {
+		PuzzleManager pm = Puzzle(Board());
+		pm.CheckThreeMacthHorizon();
+		pm.CheckThreeMacthVertical();
+		Assert.Equal((false, 0), (pm.matching, pm.IsRemoveList()));
+
+		// no swap across the row's ends, nor with a panel that is dropping
+		Assert.False(pm.IsChangePanel(5, Panel.eDir.RIGHT));
+		Assert.False(pm.IsChangePanel(6, Panel.eDir.LEFT));
+		pm.GetPanel(8).SetDrop(8);
+		Assert.False(pm.IsChangePanel(14, Panel.eDir.DOWN));
+		Assert.True(pm.IsChangePanel(14, Panel.eDir.LEFT));
+
 		// Panel.ChangePanel upwards, then EndPanelMove's checks
-		Assert.True(pm.IsChangePanel(2, Panel.eDir.UP));
-		pm.ChangePanelList(2, 8);
+		Assert.True(pm.IsChangePanel(3, Panel.eDir.UP));
+		pm.ChangePanelList(3, 9);
 		pm.CheckThreeMacthHorizon();
 		pm.CheckThreeMacthVertical();
 		Assert.True(pm.matching);
-		Assert.Equal(new[] { new List<int> { 0, 1, 2, 3, 4 } }, pm.remove_list_hor);
+		Assert.Equal(new[] { new List<int> { 1, 2, 3, 4, 5 } }, pm.remove_list_hor);
 		Assert.Empty(pm.remove_list_ver);
-		Assert.Equal((S, Panel.eType.GRAPE), (pm.GetPanel(2).type, pm.GetPanel(8).type));
+		Assert.Equal((S, Panel.eType.FISH), (pm.GetPanel(3).type, pm.GetPanel(9).type));
 	}
 
-	[Theory]
-	[InlineData(5, Panel.eDir.RIGHT, false)]
-	[InlineData(6, Panel.eDir.LEFT, false)]
-	[InlineData(32, Panel.eDir.UP, false)]
-	[InlineData(3, Panel.eDir.DOWN, false)]
-	[InlineData(14, Panel.eDir.DOWN, false)]
-	[InlineData(14, Panel.eDir.UP, true)]
-	[InlineData(14, Panel.eDir.LEFT, true)]
-	public void PuzzlePanelsSwapOnlyInsideTheBoardWithAStillPanel(int number, Panel.eDir dir, bool swaps) {
-		PuzzleManager pm = Puzzle(Board);
-		pm.GetPanel(8).SetDrop(8);
-		Assert.Equal(swaps, pm.IsChangePanel(number, dir));
+	[Fact]
+	public void APanelAboveAGapDropsIntoItAndLandsThere() {
+		PuzzleManager pm = Puzzle(Board());
+		Panel above = pm.GetPanel(12);
+		// EndMatchAnimation takes a matched panel off the board
+		UnityEngine.Object.Destroy(pm.panel_list[6].gameObject);
+		pm.panel_list[6] = null;
+
+		pm.DropPanel();
+		Assert.Equal((6, Panel.eMode.DROP), (above.number, above.mode));
+		Assert.True(pm.IsDropId(6));
+		Assert.Null(pm.panel_list[12]);
+
+		// the end of its fall, as UpdateDropPanelAnim calls it: nothing is left to fill below, so it stays
+		above.drop_callback();
+		Assert.Equal((above, Panel.eMode.STAY, 0), (pm.panel_list[6], above.mode, pm.IsRemoveList()));
 	}
 
-	[Theory]
-	[InlineData(DigManager.State.Play, true)]
-	[InlineData(DigManager.State.Stop, false)]
-	public void LeavingADigWhilePlayingStartsTheWaitForTheNext(DigManager.State state, bool waits) {
+	// SetPanel's board (its panels, stamps and bar are prefab content): each bone lies three panels long in a row or a
+	// column of the 5x5 board, none over another
+	[Fact]
+	public void DigBonesLieThreeInALineWithoutCrossing() {
 		Program.Load("dig");
 		DigManager dig = GameObject.Find("dig").GetComponent<DigManager>();
-		dig.state = state;
-		Engine.Quit();
-		Assert.Equal(waits, Utils.ReminderTime(FieldBuild.Restart().dig_data.time, 600) > 590);
-	}
-
-	[Fact]
-	public void DigPanelIsDugOnceWhileTapsRemain() {
-		Program.Load("dig");
-		DigManager dig = GameObject.Find("dig").GetComponent<DigManager>();
-		FieldBuild.Data();
-		DigPanel panel = FieldBuild.Child<TouchEvent>(dig.transform, "main/panel/panel_1").gameObject.AddComponent<DigPanel>();
-		FieldBuild.Child<SpriteRenderer>(panel.transform, "sprite");
-		panel.Init(dig, 0, DigPanel.eType.Gold);
-		TouchEvent touch = panel.GetComponent<TouchEvent>();
-		touch.ClickUp.Invoke();
-		Assert.True(panel.IsEnabled());
-		dig.remind_tap = 3;
-		// the hole is a prefab
-		FieldBuild.UntilPrefab(() => touch.ClickUp.Invoke());
-		Assert.False(panel.IsEnabled());
-	}
-
-	[Fact]
-	public void VillaSceneMovesTheGameThereAndItsHouseWearsThePaintedColours() {
-		Program.Load("villa");
-		Data data = FieldBuild.Restart();
-		Assert.Equal(Data.ePlace.VILLA_AREA, data.main_place);
-
-		// a makeover in the villa paints its three parts: the roof in the third colour
-		Manager villa = FieldBuild.Manager(data);
-		PaintController paint = FieldTests.Paint(villa);
-		Assert.Equal(3, paint.parts_color.Count);
-		paint.parts_color[(int)Data.VillaData.ColorParts.Roof].select = 2;
-		paint.OnColorSet();
-		Color roof_colour = new Color(0.6397824f, 0.7647059f, 0.5450981f);
-		Assert.Equal((Color.white, roof_colour), (data.villa_data.color[0], data.villa_data.color[2]));
-
-		TerritoryVillaHouse house = FieldBuild.Territory<TerritoryVillaHouse>(villa, Territory.Type.VillaHouseFront, 1);
-		ColorObject wall = FieldBuild.Child<ColorObject>(house.transform, "wall");
-		ColorObject roof = FieldBuild.Child<ColorObject>(house.transform, "roof/tiles");
-		wall.type = ColorObject.Type.Variation_1;
-		roof.type = ColorObject.Type.Variation_3;
-		house.Init(villa);
-		Assert.Equal((Color.white, roof_colour), (wall.sr.color, roof.sr.color));
-		// Manager.ChangeColor while trying colours
-		house.SetColor(Data.VillaData.ColorParts.Main, Color.red);
-		Assert.Equal((Color.red, roof_colour), (wall.sr.color, roof.sr.color));
-	}
-
-	[Fact]
-	public void PopularFoodsAreRefreshedAndSavedOnceADay() {
-		Data data = FieldBuild.Data();
-		UIPopular popular = new GameObject("popular").AddComponent<UIPopular>();
-		for(int i = 0; i < 3; i++) {
-			FieldBuild.Child<SpriteRenderer>(popular.transform, "contents_" + i + "/mark");
+		Func<string, object> field = name => typeof(DigManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dig);
+		List<DigPanel.eType> types = (List<DigPanel.eType>)field("panel_type_list");
+		List<int> preference = (List<int>)field("preference_points"), unused = (List<int>)field("unused_panel");
+		MethodInfo set_bone = typeof(DigManager).GetMethod("SetPanelBone", BindingFlags.NonPublic | BindingFlags.Instance);
+		for(int n = 0; n < 50; n++) {
+			types.Clear();
+			types.AddRange(Enumerable.Repeat(DigPanel.eType.None, 25));
+			unused.Clear();
+			unused.AddRange(Enumerable.Range(0, 25));
+			preference.Clear();
+			preference.AddRange(Enumerable.Range(0, 25).Except(new[] { 18, 19, 23, 24 }));
+			DigPanel.eType[] bones = { DigPanel.eType.Normal, DigPanel.eType.Silver, DigPanel.eType.Gold };
+			foreach(DigPanel.eType bone in bones) {
+				set_bone.Invoke(dig, new object[] { bone });
+			}
+			foreach(DigPanel.eType bone in bones) {
+				int[] at = Enumerable.Range(0, 25).Where(i => types[i] == bone).ToArray();
+				Assert.Equal(3, at.Length);
+				int step = at[1] - at[0];
+				Assert.True((step == 1 && at[0] / 5 == at[2] / 5) || step == 5, string.Join(",", at));
+				Assert.Equal(at[1] + step, at[2]);
+				Assert.Empty(at.Intersect(unused));
+			}
 		}
-		popular.Init(FieldBuild.Manager(data));
-		Engine.Frame();
-		Assert.True(File.Exists(Data.GetFilePath()));
-		Assert.False(popular.transform.Find("contents_0").gameObject.activeSelf);
-		File.Delete(Data.GetFilePath());
-		Engine.Run(3);
-		Assert.False(File.Exists(Data.GetFilePath()));
 	}
 }

@@ -1,8 +1,9 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Sound, its units and settings; the crepe plates and the drinks of the wagon.
+// Sound, its units and the settings' volumes; the baking and pouring times of the wagon's crepes and drinks.
 public class SoundTests : GameTest
 {
 	Manager Wagon() {
@@ -18,43 +19,36 @@ public class SoundTests : GameTest
 		return new GameObject(name).AddComponent<SoundUnit>().Init(type, Resources.Load<AudioClip>("Sound/Se/" + name));
 	}
 
+	// FieldSettings' slider: its x in the window gives the volume (GetVolume), SetVolume hands it to Sound, and letting go saves
 	[Fact]
-	public void SettingsVolumeReachesThePlayingSourcesTheUnitsAndTheSaveData() {
+	public void SettingsSliderVolumeReachesThePlayingSoundsAndIsSavedWhenLetGo() {
 		Manager m = Wagon();
+		// the settings window is a prefab: opening it stops there
+		FieldBuild.UntilPrefab(() => Field.Open(Field.Type.Setting, m, m.transform));
+		FieldSettings settings = FieldBuild.Field<FieldSettings>(m, Field.Type.Setting);
+		Func<float, float> volume = x => (float)typeof(FieldSettings).GetMethod("GetVolume", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, new object[] { x });
+		Assert.Equal((0f, 0f, 0.5f, 1f, 1f), (volume(0.1f), volume(FieldSettings.SoundController.Min), volume(0.55f), volume(FieldSettings.SoundController.Max), volume(0.9f)));
+
 		SoundUnit river = Unit("River", Sound.Type.BGM);
 		SoundUnit fountain = Unit("Fountain", Sound.Type.SE);
-		Sound.PlayBgm(m.area, true);
-		GameObject slider = new GameObject("bgm");
-		foreach(string part in new[] { "ban", "knob", "touch" }) {
-			new GameObject(part).transform.SetParent(slider.transform, false);
-		}
-		slider.transform.Find("touch").gameObject.AddComponent<TouchEvent>();
-		FieldSettings.SoundController bgm = new FieldSettings.SoundController(Sound.Type.BGM, slider.transform);
-
-		bgm.SetKnobPos(0f);
-		Assert.True(bgm.ban.activeSelf);
-		Sound.SetBgmVolume(0.5f);
-		Sound.SetSeVolume(0.2f);
-		bgm.SetKnobPos(0.5f);
-		Assert.False(bgm.ban.activeSelf);
-		Assert.Equal(0.55f, bgm.knob.transform.localPosition.x, 3);
-		Assert.True(Bgm().isPlaying && river.IsPlay() && fountain.IsPlay());
-		Assert.Equal(0.5f, Bgm().volume);
-		Assert.Equal(0.5f, river.GetComponent<AudioSource>().volume);
-		Assert.Equal(0.2f, fountain.GetComponent<AudioSource>().volume);
+		// FieldSettings.Init
 		Sound.SetBgmSmall();
-		Assert.Equal(0.25f, Bgm().volume);
+		Sound.PlayBgm(m.area);
+		// FieldSettings.SetVolume (its knob is prefab content)
+		Sound.SetBgmVolume(volume(0.55f));
+		Sound.SetSeVolume(volume(0.37f));
+		Assert.True(Bgm().isPlaying && river.IsPlay() && fountain.IsPlay());
+		Assert.Equal((0.25f, 0.5f), (Bgm().volume, river.GetComponent<AudioSource>().volume));
+		Assert.Equal(0.2f, fountain.GetComponent<AudioSource>().volume, 4);
+		// FieldSettings.Close
 		Sound.SetBgmNormal();
 		Assert.Equal(0.5f, Bgm().volume);
 
 		m.data.SetLang(Data.eLang.French);
-		m.data.Save();
-		m.data.bgm_volume = 1f;
-		m.data.lang = Data.eLang.English;
-		m.data.LoadData();
-		Assert.Equal(0.5f, m.data.bgm_volume);
-		Assert.Equal(0.2f, m.data.se_volume);
-		Assert.Equal(Data.eLang.French, m.data.lang);
+		typeof(FieldSettings).GetMethod("OnClickUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, new object[] { null });
+		Data loaded = FieldBuild.Restart();
+		Assert.Equal((0.5f, Data.eLang.French), (loaded.bgm_volume, loaded.lang));
+		Assert.Equal(0.2f, loaded.se_volume, 4);
 	}
 
 	[Fact]
@@ -107,110 +101,54 @@ public class SoundTests : GameTest
 		Assert.False(Sound.IsPlayBgm());
 	}
 
-	[Fact]
-	public void CrepeBakesOnTapThenBurnsOrTakesItsToppingOverTheRestartClock() {
-		Manager m = Wagon();
-		SpriteCommon.Init();
-		Data.StoreData store = m.data.store_data[(int)m.area];
-		CrepeManager.Init(m.data, store);
-		Camera cam = new GameObject("Main Camera").AddComponent<Camera>();
-		cam.tag = "MainCamera";
-		GameObject obj = new GameObject("crepe_0");
-		obj.AddComponent<BoxCollider2D>();
-		Crepe crepe = obj.AddComponent<Crepe>();
-		crepe.Init(m, 0);
-		Input.SetMouse(cam.WorldToScreenPoint(Vector3.zero), true);
-		Engine.Frame();
-		Input.SetMouse(cam.WorldToScreenPoint(Vector3.zero), false);
-		Engine.Frame();
-		Data.StoreData.Crepe cooking = store.plates[0].cook_crepe;
-		Data.StoreData.Crepe burning = store.plates[1].cook_crepe;
-		Assert.Equal(Data.StoreData.Crepe.eState.BAKING, cooking.state);
-		CrepeManager.Baking(burning, 5);
-
-		// while the time away is replayed, each look counts as a second
+	// while the time away is replayed (Manager.restart), each look counts as a second
+	static void LookWhileAway(int times, Action look) {
 		Manager.restart = true;
 		try {
-			for(int i = 0; i < 4; i++) CrepeManager.Monitoring(store);
-			Assert.Equal(Data.StoreData.Crepe.eState.BAKING, cooking.state);
-			CrepeManager.Monitoring(store);
-			Assert.Equal(Data.StoreData.Crepe.eState.BAKED, cooking.state);
-			Assert.Equal(Data.StoreData.Crepe.eState.BAKED, burning.state);
-			Engine.Frame();
-			Assert.True(crepe.IsToppingReady());
-			crepe.SetTopping(Data.eFoodType.STRAWBERRY);
-			Assert.Equal(Data.StoreData.Crepe.eState.COMPLETE, cooking.state);
-			Assert.Equal("STRAWBERRY", obj.GetComponent<SpriteRenderer>().sprite.name);
-
-			for(int i = 0; i < 29; i++) CrepeManager.Monitoring(store);
-			Assert.Equal(Data.StoreData.Crepe.eState.BAKED, burning.state);
-			CrepeManager.Monitoring(store);
-			Assert.Equal(Data.StoreData.Crepe.eState.BURNT, burning.state);
-			Assert.Equal(0, store.plates[1].restart_count);
-			Assert.Equal(Data.StoreData.Crepe.eState.COMPLETE, cooking.state);
+			for(int i = 0; i < times; i++) look();
 		} finally {
 			Manager.restart = false;
 		}
 	}
 
 	[Fact]
-	public void PausePushesTheBakingLimitsBack() {
+	public void CrepeBakesThenBurnsOverTheRestartClockAndAPauseBakesNothing() {
 		Manager m = Wagon();
 		Data.StoreData store = m.data.store_data[(int)m.area];
 		CrepeManager.Init(m.data, store);
-		Data.StoreData.Crepe baking = store.plates[0].cook_crepe;
-		Data.StoreData.Crepe done = store.plates[1].cook_crepe;
-		CrepeManager.Baking(baking, 5);
+		Data.StoreData.Crepe served = store.plates[0].cook_crepe;
+		Data.StoreData.Crepe left = store.plates[1].cook_crepe;
+		Data.StoreData.Crepe done = store.plates[2].cook_crepe;
+		CrepeManager.Baking(served, 5);
+		CrepeManager.Baking(left, 5);
 		done.SetState(Data.StoreData.Crepe.eState.COMPLETE);
-		long limit = baking.limit, done_limit = done.limit;
-		// as ParttimeManager.ResumeNotify does when the app comes back
+		long done_limit = done.limit;
+		// as ParttimeManager.ResumeNotify does when the app comes back: the minute paused bakes nothing
 		CrepeManager.UpdataBakingTime(60);
-		Assert.Equal(limit + 60 * TimeSpan.TicksPerSecond, baking.limit);
 		Assert.Equal(done_limit, done.limit);
-		Manager.restart = true;
-		try {
-			for(int i = 0; i < 5; i++) CrepeManager.Monitoring(store);
-		} finally {
-			Manager.restart = false;
-		}
-		Assert.Equal(Data.StoreData.Crepe.eState.BAKING, baking.state);
+
+		LookWhileAway(64, () => CrepeManager.Monitoring(store));
+		Assert.Equal(Data.StoreData.Crepe.eState.BAKING, served.state);
+		LookWhileAway(1, () => CrepeManager.Monitoring(store));
+		Assert.Equal((Data.StoreData.Crepe.eState.BAKED, Data.StoreData.Crepe.eState.BAKED), (served.state, left.state));
+		// the topping (Crepe.SetTopping) completes one; the other burns thirty seconds after it baked
+		served.SetState(Data.StoreData.Crepe.eState.COMPLETE);
+		LookWhileAway(29, () => CrepeManager.Monitoring(store));
+		Assert.Equal(Data.StoreData.Crepe.eState.BAKED, left.state);
+		LookWhileAway(1, () => CrepeManager.Monitoring(store));
+		Assert.Equal((Data.StoreData.Crepe.eState.BURNT, Data.StoreData.Crepe.eState.COMPLETE), (left.state, served.state));
+		Assert.Equal(0, store.plates[1].restart_count);
 	}
 
 	[Fact]
-	public void DrinkPoursOnTapAndIsCompleteAfterItsTime() {
+	public void DrinkIsCompleteAfterItsPouringTime() {
 		Manager m = Wagon();
 		Data.StoreData store = m.data.store_data[(int)m.area];
-		Camera cam = new GameObject("Main Camera").AddComponent<Camera>();
-		cam.tag = "MainCamera";
-		GameObject obj = new GameObject("drink_0");
-		obj.AddComponent<BoxCollider2D>();
-		new GameObject("parts_1").AddComponent<SpriteRenderer>().transform.SetParent(obj.transform, false);
-		SpriteRenderer contents = new GameObject("parts_2").AddComponent<SpriteRenderer>();
-		contents.transform.SetParent(obj.transform, false);
-		Drink drink = obj.AddComponent<Drink>();
-		SpriteCommon.Init();
-		drink.Init(m, 0);
-		Assert.False(contents.enabled);
-		Input.SetMouse(cam.WorldToScreenPoint(Vector3.zero), true);
-		Engine.Frame();
-		Input.SetMouse(cam.WorldToScreenPoint(Vector3.zero), false);
-		Engine.Frame();
 		Data.StoreData.Drink pouring = store.drink[0];
+		DrinkManager.Pouring(pouring, 3);
+		LookWhileAway(2, () => DrinkManager.Monitoring(store));
 		Assert.Equal(Data.StoreData.Drink.eState.POURING, pouring.state);
-		Assert.True(contents.enabled);
-		Assert.Equal(0.5f, contents.color.a);
-
-		Manager.restart = true;
-		try {
-			DrinkManager.Monitoring(store);
-			DrinkManager.Monitoring(store);
-			Assert.Equal(Data.StoreData.Drink.eState.POURING, pouring.state);
-			DrinkManager.Monitoring(store);
-		} finally {
-			Manager.restart = false;
-		}
+		LookWhileAway(1, () => DrinkManager.Monitoring(store));
 		Assert.Equal(Data.StoreData.Drink.eState.COMPLETE, pouring.state);
-		Engine.Frame();
-		Assert.Equal(1f, contents.color.a);
 	}
 }

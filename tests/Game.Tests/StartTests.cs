@@ -109,7 +109,7 @@ public class StartTests : GameTest
 		DateManager date = new GameObject("DateManager").AddComponent<DateManager>();
 		date.transform.SetParent(wagon.transform, false);
 		DateManager.instance = date;
-		typeof(DateManager).GetField("m", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(date, wagon);
+		FieldBuild.Set(date, "m", wagon);
 		typeof(DateManager).GetMethod("Init", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(date, null);
 		int daytime = 0;
 		DateManager.Add(DateManager.TimeZone.Daytime, () => ++daytime);

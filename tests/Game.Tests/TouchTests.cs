@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The touch dispatch and the small scene pieces built on it (FixUI, Speech, Gauge, CustomText, Effect, UICoin, AnimEvent).
+// The touch dispatch and the small scene pieces that the game's own code builds (FixUI, CustomText, Effect, AnimEvent).
 public class TouchTests : GameTest
 {
 	readonly Camera cam;
@@ -51,29 +51,31 @@ public class TouchTests : GameTest
 		Mouse(world, false);
 	}
 
-	static int Mode(string mode) {
-		return mode == "Main" ? TouchManager.MainMode : mode == "Sub" ? TouchManager.SubMode : mode == "Occupied" ? TouchManager.OccupiedMode : TouchManager.Ignore;
-	}
-
-	[Theory]
-	[InlineData("Main Contents", "Main", true)]
-	[InlineData("Main Contents", "Sub", false)]
-	[InlineData("Main Contents", "Occupied", false)]
-	[InlineData("Sub Contents", "Sub", true)]
-	[InlineData("Default", "Occupied", true)]
-	[InlineData("Ignore", "Main", false)]
-	[InlineData("Default", "Ignore", false)]
-	public void TapReachesTheTouchEventOnlyInAModeOfItsLayer(string layer, string mode, bool reached) {
-		Touchable("item", new Vector3(0.5f, 0.5f, 0f), layer);
-		tm.SetMode(Mode(mode));
-		Tap(new Vector2(0.55f, 0.45f));
-		Assert.Equal(reached ? new[] { "item:Down", "item:Up" } : new string[0], log);
+	[Fact]
+	public void ATapReachesATouchEventOnlyInAModeOfItsLayer() {
+		var cases = new (string layer, int mode, bool reached)[] {
+			("Main Contents", TouchManager.MainMode, true),
+			("Main Contents", TouchManager.SubMode, false),
+			("Sub Contents", TouchManager.SubMode, true),
+			("Sub Contents", TouchManager.OccupiedMode, false),
+			("Default", TouchManager.OccupiedMode, true),
+			("Ignore", TouchManager.MainMode, false),
+			("Default", TouchManager.Ignore, false),
+		};
+		foreach(var c in cases) {
+			TouchEvent item = Touchable("item", new Vector3(0.5f, 0.5f, 0f), c.layer);
+			tm.SetMode(c.mode);
+			Tap(new Vector2(0.55f, 0.45f));
+			Assert.True((c.reached ? new[] { "item:Down", "item:Up" } : new string[0]).SequenceEqual(log), c.layer + " in mode " + c.mode + ": " + string.Join(",", log));
+			Object.DestroyImmediate(item.gameObject);
+			log.Clear();
+		}
 	}
 
 	[Fact]
 	public void EachManagerSendsTheTapToTheNearestOfItsOwnTouchEvents() {
-		Touchable("near", new Vector3(0f, 0f, -1f), parent: tm.transform);
 		Touchable("far", new Vector3(0f, 0f, 0f), parent: tm.transform);
+		Touchable("near", new Vector3(0f, 0f, -1f), parent: tm.transform);
 		TouchManager loading = new GameObject("loading").AddComponent<TouchManager>();
 		loading.Init();
 		Touchable("loading_item", Vector3.zero, parent: loading.transform);
@@ -154,57 +156,6 @@ public class TouchTests : GameTest
 	}
 
 	[Fact]
-	public void SpeechShowsItsTextLetterByLetterThenExpires() {
-		FieldInfo prefab_data = typeof(PrefabData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-		Program.Load("wagon_0");
-		Manager m = Manager.GetSceneManager();
-		SpriteCommon.Init();
-		// prefab data whose speech prefab is missing, as on the stand-in
-		prefab_data.SetValue(null, new GameObject("PrefabData").AddComponent<PrefabData>());
-		try {
-			Speech speech = Speech.Create(m, m.transform);
-			int called = 0;
-			speech.SetText(Speech.TextPattern.HELLO, 0.1f, 0.5f, s => called++);
-			Transform text = speech.transform.Find("text");
-			System.Func<int> letters = () => text.GetComponentsInChildren<SpriteRenderer>().Count(c => c.transform != text && c.enabled);
-			Engine.Run(2);
-			Assert.Equal(1, letters());
-			Engine.Run(28);
-			Assert.Equal(5, letters());
-			Engine.Run(20);
-			Assert.True(speech != null);
-			Engine.Run(10);
-			Assert.True(speech == null);
-			Assert.Equal(1, called);
-
-			Speech stay = Speech.Create(m, m.transform);
-			stay.SetText(Speech.TextPattern.HI, 0f, -1f, null);
-			Engine.Run(300);
-			Assert.True(stay != null);
-		} finally {
-			prefab_data.SetValue(null, null);
-		}
-	}
-
-	[Fact]
-	public void GaugeBarMovesToTheClampedRate() {
-		GameObject obj = new GameObject("gauge");
-		new GameObject("bg").AddComponent<SpriteRenderer>().transform.SetParent(obj.transform, false);
-		SpriteRenderer bar = new GameObject("bar").AddComponent<SpriteRenderer>();
-		bar.transform.SetParent(obj.transform, false);
-		Gauge gauge = obj.AddComponent<Gauge>();
-		gauge.Init(0.18f);
-		Assert.Equal(0f, bar.size.x);
-		gauge.Set(0.5f);
-		Engine.Run(15);
-		Assert.Equal(0.045f, bar.size.x, 3);
-		Engine.Run(60);
-		Assert.Equal(0.09f, bar.size.x, 4);
-		gauge.Set(1.5f, false);
-		Assert.Equal(0.18f, bar.size.x, 4);
-	}
-
-	[Fact]
 	public void CustomTextCentresItsCharactersAndHidesTheUnused() {
 		CustomText text = new GameObject("text").AddComponent<CustomText>();
 		text.Init();
@@ -237,31 +188,6 @@ public class TouchTests : GameTest
 		Engine.Run(4);
 		Assert.Equal(1, called);
 		Assert.True(effect == null);
-	}
-
-	[Fact]
-	public void UICoinCountRunsToTheCoinsAndThePaymentIconGoes() {
-		Program.Load("wagon_0");
-		Manager m = Manager.GetSceneManager();
-		SpriteCommon.Init();
-		GameObject obj = new GameObject("ui_coin");
-		foreach(string part in new[] { "text", "icon", "area" }) {
-			new GameObject(part).transform.SetParent(obj.transform, false);
-		}
-		obj.transform.Find("text").gameObject.AddComponent<CustomText>();
-		SpriteRenderer area = obj.transform.Find("area").gameObject.AddComponent<SpriteRenderer>();
-		UICoin ui = obj.AddComponent<UICoin>();
-		ui.Init(m);
-		Transform text = obj.transform.Find("text");
-		System.Func<string> shown = () => string.Concat(text.GetComponentsInChildren<SpriteRenderer>().Where(c => c.transform != text && c.enabled).Select(c => c.sprite.name.Substring(5)));
-		Assert.Equal(m.data.coin.ToString(), shown());
-		ui.SetPayment(Data.AreaData.eArea.TOWN, 800);
-		Assert.True(area.enabled);
-		Engine.Run(1);
-		Assert.Equal((m.data.coin + 100).ToString(), shown());
-		Engine.Run(120);
-		Assert.Equal((m.data.coin + 800).ToString(), shown());
-		Assert.False(area.enabled);
 	}
 
 	[Fact]

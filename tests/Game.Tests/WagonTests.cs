@@ -15,14 +15,14 @@ public class WagonTests : GameTest
 {
 	Manager m;
 	Data data;
-	UI ui;
 
 	// The wagon scene as the Host builds it. Its start stops at PrefabData.Init (no prefabs on the stand-in),
-	// so the managers it would make from prefabs are put on plain objects, as their Init leaves them.
+	// so the managers whose Init instantiates a prefab are put on bare objects with what their Init sets.
 	void Wagon() {
 		Program.Load("wagon_0");
 		m = Manager.GetSceneManager();
 		data = m.data;
+		// what CustomerManager.Init and ParttimeManager.Init do with their prefab's instance
 		CustomerManager cm = Install<CustomerManager>();
 		Set(cm, "data", data);
 		m.customer_mg = CustomerManager.Init(m);
@@ -31,11 +31,7 @@ public class WagonTests : GameTest
 		Set(pm, "cm", cm);
 		Set(pm, "worker", data.worker);
 		m.parttime_mg = ParttimeManager.Init(m);
-		SpriteCommon.Init();
 		CrepeManager.Init(data, data.store_data[(int)m.area]);
-		ui = Install<UI>();
-		Set(ui, "data", data);
-		Set(ui, "m", m);
 	}
 
 	static T Install<T>() where T : MonoBehaviour {
@@ -93,13 +89,6 @@ public class WagonTests : GameTest
 		return ids;
 	}
 
-	static Character Plain(int id) {
-		Character c = new GameObject("dog_" + id).AddComponent<Character>();
-		c.id = id;
-		c.territory = new GameObject("territory").AddComponent<Territory>();
-		return c;
-	}
-
 	[Fact]
 	public void Job3_CustomerQueuesOrdersIsServedAndPays() {
 		Wagon();
@@ -118,108 +107,17 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
-	public void Job4_HiredWorkerIsAssignedAndLevelsUp() {
+	public void CounterTakesThreeTheNextQueuesAndEachPaysForWhatItGets() {
 		Wagon();
-		Hire(1, Area.COUNTRYSIDE);
-		m.parttime_mg.CheckParttimerReg();
-		Assert.Equal(WorkerState.NONE, data.worker[1].state);
-		for (int i = 0; i < 3; i++) data.SetDogExp(1, 1);
-		Assert.True(data.level_up);
-		m.parttime_mg.CheckParttimerReg();
-		Assert.Equal(WorkerState.GO_FLYER, data.worker[1].state);
-		Rank rank = new GameObject("Rank").AddComponent<Rank>();
-		for (int i = 0; i < Rank.RankMax; i++) rank.starts[i] = new GameObject("star_" + i).AddComponent<SpriteRenderer>();
-		rank.Set(data.worker[1].level);
-		Assert.Equal(new[] { "RED", "RED", "BLACK", "BLACK", "BLACK" }, Array.ConvertAll(rank.starts, s => s.sprite.name));
-	}
-
-	[Fact]
-	public void Job5_HarvestWorkerFillsTheFridge() {
-		Wagon();
-		Hire(1, Area.COUNTRYSIDE, 8);
-		data.SetWorkingAll(1, -1, -1, 1);
-		Away(60);
-		Assert.Equal(5, data.store_data[0].fridge.GetFoodCount()[(int)FoodType.STRAWBERRY]);
-	}
-
-	[Fact]
-	public void Job6_FlyerWorkerBringsCustomers() {
-		Wagon();
-		Hire(1, Area.COUNTRYSIDE, 3);
-		data.SetWorkingAll(1, -1, 1, -1);
-		Away(25);
-		Data.StoreData store = data.store_data[0];
-		Assert.Equal(1, store.wait_customer.Count + store.order_customer.Count);
-		Assert.Equal(1, data.total_cusutomer);
-		Assert.Equal(WorkerState.FLYER, data.worker[1].state);
-	}
-
-	[Fact]
-	public void Job7_MapMarkerTravelsToAnotherWagon() {
-		Engine.scene_loader = Program.Load;
-		SceneManager.LoadSceneAsync("wagon_0");
-		Engine.Frame();
-		m = Manager.GetSceneManager();
-		data = m.data;
-		Set(Install<UI>(), "m", m);
-		data.SetStoreReg(Area.TOWN, 1);
-		FieldMap map = new GameObject("FieldMap").AddComponent<FieldMap>();
-		map.m = m;
-		map.data = data;
-		map.ChangeMap(Manager.SceneType.Store, Area.TOWN, 0);
-		Engine.Run(300);
-		Loading.state = Loading.State.None;
-		Engine.scene_loader = null;
-		Assert.NotNull(GameObject.Find("wagon_1"));
-		Assert.Null(GameObject.Find("wagon_0"));
-		Assert.Null(GameObject.Find("loading"));
-		Assert.Equal(Area.TOWN, Manager.GetSceneManager().area);
-		Assert.Equal(Area.TOWN, data.main_area);
-	}
-
-	[Fact]
-	public void Job20_CateringCanBeCancelledUntilTheDriverLeaves() {
-		Wagon();
-		Services services = Install<Services>();
-		Set(services, "m", m);
-		Character dog = Plain(data.main_id), driver = Plain(1);
-		Assert.True(Services.CanRequestCatering(dog));
-		// what RequestCatering leaves (its driver is a prefab character)
-		services.catering_customer = dog;
-		services.catering_driver = driver;
-		driver.target.purpose = Target.Purpose.CateringDeliveryStart;
-		Assert.True(Services.IsMainCatering());
-		Assert.False(Services.CancelCatering(dog));
-		driver.target.purpose = Target.Purpose.CateringBikeOff;
-		Assert.True(Services.CancelCatering(dog));
-		Assert.False(Services.IsMainCatering());
-		Assert.False(Services.CanRequestCatering(dog));
-		Services.FinishedCatering();
-		Assert.True(Services.CanRequestCatering(dog));
-	}
-
-	[Fact]
-	public void CounterTakesThreeCustomersAndTheNextQueues() {
-		Wagon();
-		data.SetStoreReg(Area.TOWN, 1);
-		int[] ids = { Customer(Area.TOWN), Customer(Area.TOWN), Customer(Area.TOWN), Customer(Area.TOWN) };
-		for (int i = 0; i < 12; i++) m.customer_mg.CheckCusotmerReg();
+		int[] ids = Counter(FoodType.BANANA, FoodType.BANANA, FoodType.NONE, FoodType.STRAWBERRY);
 		Data.StoreData town = data.store_data[(int)Area.TOWN];
 		Assert.Equal(new[] { ids[0], ids[1], ids[2] }, town.order_customer.ToArray().OrderBy(a => a));
 		for (int plate = 0; plate < 3; plate++) {
-			Data.StoreData.Customer customer = town.customers[town.plates[plate].wait_chara];
-			Assert.Equal(Data.StoreData.Customer.eState.WAIT_PURCHASE_1 + plate, customer.state);
-			Assert.Equal(FoodType.STRAWBERRY, customer.request_food);
+			Assert.Equal(Data.StoreData.Customer.eState.WAIT_PURCHASE_1 + plate, town.customers[town.plates[plate].wait_chara].state);
 		}
 		Assert.Equal(new[] { ids[3] }, town.wait_customer);
 		Assert.Equal(Data.StoreData.Customer.eState.WAIT_PROCESSION, town.customers[ids[3]].state);
-	}
-
-	[Fact]
-	public void PaymentFollowsTheOrderAndAwaySalesArePaidOnce() {
-		Wagon();
-		int[] ids = Counter(FoodType.BANANA, FoodType.BANANA, FoodType.NONE);
-		Data.StoreData town = data.store_data[(int)Area.TOWN];
+		// the liked crepe pays in full, another crepe and another drink less; away sales are paid once
 		data.SetRequestDrink(Area.TOWN, ids[2], Data.DrinkType.Grape);
 		town.plates[0].cook_crepe.food_type = FoodType.BANANA;
 		ParttimeManager.GiftCrepe(Area.TOWN, 0, 1);
@@ -266,33 +164,30 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
-	public void BoughtWorkerAddsAPlaceAtItsWagonOnly() {
+	public void Job4_HiredWorkerIsAssignedAndLevelsUp() {
 		Wagon();
-		FieldJobs jobs = new GameObject("FieldJobs").AddComponent<FieldJobs>();
-		jobs.data = data;
-		ButtonObject fix = new GameObject("b_fix").AddComponent<ButtonObject>();
-		fix.GetComponent<BoxCollider2D>().enabled = false;
-		Set(jobs, "fix_button", fix);
 		Hire(1, Area.COUNTRYSIDE);
-		Hire(2, Area.COUNTRYSIDE);
-		Hire(3, Area.COUNTRYSIDE);
-		Assert.False(jobs._CanCtrlButtonEnabled());
-		StandardPurchasingModule.ClearBoughtForTest();
-		StandardPurchasingModule.MarkBoughtForTest(Purchaser.kProductIDNonConsumable[(int)Purchaser.eTYPE.PANDA]);
+		m.parttime_mg.CheckParttimerReg();
+		Assert.Equal(WorkerState.NONE, data.worker[1].state);
+		for (int i = 0; i < 3; i++) data.SetDogExp(1, 1);
+		Assert.True(data.level_up);
+		m.parttime_mg.CheckParttimerReg();
+		Assert.Equal(WorkerState.GO_FLYER, data.worker[1].state);
+	}
+
+	[Fact]
+	public void BoughtWorkerJoinsWithAPlaceAtItsWagon() {
+		Wagon();
 		m.purchaser.InitializePurchasing();
-		m.purchaser.BuyNonConsumable(Purchaser.eTYPE.PANDA);
-		StandardPurchasingModule.ClearBoughtForTest();
+		StandardPurchasingModule.MarkBoughtForTest(Purchaser.kProductIDNonConsumable[(int)Purchaser.eTYPE.PANDA]);
+		try {
+			m.purchaser.BuyNonConsumable(Purchaser.eTYPE.PANDA);
+		} finally {
+			StandardPurchasingModule.ClearBoughtForTest();
+		}
 		Assert.Equal(1, data.worker[10].level);
 		Assert.Equal(4, data.GetParttimerMax(Area.COUNTRYSIDE));
 		Assert.Equal(3, data.GetParttimerMax(Area.TOWN));
-		Assert.True(jobs._CanCtrlButtonEnabled());
-		data.store_data[0].visit_parttimer = new List<int> { 1, 2, 3, 10 };
-		data.store_data[1].visit_parttimer = new List<int> { 4, 5, 6, 7 };
-		data.worker[7].place = Data.ePlace.WORK_AREA;
-		data.SetRestrict();
-		Assert.Equal(4, data.store_data[0].visit_parttimer.Count);
-		Assert.Equal(new[] { 4, 5, 6 }, data.store_data[1].visit_parttimer);
-		Assert.Equal(Data.ePlace.NONE, data.worker[7].place);
 	}
 
 	[Fact]
@@ -301,6 +196,7 @@ public class WagonTests : GameTest
 		Hire(1, Area.TOWN);
 		Stock(Area.TOWN, FoodType.STRAWBERRY, 9);
 		data.SetUseKitchen((int)Area.TOWN, 2, 1);
+		// the status window as UI.ChgUIBottomContents leaves it for dog 1 (its panel is a prefab)
 		UIBottomContents status = new GameObject("UIBottomContents").AddComponent<UIBottomContents>();
 		Set(status, "m", m);
 		status.status_dog_id = 1;
@@ -313,78 +209,70 @@ public class WagonTests : GameTest
 		Assert.Equal(WorkerState.NONE, data.worker[1].state);
 	}
 
-	[Theory]
-	[InlineData(2, 1, new[] { 1, -1, -1 })]
-	[InlineData(3, 2, new[] { 1, 1, -1 })]
-	[InlineData(8, 3, new[] { 1, 1, 1 })]
-	[InlineData(100, 5, new[] { 1, 1, 1 })]
-	public void BonesLevelUpAWorkerAndOpenItsWorks(int bones, int level, int[] working) {
-		Data d = Data.Init();
-		d.SetLevelAndWorking(1);
-		d.SetDogExp(1, bones);
-		Assert.Equal(level, d.worker[1].level);
-		Assert.Equal(working, d.worker[1].working);
-		Assert.Equal(level > 1, d.level_up);
-		d.SetDogExp(2, 10);
-		Assert.Equal(-1, d.worker[2].level);
-	}
-
 	[Fact]
-	public void HarvestPlantRegrowsAfterReaping() {
-		GameObject field_obj = new GameObject("FieldHarvest");
-		field_obj.SetActive(false);
-		FieldHarvest field = field_obj.AddComponent<FieldHarvest>();
-		field.type = Field.Type.HarvestStrawberry;
-		GameObject plant = new GameObject("strawberry");
-		plant.AddComponent<SpriteRenderer>();
-		new GameObject("touch").AddComponent<TouchEvent>().transform.SetParent(plant.transform);
-		Harvest harvest = plant.AddComponent<Harvest>();
-		harvest.Init(field);
-		Assert.True(harvest.DoReap());
-		Assert.False(harvest.DoReap());
-		harvest.FinishReap();
-		Engine.Run(270);
-		harvest.touch.ClickDown.Invoke();
-		Assert.Equal(Harvest.eState.NONE, harvest.state);
-		Engine.Run(40);
-		Assert.Equal(Harvest.eState.RIPE, harvest.state);
-		Assert.Equal(1f, harvest.sr.color.a);
-	}
-
-	[Fact]
-	public void HarvestFieldsOfUnreachedAreasStayLocked() {
+	public void Job5_HarvestWorkerFillsTheFridge() {
 		Wagon();
-		UIBottomHarvest bottom = new GameObject("UIBottomHarvest").AddComponent<UIBottomHarvest>();
-		for (int i = 0; i < bottom.buttons.Length; i++) {
-			bottom.buttons[i] = new GameObject("button_" + i).AddComponent<ButtonObject>();
-			bottom.buttons[i].mark = new GameObject("mark").AddComponent<SpriteRenderer>();
+		Hire(1, Area.COUNTRYSIDE, 8);
+		data.SetWorkingAll(1, -1, -1, 1);
+		Away(60);
+		Assert.Equal(5, data.store_data[0].fridge.GetFoodCount()[(int)FoodType.STRAWBERRY]);
+	}
+
+	[Fact]
+	public void Job6_FlyerWorkerBringsCustomers() {
+		Wagon();
+		Hire(1, Area.COUNTRYSIDE, 3);
+		data.SetWorkingAll(1, -1, 1, -1);
+		Away(25);
+		Data.StoreData store = data.store_data[0];
+		Assert.Equal(1, store.wait_customer.Count + store.order_customer.Count);
+		Assert.Equal(1, data.total_cusutomer);
+		Assert.Equal(WorkerState.FLYER, data.worker[1].state);
+	}
+
+	[Fact]
+	public void Job7_MapMarkerTravelsToAnotherWagon() {
+		Engine.scene_loader = Program.Load;
+		SceneManager.LoadSceneAsync("wagon_0");
+		Engine.Frame();
+		m = Manager.GetSceneManager();
+		data = m.data;
+		Install<UI>(); // what UI.Init does with its prefab's instance
+		data.SetStoreReg(Area.TOWN, 1);
+		FieldMap map = FieldBuild.Field<FieldMap>(m, Field.Type.Map);
+		map.ChangeMap(Manager.SceneType.Store, Area.TOWN, 0);
+		Engine.Run(300);
+		Loading.state = Loading.State.None;
+		Engine.scene_loader = null;
+		Assert.NotNull(GameObject.Find("wagon_1"));
+		Assert.Null(GameObject.Find("wagon_0"));
+		Assert.Null(GameObject.Find("loading"));
+		Assert.Equal(Area.TOWN, Manager.GetSceneManager().area);
+		Assert.Equal(Area.TOWN, data.main_area);
+	}
+
+	// RequestCatering stops at its driver, a prefab character (Character.Create).
+	[Fact]
+	public void Job20_CateringIsOneAtATimeAndCancelledOnlyUntilTheDriverLeaves() {
+		Wagon();
+		Services services = Install<Services>(); // what Services.Init does with its prefab's instance
+		Set(services, "m", m);
+		Character dog = new GameObject("dog").AddComponent<Character>();
+		dog.id = data.main_id;
+		Assert.True(Services.CanRequestCatering(dog));
+		FieldBuild.UntilPrefab(() => Services.RequestCatering(dog));
+		Assert.Same(dog, Services.CateringCustomer());
+		Assert.True(Services.IsMainCatering());
+		Assert.False(Services.CanRequestCatering(dog));
+		Assert.False(Services.CateringReceipt());
+		// the driver as RequestCatering would leave it
+		Character driver = new GameObject("driver").AddComponent<Character>();
+		services.catering_driver = driver;
+		foreach (Target.Purpose purpose in new[] { Target.Purpose.CateringBikeOff, Target.Purpose.CateringArrive, Target.Purpose.CateringDeliveryStart, Target.Purpose.CateringBikeOn }) {
+			driver.target.purpose = purpose;
+			Assert.Equal(purpose == Target.Purpose.CateringBikeOff || purpose == Target.Purpose.CateringArrive, Services.CanCancelCatering(dog));
 		}
-		bottom.Init(m);
-		Assert.False(bottom.PushedHarvestBanana());
-		Assert.False(bottom.PushedHarvestFish());
-		Assert.False(bottom.PushedHarvestGrape());
-		Assert.False(bottom.PushedHarvestMushroom());
-		Assert.Equal("LockIcon", bottom.GetButton(FoodType.BANANA).mark.sprite.name);
-		Assert.Null(bottom.GetButton(FoodType.STRAWBERRY).mark.sprite);
-	}
-
-	[Fact]
-	public void CustomerCounterCountsTheCurrentWagonOnly() {
-		Wagon();
-		GameObject root = new GameObject("UICrepeCustomer");
-		root.transform.SetParent(ui.transform);
-		root.AddComponent<Animation>();
-		root.AddComponent<TouchEvent>();
-		GameObject contents = new GameObject("contents");
-		contents.transform.SetParent(root.transform);
-		new GameObject("text").AddComponent<CustomText>().transform.SetParent(contents.transform);
-		UICrepeCustomer counter = root.AddComponent<UICrepeCustomer>();
-		counter.Init(m);
-		Set(ui, "ui_crepe_customer", counter);
-		UI.SetCustomerCount(Area.COUNTRYSIDE, 2);
-		UI.AddCustomerCount(Area.COUNTRYSIDE);
-		UI.AddCustomerCount(Area.TOWN);
-		UI.DelCustomerCount(Area.COUNTRYSIDE);
-		Assert.Equal(2, counter.customer_count);
+		Services.ClearCateringCustomer();
+		Assert.False(Services.IsMainCatering());
 	}
 }

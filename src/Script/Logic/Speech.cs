@@ -82,28 +82,9 @@ public class Speech : MonoBehaviour
 
 	public static Speech Create(Manager m, Transform parent, int fix_order_in_layer = -1)
 	{
-		GameObject prefab = PrefabData.GetSpeech();
-		GameObject obj = prefab != null ? Instantiate(prefab, parent, false) : Build(parent);
-		Speech speech = obj.GetComponent<Speech>();
+		Speech speech = Instantiate(PrefabData.GetSpeech(), parent, false).GetComponent<Speech>();
 		speech.Init(m, fix_order_in_layer);
 		return speech;
-	}
-
-	// The balloon made of plain objects when there is no prefab
-	private static GameObject Build(Transform parent)
-	{
-		GameObject obj = new GameObject("speech");
-		obj.transform.SetParent(parent, false);
-		GameObject balloon = new GameObject("balloon");
-		balloon.transform.SetParent(obj.transform, false);
-		SpriteRenderer sr = balloon.AddComponent<SpriteRenderer>();
-		sr.sprite = SpriteCommon.GetBalloon();
-		sr.drawMode = SpriteDrawMode.Sliced;
-		GameObject text = new GameObject("text");
-		text.transform.SetParent(obj.transform, false);
-		text.AddComponent<CustomText>();
-		obj.AddComponent<Speech>();
-		return obj;
 	}
 
 	private void Init(Manager m, int fix_order_in_layer)
