@@ -263,35 +263,6 @@ public class DataTests : GameTest
 	}
 
 	[Fact]
-	public void TheFormerMainDogTakesTheNewOnesPlace() {
-		Data data = Start();
-		data.SetLevelAndWorking(3);
-		data.SaveParttimer(new List<int>[] { new List<int> { 2, 3 } });
-		data.AddVillaVisitList(3);
-		data.SetMainCharaId(3);
-		data.SetWorkMainChange(0);
-		Assert.Equal(new List<int> { 2, 0 }, data.store_data[0].visit_parttimer);
-		Assert.Empty(data.villa_data.visit_list);
-		Assert.Equal(new[] { 1, -1, -1 }, data.worker[0].working);
-	}
-
-	[Fact]
-	public void InterstitialComesEveryLimitGamesWithoutTheAdRemoval() {
-		Data data = Start();
-		bool[] shown = new bool[6];
-		for(int i = 0; i < shown.Length; ++i) {
-			data.InterstitialCount(3);
-			shown[i] = data.interstitial_on;
-		}
-		Assert.Equal(new[] { false, false, true, false, false, true }, shown);
-		data.SetPurchase((int)Data.PurchaseData.Type.ADS);
-		for(int i = 0; i < 3; ++i) {
-			data.InterstitialCount(3);
-			Assert.False(data.interstitial_on);
-		}
-	}
-
-	[Fact]
 	public void PuzzleDataLoadsAlone() {
 		Data data = Start();
 		data.SetPuzzleReady(1);

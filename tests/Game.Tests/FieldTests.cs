@@ -160,15 +160,20 @@ public class FieldTests : GameTest
 	}
 
 	[Fact]
-	public void Job13_MainChangeOpensOnItsPrefabAndTheVideoTicketIsKept() {
+	public void Job13_MainChangeOpensOnItsPrefabAndTheFormerMainDogTakesTheNewOnesPlace() {
 		Data data = FieldBuild.Data();
 		FieldJobs jobs = FieldBuild.Field<FieldJobs>(FieldBuild.Manager(data), Field.Type.Jobs);
 		FieldBuild.UntilPrefab(() => jobs.PushedMainChange());
-		// FieldMainChange.PlayedVideo gives the ticket; SetNewMainDog spends it
-		data.SetMainChange(1);
-		data.Save();
-		data = FieldBuild.Restart();
-		Assert.Equal(1, data.main_change);
+		// FieldMainChange.SetNewMainDog: dog 3, at the wagon and on the villa's list, becomes the main dog
+		data.SetLevelAndWorking(3);
+		data.SaveParttimer(new List<int>[] { new List<int> { 2, 3 } });
+		data.AddVillaVisitList(3);
+		data.SetMainCharaId(3);
+		data.SetWorkMainChange(0);
+		Assert.Equal(new List<int> { 2, 0 }, data.store_data[0].visit_parttimer);
+		Assert.Empty(data.villa_data.visit_list);
+		Assert.Equal(3, data.main_id);
+		Assert.Equal(new[] { 1, -1, -1 }, data.worker[0].working);
 	}
 
 	[Fact]

@@ -145,7 +145,6 @@ public class WagonTests : GameTest
 		Assert.Empty(data.store_data[(int)Area.TOWN].order_customer);
 	}
 
-	// While away each turn is a second: every crepe bakes in 5 turns and burns 30 turns later.
 	[Fact]
 	public void EveryCrepeBakesInItsTimeWhileAway() {
 		Data.StoreData store = new Data.StoreData(Area.COUNTRYSIDE);
