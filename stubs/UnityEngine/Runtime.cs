@@ -77,19 +77,18 @@ namespace UnityEngine
 
 	public enum KeyCode { Escape = 27, JoystickButton1 = 331 }
 
-	// The host sets the mouse and keys; a press or release shows as Down/Up through the next frame.
+	// The host sets the mouse; a press or release shows as Down/Up through the next frame. No key is ever pressed.
 	public static class Input
 	{
 		static bool mouse_held, mouse_down, mouse_up;
-		static HashSet<KeyCode> keys_held = new HashSet<KeyCode>(), keys_up = new HashSet<KeyCode>();
 
 		public static Vector3 mousePosition { get; private set; }
 
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouse_down; }
 		public static bool GetMouseButton(int button) { return button == 0 && mouse_held; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && mouse_up; }
-		public static bool GetKey(KeyCode key) { return keys_held.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return keys_up.Contains(key); }
+		public static bool GetKey(KeyCode key) { return false; }
+		public static bool GetKeyUp(KeyCode key) { return false; }
 
 		public static void SetMouse(Vector3 screen_position, bool pressed)
 		{
@@ -99,23 +98,15 @@ namespace UnityEngine
 			mouse_held = pressed;
 		}
 
-		public static void SetKey(KeyCode key, bool pressed)
-		{
-			if(pressed) keys_held.Add(key);
-			else if(keys_held.Remove(key)) keys_up.Add(key);
-		}
-
 		internal static void EndFrame()
 		{
 			mouse_down = mouse_up = false;
-			keys_up.Clear();
 		}
 
 		internal static void Reset()
 		{
 			EndFrame();
 			mouse_held = false;
-			keys_held.Clear();
 			mousePosition = Vector3.zero;
 		}
 	}

@@ -17,9 +17,10 @@ static class FieldBuild
 		return data;
 	}
 
-	// the next start of the game, from the save file
+	// the next start of the game, from the save file: the old Data object is gone with the engine's objects
 	public static Data Restart() {
 		Engine.Reset();
+		Assert.False(global::Data.IsInitialized());
 		return Data();
 	}
 
@@ -32,10 +33,11 @@ static class FieldBuild
 		return m;
 	}
 
+	// a field of the target, or a static field when the target is a type
 	public static void Set(object target, string name, object value) {
 		FieldInfo f = null;
-		for(Type t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-		f.SetValue(target, value);
+		for(Type t = target as Type ?? target.GetType(); f == null; t = t.BaseType) f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+		f.SetValue(target is Type ? null : target, value);
 	}
 
 	// a field on a bare object (its prefab is engine content), given the scene's manager as Field.Init does

@@ -7,20 +7,6 @@ using Xunit;
 
 public class DataTests : GameTest
 {
-	static Data Start() {
-		Data data = Data.Init();
-		data.LoadData();
-		data.SetRestrict();
-		return data;
-	}
-
-	// the next start of the game: the old Data object is gone with the engine's objects
-	static Data Restart() {
-		Engine.Reset();
-		Assert.False(Data.IsInitialized());
-		return Start();
-	}
-
 	static Furniture NewFurniture(Furniture.Type type, int id, Vector2 pos, int territory_id) {
 		Furniture furniture = new GameObject("furniture").AddComponent<Furniture>();
 		furniture.type = type;
@@ -34,7 +20,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void NewGameChangedSavedAndLoadedComesBackEqual() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		Assert.False(File.Exists(Data.GetFilePath()));
 		Assert.Equal(0, data.coin);
 		Assert.Equal(1, data.store_data[0].reg);
@@ -67,7 +53,7 @@ public class DataTests : GameTest
 		data.Save();
 		string saved = File.ReadAllText(Data.GetFilePath());
 
-		Data loaded = Restart();
+		Data loaded = FieldBuild.Restart();
 		Assert.NotSame(data, loaded);
 		Assert.Equal(1200, loaded.coin);
 		Assert.Equal(1, loaded.worker[4].level);
@@ -79,7 +65,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void SetRestrictBringsALoadedSaveBackWithinLimits() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		data.coin = Data.CoinMax + 5;
 		data.bone = -3;
 		data.bgm_volume = 2f;
@@ -98,7 +84,7 @@ public class DataTests : GameTest
 		data.worker[5].place = Data.ePlace.WORK_AREA;
 		data.Save();
 
-		data = Restart();
+		data = FieldBuild.Restart();
 		Assert.Equal((Data.CoinMax, 0, 1f, 0f), (data.coin, data.bone, data.bgm_volume, data.se_volume));
 		Assert.InRange(data.lang, Data.eLang.English, Data.eLang.Max - 1);
 		Assert.Equal((Data.ePlace.WORK_AREA, Data.AreaData.eArea.COUNTRYSIDE, 1), (data.main_place, data.main_area, data.store_data[0].reg));
@@ -114,7 +100,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void EachStoreSellsTheFoodOfItsArea() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		for(Data.AreaData.eArea area = 0; area < Data.AreaData.eArea.MAX; ++area) {
 			Assert.Equal(area, FieldHarvest.FoodToArea(data.FoodByArea(area)));
 		}
@@ -122,7 +108,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void TheShopLineUpChangesEveryHalfHour() {
-		Data.ShopData shop = Start().shop_data;
+		Data.ShopData shop = FieldBuild.Data().shop_data;
 		shop.Replace(false);
 		List<Data.ShopData.Product> furniture = shop.products[(int)Data.ShopType.Furniture].list;
 		List<Data.ShopData.Product> clothes = shop.products[(int)Data.ShopType.Clothes].list;
@@ -140,7 +126,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void CountsDoNotGoBelowZero() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		data.SetCoinCount(data.coin + 50);
 		data.SetCoinCount(data.coin - 80);
 		data.IncreaseBone(2);
@@ -170,7 +156,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void CountsStopAtTheirLimits() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		data.SetCoinCount(Data.CoinMax + 1);
 		data.AddCharacterMotivation(0, 500);
 		data.AddCharacterSleepiness(0, 500);
@@ -213,7 +199,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void DogExperienceRaisesLevelsAndOpensWorks() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		data.SetDogExp(7, 10);
 		Assert.Equal((-1, false), (data.worker[7].level, data.level_up));
 
@@ -236,7 +222,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void FurnitureLayoutKeepsOneEntryPerPieceUpToTheLimit() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		Furniture table = NewFurniture(Furniture.Type.Table, 1, Vector2.zero, 0);
 		Furniture tv = NewFurniture(Furniture.Type.Tv, 2, new Vector2(1f, 1f), 0);
 		data.RegistFurnitureLayoutData(table);
@@ -264,7 +250,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void PuzzleDataLoadsAlone() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		data.SetPuzzleReady(1);
 		data.SetPuzzlePlayCount();
 		data.SetCoinCount(300);
@@ -277,7 +263,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void ExportWritesTheAnalysisFilesThenDeletesTheSaveFolder() {
-		Data data = Start();
+		Data data = FieldBuild.Data();
 		data.Save();
 		System.Collections.Concurrent.ConcurrentQueue<string> written = new System.Collections.Concurrent.ConcurrentQueue<string>();
 		using(FileSystemWatcher watcher = new FileSystemWatcher(save_dir)) {
@@ -297,7 +283,7 @@ public class DataTests : GameTest
 
 	[Fact]
 	public void ImportTakesTheAnalysisFilesBesideTheProject() {
-		Data source = Start();
+		Data source = FieldBuild.Data();
 		source.SetCoinCount(777);
 		source.SetRunningTime(90);
 		source.SetLevelAndWorking(2);
@@ -324,7 +310,7 @@ public class DataTests : GameTest
 		Utils.Serialize(Path.Combine(dir, "MissionData.xml"), source.missioin_data);
 		Utils.Serialize(Path.Combine(dir, "LayoutFurnitureData.xml"), source.layout_furniture_data);
 
-		Data data = Restart();
+		Data data = FieldBuild.Restart();
 		Utils.ImportData(data);
 		Assert.Equal((777, 90), (data.coin, data.running_time));
 		Assert.Equal(1, data.worker[2].level);

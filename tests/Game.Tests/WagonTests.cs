@@ -24,27 +24,20 @@ public class WagonTests : GameTest
 		data = m.data;
 		// what CustomerManager.Init and ParttimeManager.Init do with their prefab's instance
 		CustomerManager cm = Install<CustomerManager>();
-		Set(cm, "data", data);
+		FieldBuild.Set(cm, "data", data);
 		m.customer_mg = CustomerManager.Init(m);
 		ParttimeManager pm = Install<ParttimeManager>();
-		Set(pm, "data", data);
-		Set(pm, "cm", cm);
-		Set(pm, "worker", data.worker);
+		FieldBuild.Set(pm, "data", data);
+		FieldBuild.Set(pm, "cm", cm);
+		FieldBuild.Set(pm, "worker", data.worker);
 		m.parttime_mg = ParttimeManager.Init(m);
 		CrepeManager.Init(data, data.store_data[(int)m.area]);
 	}
 
 	static T Install<T>() where T : MonoBehaviour {
 		T c = new GameObject(typeof(T).Name).AddComponent<T>();
-		Set(typeof(T), "instance", c);
+		FieldBuild.Set(typeof(T), "instance", c);
 		return c;
-	}
-
-	static void Set(object target, string name, object value) {
-		Type t = target as Type ?? target.GetType();
-		FieldInfo f = null;
-		for (; f == null; t = t.BaseType) f = t.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-		f.SetValue(target is Type ? null : target, value);
 	}
 
 	// The time away, as the wagon's start runs it: one turn a second.
@@ -197,7 +190,7 @@ public class WagonTests : GameTest
 		data.SetUseKitchen((int)Area.TOWN, 2, 1);
 		// the status window as UI.ChgUIBottomContents leaves it for dog 1 (its panel is a prefab)
 		UIBottomContents status = new GameObject("UIBottomContents").AddComponent<UIBottomContents>();
-		Set(status, "m", m);
+		FieldBuild.Set(status, "m", m);
 		status.status_dog_id = 1;
 		Assert.Equal(1, status.GoHoliday());
 		Assert.Equal(-1, data.store_data[(int)Area.TOWN].plates[2].use_chara);
@@ -255,7 +248,7 @@ public class WagonTests : GameTest
 	public void Job20_CateringIsOneAtATimeAndCancelledOnlyUntilTheDriverLeaves() {
 		Wagon();
 		Services services = Install<Services>(); // what Services.Init does with its prefab's instance
-		Set(services, "m", m);
+		FieldBuild.Set(services, "m", m);
 		Character dog = new GameObject("dog").AddComponent<Character>();
 		dog.id = data.main_id;
 		Assert.True(Services.CanRequestCatering(dog));
