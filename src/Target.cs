@@ -60,16 +60,6 @@ public class Target {
 		PurchaseJobsStand_0,
 		PurchaseJobsStand_1,
 		PurchaseJobsStand_2,
-		Pocket,
-		FieldFinished,
-		CharacterSet,
-		Tutorial_2,
-		Tutorial_3,
-		Pocket2,
-		CharacterSetting,
-		Tutorial_FarmEcoStrawberry,
-		Tutorial_FarmEcoVine,
-		Tutorial_Polishing,
 		Max
 	}
 	// 目的地

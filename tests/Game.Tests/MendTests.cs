@@ -7,16 +7,24 @@ using Xunit;
 public class MendTests : GameTest
 {
 	[Fact]
-	public void PurposeTableHasARowForEveryPurposeCharactersAreSentTo() {
-		// no one is sent to BikeOn; the stands and the puzzle entrance are only places to set a character at
-		var places = new HashSet<Target.Purpose> { Target.Purpose.BikeOn, Target.Purpose.PurchaseJobsStand_0, Target.Purpose.PurchaseJobsStand_1, Target.Purpose.PurchaseJobsStand_2, Target.Purpose.PuzzleMainEnter, Target.Purpose.Max };
+	public void EveryPurposeRunsTheEventNamedForIt() {
+		var table = (Dictionary<int, Character.PurposeUnit>)typeof(Character).GetField("PurposeToUnit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		Assert.Equal(Enum.GetValues(typeof(Target.Purpose)).Length - 1, table.Count);
 		foreach(Target.Purpose p in Enum.GetValues(typeof(Target.Purpose))) {
-			if(!places.Contains(p)) Character.PurposeToState(p);
+			if(p != Target.Purpose.Max) Assert.True(table.ContainsKey((int)p), p.ToString());
 		}
-		Assert.Equal(Character.State.Stay, Character.PurposeToState(Target.Purpose.CrepeWait));
-		Assert.Equal(Character.State.Stay, Character.PurposeToState(Target.Purpose.Sitting));
-		Assert.Equal(Character.State.Stay, Character.PurposeToState(Target.Purpose.Makeover));
-		Assert.Equal(Character.State.None, Character.PurposeToState(Target.Purpose.AnonymousExit));
+		var events = new Dictionary<Target.Purpose, string> {
+			{ Target.Purpose.Wagon, "EventSetWagon" }, { Target.Purpose.CrepeWait, "EventSetProcession" },
+			{ Target.Purpose.CateringBikeOff, "EventCateringBikeOff" }, { Target.Purpose.CateringBikeOn, "EventCateringBikeOn" },
+			{ Target.Purpose.DeliveryBikeOff, "EventDeliveryBikeOff" }, { Target.Purpose.DeliveryBikeOn, "EventDeliveryBikeOn" },
+			{ Target.Purpose.CateringDeliveryStart, "EventCateringFinished" }, { Target.Purpose.BikeOn, "EventBikeOn" },
+			{ Target.Purpose.TutorialFinished, "EventTutorialFinished" },
+		};
+		foreach(var e in events) Assert.Equal(e.Value, table[(int)e.Key].events.Method.Name);
+		// where the dogs stand still: the makeover's endless stay, the fields' entrances and exits
+		Assert.Equal((-1, CharacterParts.Pose.None), (table[(int)Target.Purpose.Makeover].target_expire, table[(int)Target.Purpose.Makeover].pose));
+		Assert.Equal(100, table[(int)Target.Purpose.AnonymousExit].run_probability);
+		Assert.Null(table[(int)Target.Purpose.PuzzleMainEnter].events);
 	}
 
 	[Fact]
