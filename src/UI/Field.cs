@@ -733,6 +733,7 @@ public class Field : Manager
         ShopOpening,
         Tutorial,
         MainChange,
+        Opening,
 
         Max
     }

@@ -177,8 +177,16 @@ public class FieldTests : GameTest
 	}
 
 	[Fact]
-	public void Job15_TutorialMissionsOpenTheControllers() {
+	public void Job15_ANewGameOpensBeforeTheTutorialAndTheTutorialMissionsOpenTheControllers() {
 		Program.Load("wagon_0");
+		Manager m = Manager.GetSceneManager();
+		Assert.False(m.GetComponent<Tutorial>().enabled);
+		m.data.SetOpening(); // FieldOpening.Depart
+		m.data.Save();
+		Engine.Reset();
+		Program.Load("wagon_0");
+		m = Manager.GetSceneManager();
+		Assert.True(m.GetComponent<Tutorial>().enabled);
 		Assert.NotNull(Tutorial.IsControllerAchievement(UIBottomContents.ControllerType.Furniture));
 		Assert.Null(Tutorial.IsControllerAchievement(UIBottomContents.ControllerType.Camera));
 		Assert.NotNull(Tutorial.IsShop2FAchievement());

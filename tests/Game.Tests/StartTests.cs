@@ -95,6 +95,10 @@ public class StartTests : GameTest
 		Assert.Null(UIMission.Pickup(wagon, Data.MissionData.CategoryType.MakeCrepe, 1, (category, item) => picked.Add(item)));
 		Assert.Equal(new List<int> { 1 }, picked);
 		Assert.False(UIMission.IsOpen());
+		// the list's texts are the view's, in the player's language
+		SpriteCommon.Init();
+		wagon.data.lang = Data.eLang.French;
+		Assert.Same(SpriteCommon.GetMissionItemText(wagon.data.lang, Data.MissionData.CategoryType.MakeCrepe, 1), SpriteCommon.GetMissionItemText(wagon.data.Lang(), Data.MissionData.CategoryType.MakeCrepe, 1));
 
 		Data saved = Saved();
 		Assert.Equal((1, 0), (saved.MissionAchievement(Data.MissionData.CategoryType.MakeCrepe, 0), saved.MissionAchievement(Data.MissionData.CategoryType.MakeCrepe, 1)));

@@ -103,6 +103,17 @@ public class TouchTests : GameTest
 	}
 
 	[Fact]
+	public void AHeldPressSendsClickMoveEveryFrame() {
+		TouchEvent arrow = Touchable("arrow", Vector3.zero);
+		int moves = 0;
+		arrow.ClickMove.AddListener(() => moves++);
+		for (int i = 0; i < 4; i++) Mouse(Vector2.zero, true);
+		Mouse(Vector2.zero, false);
+		Assert.Equal(3, moves);
+		Assert.Equal(new[] { "arrow:Down", "arrow:Up" }, log);
+	}
+
+	[Fact]
 	public void PressOnNothingReachesTheLatestScreenTouchEvent() {
 		TouchEvent scene = new GameObject("scene_filter").AddComponent<TouchEvent>();
 		TouchEvent field = new GameObject("field_filter").AddComponent<TouchEvent>();

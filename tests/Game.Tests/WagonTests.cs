@@ -168,6 +168,16 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
+	public void AWorkerOfEveryLevelMaySlipOutToEatTheLowestNever() {
+		Wagon();
+		Hire(3, Area.COUNTRYSIDE);
+		for (int i = 0; i < 200; i++) Assert.False(ParttimeManager.IsEatOK(Area.COUNTRYSIDE, 3));
+		data.SetDogExp(3, 100);
+		Assert.Equal(Data.LevelMax, data.worker[3].level);
+		ParttimeManager.IsEatOK(Area.COUNTRYSIDE, 3);
+	}
+
+	[Fact]
 	public void BoughtWorkerJoinsWithAPlaceAtItsWagon() {
 		Wagon();
 		m.purchaser.InitializePurchasing();

@@ -878,7 +878,7 @@ public class Data : MonoBehaviour {
 	}
 
 	public eLang Lang() {
-		return ConvertLang(lang);
+		return lang;
 	}
 
 	public eFoodType FoodByArea(AreaData.eArea area) {

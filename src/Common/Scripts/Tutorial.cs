@@ -185,6 +185,8 @@ public class Tutorial : MonoBehaviour
 
         instance.m = m;
         instance.data = m.data;
+        // a new game's opening comes before the first step
+        instance.enabled = m.data.opening != 0;
 
         instance.SetTutorialMissionList();
     }

@@ -17,6 +17,7 @@ public class Clothes : SortObject
         Head,
         Tops,
         Bottoms,
+        Onepiece,
         Max
     }
 

@@ -177,7 +177,9 @@ public class Manager : MonoBehaviour
 		
 		Sound.SetBgmNormal ();
 		
-		if (first_time || data.store_data [(int)area].first_appearance == 1) {
+		if (data.opening == 0) {
+			UI.OpenField (Field.Type.Opening);
+		} else if (first_time || data.store_data [(int)area].first_appearance == 1) {
 			AppearanceWagon ();
 		}
 		running = true;

@@ -96,7 +96,7 @@ public class TouchManager : MonoBehaviour
 		Vector2 pos = camera.ScreenToWorldPoint(Input.mousePosition);
 		if(Input.GetMouseButtonDown(0)) {
 			Down(pos);
-		} else if(pressing && Input.GetMouseButton(0) && pos != prev_pos) {
+		} else if(pressing && Input.GetMouseButton(0)) {
 			Move(pos);
 		}
 		if(pressing && Input.GetMouseButtonUp(0)) {
@@ -131,7 +131,9 @@ public class TouchManager : MonoBehaviour
 	private void Move(Vector2 pos)
 	{
 		if(dragging) {
-			Send(drag_target, t => t.Drag, pos);
+			if(pos != prev_pos) {
+				Send(drag_target, t => t.Drag, pos);
+			}
 			return;
 		}
 		if(drag_target != null && Vector2.Distance(start_pos, pos) >= DragDistance) {

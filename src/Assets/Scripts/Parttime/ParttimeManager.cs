@@ -2189,7 +2189,7 @@ public class ParttimeManager : MonoBehaviour {
   /// </summary>
   public static bool IsEatOK( Data.AreaData.eArea area, int dog_id ) {
     if( area != Data.AreaData.eArea.NONE ) {
-      return UnityEngine.Random.Range( 1, EatRandomMax[instance.data.worker[dog_id].level] ) == 7;
+      return UnityEngine.Random.Range( 1, EatRandomMax[instance.data.worker[dog_id].level - 1] ) == 7;
     }
     return false;
   }

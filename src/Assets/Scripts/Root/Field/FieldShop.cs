@@ -755,7 +755,7 @@ public class FieldShop : Field {
     private IEnumerator AsyncSetClothes(Data.ShopData.Product product_data, Vector2 pos, int product_id, FloorX floor_x) {
         yield return new WaitForSeconds(0.001f);
         Clothes.Type clothes_type = (Clothes.Type)product_data.type;
-        float price_card_offset_y = (clothes_type == Clothes.Type.Head)? 0.03f : -0.05f;
+        float price_card_offset_y = (clothes_type == Clothes.Type.Onepiece)? 0.03f : -0.05f;
         Product product = SetClothes(clothes_type, product_data, pos, price_card_offset_y);
         product.product_id = product_id;
         product.floor_x = floor_x;
@@ -809,7 +809,7 @@ public class FieldShop : Field {
     }
     private Product SetClothes(Clothes.Type type, Data.ShopData.Product product_data, Vector2 pos, float price_card_offset_y) {
         CharacterMannequin mannequin = CharacterMannequin.CreateMannequin(this,
-            type == Clothes.Type.Head? 1 : 0, new Clothes.Set(type, product_data.id));
+            type == Clothes.Type.Onepiece? 1 : 0, new Clothes.Set(type, product_data.id));
         mannequin.shadow.enabled = false;
         TouchEvent touch = null;
         Product product;
@@ -828,7 +828,7 @@ public class FieldShop : Field {
             product.bg_object.Add(parts.Find("shadow").GetComponent<Renderer>());
             // HACK:ぬいぐるみサンタだけ表示されていない時にはだけて表示しているhead_shadowを白丸で固定する
             // 拡張性はないがtoddlerのデータが入った時にこの処理をなくすことにしてこのような実装とした
-            if (type == Clothes.Type.Head && product_data.soldout != 1) {
+            if (type == Clothes.Type.Onepiece && product_data.soldout != 1) {
                 product.bg_object.Add(parts.Find("head_shadow").GetComponent<Renderer>());
             }
             product.bg_object.Sort((a, b) => {
