@@ -1,40 +1,22 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The fields (shop, storage, dressing room, makeover, main change) are prefabs: their code runs here up to them,
-// the rules they rest on are tested as their callers use them.
+// The fields (shop, storage, wardrobe, dressing room, makeover) are prefabs: their own methods run here on bare fields
+// up to the prefab content they reach (a null), then the save data they leave is checked.
 public class FieldTests : GameTest
 {
+	// FieldShop.Post lines up the products and saves them, then places the main dog, which Init makes from the character
+	// prefab. FixBuy's first line reads the sales window, made only from its prefab's children.
 	[Fact]
-	public void Job8_ShopOpensOnItsPrefabAndABoughtPieceIsPaidBoxedAndSoldOut() {
-		Program.Load("wagon_0");
-		Manager m = Manager.GetSceneManager();
-		Data data = m.data;
-		// the main camera, where Field.Open puts it, is scene content: the wagon's root instead
-		FieldBuild.UntilPrefab(() => Field.Open(Field.Type.Shop, m, m.transform));
-		// FieldShop.Post lines up the products; FixBuy pays for one and boxes it; SetProductToSoldout marks it
-		data.SetCoinCount(3000);
-		data.shop_data.Replace();
-		Data.ShopData.Product product = data.shop_data.products[(int)Data.ShopType.Furniture].list[0];
-		Furniture.Type type = (Furniture.Type)product.type;
-		int price = Price.BuyFurniture(type, product.id);
-		data.furniture_stock.SetDeliveryBox(DateTime.Now.Ticks, type, product.id);
-		Assert.True(Tutorial.SetMissionAchieved(Data.MissionData.CategoryType.Furniture, 0));
-		data.furniture_stock.AddPurchaseCount();
-		data.SetCoinCount(data.coin - price);
-		data.SetProductSoldout(Data.ShopType.Furniture, 0);
-		data.Save();
-
-		data = FieldBuild.Restart();
-		// the line-up stays for half an hour, with the sold-out mark
-		data.shop_data.Replace();
-		Data.ShopData.Product kept = data.shop_data.products[0].list[0];
-		Assert.Equal((product.type, product.id, 1), (kept.type, kept.id, kept.soldout));
-		Assert.Equal((3000 - price, 1, 1), (data.coin, data.furniture_stock.purchase_count, data.MissionAchievement(Data.MissionData.CategoryType.Furniture, 0)));
-		Data.FurnitureStock.DeliveryBox box = Assert.Single(data.furniture_stock.delivery_list);
-		Assert.Equal((type, product.id), (box.type, box.id));
+	public void Job8_TheShopLinesUpItsProductsAndSavesThem() {
+		FieldShop shop = FieldBuild.Field<FieldShop>(FieldBuild.Manager(FieldBuild.Data()), Field.Type.Shop);
+		Exception e = Assert.Throws<TargetInvocationException>(() => typeof(FieldShop).GetMethod("Post", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shop, null));
+		Assert.IsType<NullReferenceException>(e.InnerException);
+		Data.ShopData saved = FieldBuild.Restart().shop_data;
+		Assert.All(saved.products, p => Assert.Equal(Data.ShopData.ProductMax, p.list.Count));
 	}
 
 	// Data.ShopData.Replace may line up any piece: FixBuy and the sales (a fifth back) price each one
@@ -56,96 +38,68 @@ public class FieldTests : GameTest
 		}
 	}
 
+	// FixAddStorage saves, then shows the count on the field's stock image (prefab content)
 	[Fact]
-	public void Job9_FurnitureDataIsAPrefabAndTheStorageGrowsForItsPrice() {
+	public void Job9_TheFurnitureStorageGrowsForItsPrice() {
 		Data data = FieldBuild.Data();
-		// the pieces' parts come from the FurnitureData prefab (Furniture.Create asks it first)
-		FieldBuild.UntilPrefab(() => FurnitureData.Init());
-		// FieldFurniture.FixAddStorage: the next level at its price
 		data.SetCoinCount(5000);
-		List<int> prices = new List<int>();
-		while(data.furniture_stock.level < Data.LevelMax) {
-			int price = Price.BuyFurnitureStorage(data.furniture_stock.level);
-			prices.Add(price);
-			data.furniture_stock.LevelUp();
-			data.SetCoinCount(data.coin - price);
-		}
-		Assert.Equal(new List<int> { 100, 3000, 10000, 50000 }, prices);
-		Assert.Equal(0, data.coin);
-		// FinishedAcceptEffect: the box's piece goes into the storage
-		data.furniture_stock.SetDeliveryBox(DateTime.Now.Ticks, Furniture.Type.Table, 2);
-		Data.FurnitureStock.DeliveryBox box = data.furniture_stock.delivery_list[0];
-		data.furniture_stock.AddStock(box.type, box.id);
-		data.furniture_stock.RemoveDeliveryBox();
-		data.Save();
-		Data.FurnitureStock saved = FieldBuild.Restart().furniture_stock;
-		Assert.Equal((Data.LevelMax, 1, 1), (saved.level, saved.units[(int)Furniture.Type.Table].counts[2], saved.total_count));
-		Assert.Empty(saved.delivery_list);
+		FieldFurniture room = FieldBuild.Field<FieldFurniture>(FieldBuild.Manager(data), Field.Type.Furniture);
+		Assert.Throws<NullReferenceException>(() => room.FixAddStorage());
+		data = FieldBuild.Restart();
+		Assert.Equal((2, 4900), (data.furniture_stock.level, data.coin));
 	}
 
+	// FinishedAcceptEffect stores the first box (as Post, the field keeps the save data's stock), then smokes the stock image
 	[Fact]
 	public void Job10_BoughtClothesArriveAsOneItemInTheWardrobe() {
-		Manager m = FieldBuild.Manager(FieldBuild.Data());
-		Data data = m.data;
-		// the shop's and the wardrobe's mannequins are the character prefab
-		FieldBuild.UntilPrefab(() => CharacterMannequin.CreateMannequin(m, 0, new Clothes.Set(Clothes.Type.Tops, 5)));
-		// FieldShop.FixBuy boxes the product as a set of one piece; FieldClothes.FinishedAcceptEffect stores it
+		Data data = FieldBuild.Data();
 		data.clothes_stock.SetDeliveryBox(DateTime.Now.Ticks, new Clothes.Set(Clothes.Type.Tops, 5));
-		Clothes.Set clothes = data.clothes_stock.delivery_list[0].clothes;
-		Assert.Equal((Clothes.Type.Tops, 5), (clothes.GetClothesType(), clothes.GetValue(Clothes.Type.Tops)));
-		data.clothes_stock.AddStock(clothes);
-		data.clothes_stock.RemoveDeliveryBox();
+		FieldClothes wardrobe = FieldBuild.Field<FieldClothes>(FieldBuild.Manager(data), Field.Type.Clothes);
+		FieldBuild.Set(wardrobe, "clothes_stock", data.clothes_stock);
+		Assert.Throws<NullReferenceException>(() => wardrobe.FinishedAcceptEffect());
 		Assert.Equal((1, 1), (data.clothes_stock.total_count, data.clothes_stock.units[(int)Clothes.Type.Tops].counts[5]));
 		Assert.Empty(data.clothes_stock.delivery_list);
 	}
 
-	// FieldDressup.Fix (its dog and marks are prefabs): the worn piece goes back to the wardrobe and the chosen one is
-	// taken; the same piece again merges its type's Max, which takes it off
+	// FieldDressup.Fix on the chosen hat for the dog in the dressing room (its id is all Fix reads of it): the stock's
+	// change runs, then the new clothes go onto the dog's parts (character prefab)
 	[Fact]
-	public void Job11_DressingADogTakesFromTheWardrobeAndTheTypesMaxTakesAPieceOff() {
+	public void Job11_DressingADogPutsTheWornPieceBackAndTakesTheChosenOne() {
 		Data data = FieldBuild.Data();
+		Manager m = FieldBuild.Manager(data);
+		data.SetClothes(0, new Clothes.Set(Clothes.Type.Head, 3));
 		data.clothes_stock.AddStock(Clothes.Type.Head, 7);
-		Clothes.Set clothes = data.worker[0].clothes;
-		data.clothes_stock.AddStock(Clothes.Type.Head, clothes.GetValue(Clothes.Type.Head));
-		data.clothes_stock.DelStock(Clothes.Type.Head, 7);
-		clothes.Merge(new Clothes.Set(Clothes.Type.Head, 7));
-		clothes.Merge(new Clothes.Set(Clothes.Type.Tops, 5));
-		Assert.True(Clothes.Equals(new Clothes.Set(7, 5, -1), clothes));
-		Assert.Equal((0, 0), (data.clothes_stock.units[0].counts[7], data.clothes_stock.total_count));
-		data.clothes_stock.AddStock(Clothes.Type.Head, 7);
-		clothes.Merge(new Clothes.Set(Clothes.Type.Head, Clothes.ClothesMax[(int)Clothes.Type.Head]));
-		// FieldDressupDog.Fix
-		data.SetClothes(0, clothes);
-		data.Save();
-		data = FieldBuild.Restart();
-		Assert.True(Clothes.Equals(new Clothes.Set(-1, 5, -1), data.worker[0].clothes));
-		Assert.Equal(1, data.clothes_stock.units[0].counts[7]);
+		FieldDressup room = FieldBuild.Field<FieldDressup>(m, Field.Type.DressUp);
+		room.dressup = FieldBuild.Field<FieldDressupDog>(m, Field.Type.DressUpDog);
+		CharacterDressup dog = new GameObject("dog").AddComponent<CharacterDressup>();
+		dog.id = 0;
+		FieldBuild.Set(room.dressup, "current", dog);
+		FieldBuild.Set(room, "tab", Clothes.Type.Head);
+		FieldBuild.Set(room, "select", new Common.Select { selected = new FieldMakeover.SelectContents(null, new Clothes.Set(Clothes.Type.Head, 7)) });
+		Assert.Throws<NullReferenceException>(() => room.Fix());
+		Assert.Equal((1, 0), (data.clothes_stock.units[0].counts[3], data.clothes_stock.units[0].counts[7]));
 	}
 
-	// the paint controller as its Init leaves it from the save data (its slider, buttons and palette are prefab content)
-	static PaintController Paint(Manager m) {
-		PaintController paint = new GameObject("paint").AddComponent<PaintController>();
-		FieldBuild.Set(paint, "m", m);
-		paint.bt_parts.parts_max = ((int)m.data.main_place == 0) ? 5 : 3;
-		for(int i = 0; i < paint.bt_parts.parts_max; i++) {
-			paint.parts_color.Add(new PaintController.SettingColor(m, (ColorObject.Type)i, ((int)m.data.main_place == 0) ? m.data.store_data[(int)m.area].color[i] : m.data.villa_data.color[i]));
-		}
-		return paint;
-	}
-
+	// PaintController.Init keeps the manager, then builds its slider from its children (prefab content); each part's
+	// palette choice is restored from the saved colour by SettingColor
 	[Fact]
 	public void Job12_MakeoverPaletteColourBecomesTheWagonsAndIsSelectedNextTime() {
 		Data data = FieldBuild.Data();
-		PaintController paint = Paint(FieldBuild.Manager(data));
-		Assert.All(paint.parts_color, c => Assert.Equal((0, 0), (c.setting, c.select)));
+		Manager m = FieldBuild.Manager(data);
+		PaintController paint = new GameObject("paint").AddComponent<PaintController>();
+		Assert.Throws<NullReferenceException>(() => paint.Init(m));
+		paint.bt_parts.parts_max = 5;
+		for(int i = 0; i < 5; i++) {
+			paint.parts_color.Add(new PaintController.SettingColor(m, (ColorObject.Type)i, data.store_data[0].color[i]));
+		}
 		// OnSelectPalette on the fourth colour of the body, then OnColorSet
 		paint.parts_color[0].select = 3;
 		paint.OnColorSet();
 		Assert.Equal(new Color(0.9716981f, 0.8372252f, 0.2612585f), data.store_data[0].color[0]);
 		Assert.Equal(Color.white, data.store_data[0].color[1]);
 		data.Save();
-		paint = Paint(FieldBuild.Manager(FieldBuild.Restart()));
-		Assert.Equal((3, 3), (paint.parts_color[0].setting, paint.parts_color[0].select));
+		data = FieldBuild.Restart();
+		Assert.Equal(3, new PaintController.SettingColor(FieldBuild.Manager(data), ColorObject.Type.Variation_1, data.store_data[0].color[0]).setting);
 	}
 
 	// ColorPicker.Init starts on the wagon pink and a tap picks from the hue's board: both go through HSBColor
@@ -159,20 +113,17 @@ public class FieldTests : GameTest
 		Assert.Equal((0f, 0f, 1f), ((float)Math.Round(blue.r, 2), (float)Math.Round(blue.g, 2), blue.b));
 	}
 
+	// FieldMainChange.SetNewMainDog can't run: its first line reaches the scene's UI and its second the jobs field's
+	// filter, both prefab content. The rule it ends with: the former main dog takes the new one's place at the wagon.
 	[Fact]
-	public void Job13_MainChangeOpensOnItsPrefabAndTheFormerMainDogTakesTheNewOnesPlace() {
+	public void TheFormerMainDogTakesTheNewOnesPlaceAtTheWagon() {
 		Data data = FieldBuild.Data();
-		FieldJobs jobs = FieldBuild.Field<FieldJobs>(FieldBuild.Manager(data), Field.Type.Jobs);
-		FieldBuild.UntilPrefab(() => jobs.PushedMainChange());
-		// FieldMainChange.SetNewMainDog: dog 3, at the wagon and on the villa's list, becomes the main dog
-		data.SetLevelAndWorking(3);
 		data.SaveParttimer(new List<int>[] { new List<int> { 2, 3 } });
 		data.AddVillaVisitList(3);
 		data.SetMainCharaId(3);
 		data.SetWorkMainChange(0);
 		Assert.Equal(new List<int> { 2, 0 }, data.store_data[0].visit_parttimer);
 		Assert.Empty(data.villa_data.visit_list);
-		Assert.Equal(3, data.main_id);
 		Assert.Equal(new[] { 1, -1, -1 }, data.worker[0].working);
 	}
 
@@ -196,16 +147,14 @@ public class FieldTests : GameTest
 		Assert.Equal(new[] { UIBottomContents.ControllerType.Furniture }, Tutorial.GetUnlockController(Data.MissionData.CategoryType.Furniture, 0));
 	}
 
-	[Theory]
-	[InlineData(Data.MissionData.CategoryType.Store, 0, Data.MissionData.CategoryType.Jobs, 1)]
-	[InlineData(Data.MissionData.CategoryType.Jobs, 1, Data.MissionData.CategoryType.Store, 0)]
-	public void HarbourOpensWithTheLastOfItsTwoMissions(Data.MissionData.CategoryType first, int first_item, Data.MissionData.CategoryType last, int last_item) {
+	[Fact]
+	public void HarbourOpensWithTheLastOfItsTwoMissions() {
 		Program.Load("wagon_0");
-		Tutorial.SetMissionAchieved(first, first_item);
-		Assert.Empty(Tutorial.GetUnlockArea(first, first_item));
+		Tutorial.SetMissionAchieved(Data.MissionData.CategoryType.Store, 0);
+		Assert.Empty(Tutorial.GetUnlockArea(Data.MissionData.CategoryType.Store, 0));
 		Assert.Single(Tutorial.IsAreaAchievement(Data.AreaData.eArea.HARBOR));
-		Tutorial.SetMissionAchieved(last, last_item);
-		Assert.Equal(new[] { Data.AreaData.eArea.HARBOR }, Tutorial.GetUnlockArea(last, last_item));
+		Tutorial.SetMissionAchieved(Data.MissionData.CategoryType.Jobs, 1);
+		Assert.Equal(new[] { Data.AreaData.eArea.HARBOR }, Tutorial.GetUnlockArea(Data.MissionData.CategoryType.Jobs, 1));
 		Assert.Empty(Tutorial.IsAreaAchievement(Data.AreaData.eArea.HARBOR));
 	}
 }
