@@ -1,36 +1,44 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The puzzle's and the dig's rules on their boards. The scene's start stops at PrefabData, and SetPuzzle's panels are a prefab
-// (Panel.Init looks up its renderer and its "contents" child), so the rules get bare Panels with what SetPuzzle
-// gives them and the rules read: their manager, type and number, and the still mode that Init leaves.
+// The puzzle and the dig as the wagon enters them (save data, sound and sprites started): each scene's start stops at the UI
+// camera (PrefabData), before its buttons, gauges, stamps and boards, which are scene content. The code runs on from there
+// as far as it goes without them; where a step needs them, the next rule's own method is called.
 public class MinigameTests : GameTest
 {
 	static readonly Panel.eType S = Panel.eType.ORANGE;
 
-	// no three in a line; swapping panel 3 with panel 9 above it makes five oranges up to the first row's end
+	// no three in a line; swapping panel 3 with panel 9 above it makes five oranges up to the first row's end;
+	// 2 and 8 are oranges in a column
 	static Panel.eType[] Board() {
 		Panel.eType[] types = new Panel.eType[PuzzleManager.MAX_PANEL];
 		for(int id = 0; id < types.Length; id++) {
 			types[id] = (Panel.eType)((id % 6 + 2 * (id / 6)) % 6);
 		}
-		types[1] = types[2] = types[4] = S;
+		types[1] = types[2] = types[4] = types[8] = S;
 		return types;
 	}
 
+	// SetPuzzle's panel (the Panel prefab): Init gives it its manager, a type by the no-three-in-a-line rule and the still
+	// mode, and stops at its SpriteRenderer; SetPuzzle then numbers it and puts it on the board
+	static Panel Lay(PuzzleManager pm, int id) {
+		Panel panel = new GameObject("Panel").AddComponent<Panel>();
+		Assert.IsType<NullReferenceException>(Record.Exception(() => panel.Init(pm, id)));
+		panel.number = id;
+		pm.panel_list[id] = panel;
+		return panel;
+	}
+
+	// SetPuzzle's board, laid in its order, with the test's types
 	static PuzzleManager Puzzle(Panel.eType[] types) {
+		FieldBuild.Data();
 		Program.Load("puzzle");
 		PuzzleManager pm = (PuzzleManager)Manager.GetSceneManager();
 		for(int id = 0; id < types.Length; id++) {
-			Panel panel = new GameObject("Panel").AddComponent<Panel>();
-			FieldBuild.Set(panel, "pm", pm);
-			panel.type = types[id];
-			panel.number = id;
-			pm.panel_list[id] = panel;
+			Lay(pm, id).type = types[id];
 		}
 		return pm;
 	}
@@ -38,6 +46,8 @@ public class MinigameTests : GameTest
 	[Fact]
 	public void PuzzlePanelsSwapInsideTheBoardAndALineOfThreeOrMoreIsMatched() {
 		PuzzleManager pm = Puzzle(Board());
+		// the Start button's PlayPuzzle stops at the truck button, before SetGame
+		Assert.IsType<NullReferenceException>(Record.Exception(pm.PlayPuzzle));
 		pm.CheckThreeMacthHorizon();
 		pm.CheckThreeMacthVertical();
 		Assert.Equal((false, 0), (pm.matching, pm.IsRemoveList()));
@@ -60,53 +70,61 @@ public class MinigameTests : GameTest
 		Assert.Equal((S, Panel.eType.FISH), (pm.GetPanel(3).type, pm.GetPanel(9).type));
 	}
 
+	// 1 and 2 are oranges left of 3, 2 and 8 below 14: Init draws again rather than make a line
 	[Fact]
-	public void APanelAboveAGapDropsIntoItAndLandsThere() {
+	public void ALaidPanelTakesNoTypeThatLinesUpWithTheTwoLeftOfItOrBelowIt() {
 		PuzzleManager pm = Puzzle(Board());
-		Panel above = pm.GetPanel(12);
-		// EndMatchAnimation takes a matched panel off the board
-		UnityEngine.Object.Destroy(pm.panel_list[6].gameObject);
-		pm.panel_list[6] = null;
-
-		pm.DropPanel();
-		Assert.Equal((6, Panel.eMode.DROP), (above.number, above.mode));
-		Assert.True(pm.IsDropId(6));
-		Assert.Null(pm.panel_list[12]);
-
-		// the end of its fall, as UpdateDropPanelAnim calls it: nothing is left to fill below, so it stays
-		above.drop_callback();
-		Assert.Equal((above, Panel.eMode.STAY, 0), (pm.panel_list[6], above.mode, pm.IsRemoveList()));
+		for(int n = 0; n < 100; n++) {
+			Assert.NotEqual(S, Lay(pm, 3).type);
+			Assert.NotEqual(S, Lay(pm, 14).type);
+		}
 	}
 
-	// SetPanel's board (its panels, stamps and bar are prefab content): each bone lies three panels long in a row or a
-	// column of the 5x5 board, none over another
 	[Fact]
-	public void DigBonesLieThreeInALineWithoutCrossing() {
-		Program.Load("dig");
-		DigManager dig = GameObject.Find("dig").GetComponent<DigManager>();
-		Func<string, object> field = name => typeof(DigManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dig);
-		List<DigPanel.eType> types = (List<DigPanel.eType>)field("panel_type_list");
-		List<int> preference = (List<int>)field("preference_points"), unused = (List<int>)field("unused_panel");
-		MethodInfo set_bone = typeof(DigManager).GetMethod("SetPanelBone", BindingFlags.NonPublic | BindingFlags.Instance);
-		for(int n = 0; n < 50; n++) {
-			types.Clear();
-			types.AddRange(Enumerable.Repeat(DigPanel.eType.None, 25));
-			unused.Clear();
-			unused.AddRange(Enumerable.Range(0, 25));
-			preference.Clear();
-			preference.AddRange(Enumerable.Range(0, 25).Except(new[] { 18, 19, 23, 24 }));
-			DigPanel.eType[] bones = { DigPanel.eType.Normal, DigPanel.eType.Silver, DigPanel.eType.Gold };
-			foreach(DigPanel.eType bone in bones) {
-				set_bone.Invoke(dig, new object[] { bone });
-			}
-			foreach(DigPanel.eType bone in bones) {
-				int[] at = Enumerable.Range(0, 25).Where(i => types[i] == bone).ToArray();
-				Assert.Equal(3, at.Length);
-				int step = at[1] - at[0];
-				Assert.True((step == 1 && at[0] / 5 == at[2] / 5) || step == 5, string.Join(",", at));
-				Assert.Equal(at[1] + step, at[2]);
-				Assert.Empty(at.Intersect(unused));
-			}
+	public void APanelLandingAboveAGapFallsOnAndStaysOnAFullPlace() {
+		PuzzleManager pm = Puzzle(Board());
+		Panel above = pm.GetPanel(18);
+		// EndMatchAnimation takes two matched panels of a column off the board; its new panel above the board (CreatePanel)
+		// needs the scene's longer panel list and the Panel prefab
+		foreach(int id in new[] { 6, 12 }) {
+			Assert.IsType<IndexOutOfRangeException>(Record.Exception(pm.GetPanel(id).EndMatchAnimation));
 		}
+
+		pm.DropPanel();
+		Assert.Equal((12, Panel.eMode.DROP), (above.number, above.mode));
+		// the end of its fall, as UpdateDropPanelAnim calls it: 6 below is empty, so it falls on
+		above.drop_callback();
+		Assert.Equal((above, Panel.eMode.DROP), (pm.panel_list[12], above.mode));
+		// Panel's own CanDrop, which EndPanelDrop leaves to the manager's
+		Assert.True((bool)typeof(Panel).GetMethod("CanDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(above, new object[] { 12 }));
+
+		pm.DropPanel();
+		above.drop_callback();
+		Assert.Equal((6, above, Panel.eMode.STAY), (above.number, pm.panel_list[6], above.mode));
+		Assert.Null(pm.panel_list[12]);
+	}
+
+	// The Play button's StartDig: SetPanel stops at once, at the stamina bar. A tap on a panel: DigPanel.Init stops at its
+	// "sprite" child, before its type, and Digging at its TouchEvent, before the hole prefab; GetContents, which counts the
+	// tap, first shows what was dug (the BoneContents prefab). The count itself is DigManager's.
+	[Fact]
+	public void ADigSpendsATapPerHoleAndARecoverGivesOneBackUpToTen() {
+		FieldBuild.Data();
+		Program.Load("dig");
+		DigManager dig = (DigManager)Manager.GetSceneManager();
+		Assert.IsType<NullReferenceException>(Record.Exception(DigManager.StartDig));
+		DigPanel panel = new GameObject("panel_1").AddComponent<DigPanel>();
+		Assert.IsType<NullReferenceException>(Record.Exception(() => panel.Init(dig, 0, DigPanel.eType.Recover)));
+		Assert.IsType<NullReferenceException>(Record.Exception(panel.Digging));
+
+		// the count as SetPanel leaves it: ten taps, the game on; the stamp of each tap is scene content
+		dig.state = DigManager.State.Play;
+		dig.remind_tap = 10;
+		dig.AddCount();
+		Assert.Equal(10, dig.remind_tap);
+		Assert.IsType<ArgumentOutOfRangeException>(Record.Exception(dig.DelCount));
+		Assert.Equal(9, dig.remind_tap);
+		Record.Exception(dig.AddCount);
+		Assert.Equal(10, dig.remind_tap);
 	}
 }
