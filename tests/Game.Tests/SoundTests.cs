@@ -1,9 +1,10 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
-// Sound, its units and the settings' volumes; the baking and pouring times of the wagon's crepes and drinks.
+// Sound, its units and the settings' volumes.
 public class SoundTests : GameTest
 {
 	Manager Wagon() {
@@ -19,24 +20,33 @@ public class SoundTests : GameTest
 		return new GameObject(name).AddComponent<SoundUnit>().Init(type, Resources.Load<AudioClip>("Sound/Se/" + name));
 	}
 
-	// FieldSettings' slider: its x in the window gives the volume (GetVolume), SetVolume hands it to Sound, and letting go saves
+	// FieldSettings' slider: SetVolume gives the knob's x in the bar (GetVolume) to the slider's sound, and letting go saves
 	[Fact]
 	public void SettingsSliderVolumeReachesThePlayingSoundsAndIsSavedWhenLetGo() {
 		Manager m = Wagon();
 		// the settings window is a prefab: opening it stops there
 		FieldBuild.UntilPrefab(() => Field.Open(Field.Type.Setting, m, m.transform));
 		FieldSettings settings = FieldBuild.Field<FieldSettings>(m, Field.Type.Setting);
-		Func<float, float> volume = x => (float)typeof(FieldSettings).GetMethod("GetVolume", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, new object[] { x });
-		Assert.Equal((0f, 0f, 0.5f, 1f, 1f), (volume(0.1f), volume(FieldSettings.SoundController.Min), volume(0.55f), volume(FieldSettings.SoundController.Max), volume(0.9f)));
-
+		// of a slider (prefab content) SetVolume reads its sound's type, its knob in the bar and the mark of no sound
+		Action<Sound.Type, float> slide = (type, x) => {
+			FieldSettings.SoundController slider = (FieldSettings.SoundController)RuntimeHelpers.GetUninitializedObject(typeof(FieldSettings.SoundController));
+			slider.type = type;
+			slider.knob = new GameObject();
+			slider.knob.transform.SetParent(new GameObject().transform);
+			slider.ban = new GameObject();
+			typeof(FieldSettings).GetMethod("SetVolume", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, new object[] { slider, new Vector2(x, 0f) });
+		};
 		SoundUnit river = Unit("River", Sound.Type.BGM);
 		SoundUnit fountain = Unit("Fountain", Sound.Type.SE);
 		// FieldSettings.Init
 		Sound.SetBgmSmall();
 		Sound.PlayBgm(m.area);
-		// FieldSettings.SetVolume (its knob is prefab content)
-		Sound.SetBgmVolume(volume(0.55f));
-		Sound.SetSeVolume(volume(0.37f));
+		slide(Sound.Type.SE, 0.1f);
+		Assert.Equal(0f, fountain.GetComponent<AudioSource>().volume);
+		slide(Sound.Type.SE, 0.9f);
+		Assert.Equal(1f, fountain.GetComponent<AudioSource>().volume);
+		slide(Sound.Type.BGM, 0.55f);
+		slide(Sound.Type.SE, 0.37f);
 		Assert.True(Bgm().isPlaying && river.IsPlay() && fountain.IsPlay());
 		Assert.Equal((0.25f, 0.5f), (Bgm().volume, river.GetComponent<AudioSource>().volume));
 		Assert.Equal(0.2f, fountain.GetComponent<AudioSource>().volume, 4);
@@ -99,56 +109,5 @@ public class SoundTests : GameTest
 		Sound.PlayOneShotBgm(Sound.BgmType.Loading);
 		Engine.Run(70);
 		Assert.False(Sound.IsPlayBgm());
-	}
-
-	// while the time away is replayed (Manager.restart), each look counts as a second
-	static void LookWhileAway(int times, Action look) {
-		Manager.restart = true;
-		try {
-			for(int i = 0; i < times; i++) look();
-		} finally {
-			Manager.restart = false;
-		}
-	}
-
-	[Fact]
-	public void CrepeBakesThenBurnsOverTheRestartClockAndAPauseBakesNothing() {
-		Manager m = Wagon();
-		Data.StoreData store = m.data.store_data[(int)m.area];
-		CrepeManager.Init(m.data, store);
-		Data.StoreData.Crepe served = store.plates[0].cook_crepe;
-		Data.StoreData.Crepe left = store.plates[1].cook_crepe;
-		Data.StoreData.Crepe done = store.plates[2].cook_crepe;
-		CrepeManager.Baking(served, 5);
-		CrepeManager.Baking(left, 5);
-		done.SetState(Data.StoreData.Crepe.eState.COMPLETE);
-		long done_limit = done.limit;
-		// as ParttimeManager.ResumeNotify does when the app comes back: the minute paused bakes nothing
-		CrepeManager.UpdataBakingTime(60);
-		Assert.Equal(done_limit, done.limit);
-
-		LookWhileAway(64, () => CrepeManager.Monitoring(store));
-		Assert.Equal(Data.StoreData.Crepe.eState.BAKING, served.state);
-		LookWhileAway(1, () => CrepeManager.Monitoring(store));
-		Assert.Equal((Data.StoreData.Crepe.eState.BAKED, Data.StoreData.Crepe.eState.BAKED), (served.state, left.state));
-		// the topping (Crepe.SetTopping) completes one; the other burns thirty seconds after it baked
-		served.SetState(Data.StoreData.Crepe.eState.COMPLETE);
-		LookWhileAway(29, () => CrepeManager.Monitoring(store));
-		Assert.Equal(Data.StoreData.Crepe.eState.BAKED, left.state);
-		LookWhileAway(1, () => CrepeManager.Monitoring(store));
-		Assert.Equal((Data.StoreData.Crepe.eState.BURNT, Data.StoreData.Crepe.eState.COMPLETE), (left.state, served.state));
-		Assert.Equal(0, store.plates[1].restart_count);
-	}
-
-	[Fact]
-	public void DrinkIsCompleteAfterItsPouringTime() {
-		Manager m = Wagon();
-		Data.StoreData store = m.data.store_data[(int)m.area];
-		Data.StoreData.Drink pouring = store.drink[0];
-		DrinkManager.Pouring(pouring, 3);
-		LookWhileAway(2, () => DrinkManager.Monitoring(store));
-		Assert.Equal(Data.StoreData.Drink.eState.POURING, pouring.state);
-		LookWhileAway(1, () => DrinkManager.Monitoring(store));
-		Assert.Equal(Data.StoreData.Drink.eState.COMPLETE, pouring.state);
 	}
 }

@@ -16,27 +16,35 @@ public class WagonTests : GameTest
 	Manager m;
 	Data data;
 
-	// The wagon scene as the Host builds it. Its start stops at PrefabData.Init (no prefabs on the stand-in),
-	// so the managers whose Init instantiates a prefab are put on bare objects with what their Init sets.
-	void Wagon() {
-		Program.Load("wagon_0");
+	// A scene as the Host builds it. Its start stops at PrefabData.Init (no prefabs on the stand-in). CustomerManager.Init
+	// and ParttimeManager.Init stop at their data-holder prefab: their instance is a bare object given what Init gives it
+	// (the resume callback too), then the real Init goes on.
+	void Start(string scene) {
+		Program.Load(scene);
 		m = Manager.GetSceneManager();
 		data = m.data;
-		// what CustomerManager.Init and ParttimeManager.Init do with their prefab's instance
 		CustomerManager cm = Install<CustomerManager>();
-		FieldBuild.Set(cm, "data", data);
+		FieldBuild.Set(cm, "data", GameObject.Find("Data").GetComponent<Data>());
 		m.customer_mg = CustomerManager.Init(m);
 		ParttimeManager pm = Install<ParttimeManager>();
-		FieldBuild.Set(pm, "data", data);
-		FieldBuild.Set(pm, "cm", cm);
+		FieldBuild.Set(pm, "cm", GameObject.Find("CustomerManager").GetComponent<CustomerManager>());
+		FieldBuild.Set(pm, "data", GameObject.Find("Data").GetComponent<Data>());
 		FieldBuild.Set(pm, "worker", data.worker);
+		Manager.AddResumeCallback(pm.ResumeNotify);
 		m.parttime_mg = ParttimeManager.Init(m);
+	}
+
+	// the wagon, its store's crepes given to CrepeManager as the wagon's start does
+	void Wagon() {
+		Start("wagon_0");
 		CrepeManager.Init(data, data.store_data[(int)m.area]);
 	}
 
+	// as Init instantiates its prefab: the instance, named as the prefab, kept across scenes
 	static T Install<T>() where T : MonoBehaviour {
 		T c = new GameObject(typeof(T).Name).AddComponent<T>();
 		FieldBuild.Set(typeof(T), "instance", c);
+		UnityEngine.Object.DontDestroyOnLoad(c.gameObject);
 		return c;
 	}
 
@@ -132,9 +140,13 @@ public class WagonTests : GameTest
 		Hire(1, Area.TOWN);
 		int[] ids = Counter(FoodType.NONE);
 		data.SetRequestDrink(Area.TOWN, ids[0], Data.DrinkType.Grape);
-		Away(20);
+		// five seconds to the kitchen, three to pour
+		Away(8);
+		Data.StoreData.Drink drink = data.store_data[(int)Area.TOWN].drink[0];
+		Assert.Equal(Data.StoreData.Drink.eState.POURING, drink.state);
+		Away(1);
 		Assert.Equal(Price.BuyDrink(Data.DrinkType.Grape), data.coin);
-		Assert.Equal(Data.StoreData.Drink.eState.NONE, data.store_data[(int)Area.TOWN].drink[0].state);
+		Assert.Equal(Data.StoreData.Drink.eState.NONE, drink.state);
 		Assert.Empty(data.store_data[(int)Area.TOWN].order_customer);
 	}
 
@@ -153,6 +165,26 @@ public class WagonTests : GameTest
 		for (turns[2] = 0; crepe.state != Data.StoreData.Crepe.eState.BURNT; turns[2]++) CrepeManager.Monitoring(store);
 		Manager.restart = false;
 		Assert.Equal(new[] { 5, 5, 35 }, turns);
+	}
+
+	// The review prompt (UI.SetReview) pauses the wagon; on Resume, ParttimeManager.ResumeNotify gives the crepe on the plate
+	// the seconds paused (counted on the clock), so they bake nothing.
+	[Fact]
+	public void APauseBakesNothingOfTheWorkersCrepe() {
+		Wagon();
+		Hire(1, Area.TOWN);
+		Stock(Area.TOWN, FoodType.STRAWBERRY, 9);
+		Counter(FoodType.STRAWBERRY);
+		Away(6);
+		Data.StoreData.Crepe crepe = data.store_data[(int)Area.TOWN].plates[0].cook_crepe;
+		Assert.Equal(Data.StoreData.Crepe.eState.BAKING, crepe.state);
+		Manager.Pause();
+		System.Threading.Thread.Sleep(1100);
+		Manager.Resume();
+		Away(4);
+		Assert.Equal(Data.StoreData.Crepe.eState.BAKING, crepe.state);
+		Away(1);
+		Assert.Equal(Data.StoreData.Crepe.eState.COMPLETE, crepe.state);
 	}
 
 	[Fact]
@@ -251,6 +283,18 @@ public class WagonTests : GameTest
 		Assert.Null(GameObject.Find("loading"));
 		Assert.Equal(Area.TOWN, Manager.GetSceneManager().area);
 		Assert.Equal(Area.TOWN, data.main_area);
+	}
+
+	// The dogs at the villa are prefab characters (CharacterVilla); their motivation is data.
+	[Fact]
+	public void Job19_ADogOnHolidayAtTheVillaGainsMotivationEachSecond() {
+		Start("villa");
+		data.AddVillaVisitList(1); // as UIBottomContents.GoHoliday leaves it
+		data.AddCharacterMotivation(1, -Data.MotivationMax);
+		Engine.Run(30);
+		Assert.Equal(0, data.worker[1].motivation);
+		Engine.Run(31);
+		Assert.Equal(20, data.worker[1].motivation);
 	}
 
 	// RequestCatering stops at its driver, a prefab character (Character.Create).
