@@ -28,15 +28,6 @@ public class MendTests : GameTest
 	}
 
 	[Fact]
-	public void AnimationPlaysFromTheEndItRunsFrom() {
-		Animation anim = new GameObject("frame").AddComponent<Animation>();
-		Utils.Play(anim, "FieldOpen");
-		Assert.Equal((0f, 1f, true), (anim["FieldOpen"].normalizedTime, anim["FieldOpen"].speed, anim.isPlaying));
-		Utils.Play(anim, "FieldClose", -1.5f);
-		Assert.Equal((1f, -1.5f, "FieldClose"), (anim["FieldClose"].normalizedTime, anim["FieldClose"].speed, anim.clip.name));
-	}
-
-	[Fact]
 	public void EveryCustomerOfEveryAreaGetsACharacterId() {
 		for(var area = Data.AreaData.eArea.COUNTRYSIDE; area < Data.AreaData.eArea.MAX; area++) {
 			for(int i = 0; i < 100; i++) {

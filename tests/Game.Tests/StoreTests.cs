@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -45,12 +46,14 @@ public class StoreTests : GameTest
 	}
 
 	[Fact]
-	public void AFailedCoinVideoGivesNothingAndAnInterstitialComesEveryFifthGameUnlessAdsAreRemoved() {
+	public void AFailedCoinVideoLoadsTheNextAndAnInterstitialComesEveryFifthGameUnlessAdsAreRemoved() {
 		Manager m = Wagon();
 		Data data = m.data;
-		// the coin prompt's OK: the video fails on the ad stand-in, and the paused game goes on without the reward
-		m.CoinVideoOK();
-		Assert.Equal((0, true), (data.coin, Manager.IsRunning()));
+		Assert.False(Manager.IsRunning());
+		// the coin prompt's OK: the paused game goes on, the video fails on the ad stand-in and the failure loads the next one
+		string[] log = Logged(m.CoinVideoOK);
+		Assert.True(Manager.IsRunning());
+		Assert.Equal(new[] { "AdManager: no video to play", "Coin PlayVideoFailed", "AdManager: the ad service is not rebuilt, no video loads" }, log.Select(l => l.Split(" t:")[0]));
 
 		// SetResult and Finished count the minigames
 		List<bool> shown = new List<bool>();
@@ -62,31 +65,47 @@ public class StoreTests : GameTest
 		Assert.Equal(new[] { 4 }, Enumerable.Range(0, 12).Where(i => shown[i]));
 	}
 
+	// Review.Pushed needs Review.instance, made only by Review.Create from its prefab; the settings window's links
+	// (SNS, other games, privacy policy) first press their button, part of the window's prefab.
 	[Fact]
-	public void LinksOpenTheirPagesThePrivacyPolicyAndTheTweetInThePlayersLanguage() {
+	public void TheRecommendationThePixelFarmBannerAndTheCameraButtonOpenTheirPages() {
 		Manager m = Wagon();
-		m.data.lang = Data.eLang.French;
-		// Manager.Init, after the prefabs
+		// Manager.Init's line after the prefabs
 		LinkEvent.Init(m.data);
+		m.data.lang = Data.eLang.French;
+		// the UI's recommendation (a prefab's part) as ShowRecommend leaves it, before it loads the shown game's button
+		UIRecommend recommend = new GameObject("UIRecommend").AddComponent<UIRecommend>();
+		recommend.Init(m);
+		recommend.type = UIRecommend.Type.PixelFarm_Cow;
+		MethodInfo banner = typeof(Common).GetMethod("OnClickupPixelFarmBanner", BindingFlags.NonPublic | BindingFlags.Static);
+		Delegate camera = ((Delegate[])typeof(UI).GetField("events", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[(int)ButtonObject.Type.ButtonCamera];
 
-		TextWriter stdout = Console.Out;
-		StringWriter opened = new StringWriter();
-		Console.SetOut(opened);
-		try {
-			LinkEvent.GoToPrivacyPolicy();
-			LinkEvent.PushedRecommend((int)UIRecommend.Type.PixelFarm_Cow);
-			LinkEvent.DoTweet(null);
+		string[] log = Logged(() => {
+			// then it hides that button
+			Assert.Contains("HideRecommend", Record.Exception(recommend.Pushed).StackTrace);
+			banner.Invoke(null, new object[] { null });
+			camera.DynamicInvoke(new object[] { null });
 			m.data.lang = Data.eLang.Japanese;
-			LinkEvent.DoTweet(null);
+			camera.DynamicInvoke(new object[] { null });
+		});
+		Assert.Equal(new[] {
+			"OpenURL: https://example.com/apps/pixelfarm?banner=cow",
+			"OpenURL: https://example.com/apps/pixelfarm?banner=boy",
+			"OpenURL: " + LinkEvent.TweetUrl + Uri.EscapeDataString(LinkEvent.TweetTextEnglish),
+			"OpenURL: " + LinkEvent.TweetUrl + Uri.EscapeDataString(LinkEvent.TweetTextJapanese),
+		}, log);
+	}
+
+	// what the code prints (the stand-ins' Debug.Log and Application.OpenURL) while the action runs
+	static string[] Logged(Action action) {
+		TextWriter stdout = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try {
+			action();
 		} finally {
 			Console.SetOut(stdout);
 		}
-		string[] urls = opened.ToString().Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).TrimEnd('\r')).ToArray();
-		Assert.Equal(new[] {
-			LinkEvent.PrivacyPolicyUrl + "?lang=fr",
-			LinkEvent.RecommendUrl[1],
-			LinkEvent.TweetUrl + Uri.EscapeDataString(LinkEvent.TweetTextEnglish),
-			LinkEvent.TweetUrl + Uri.EscapeDataString(LinkEvent.TweetTextJapanese),
-		}, urls);
+		return log.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 	}
 }

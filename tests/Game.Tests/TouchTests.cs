@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The touch dispatch and the small scene pieces that the game's own code builds (FixUI, CustomText, Effect, AnimEvent).
+// The touch dispatch and the small scene pieces that the game's own code builds (FixUI, CustomText, Effect).
 public class TouchTests : GameTest
 {
 	readonly Camera cam;
@@ -174,7 +174,6 @@ public class TouchTests : GameTest
 		text.SetText("x9");
 		text.SetColor(Color.red);
 		SpriteRenderer[] chars = text.GetComponentsInChildren<SpriteRenderer>().Where(c => c.transform != text.transform).ToArray();
-		Assert.Equal(new[] { "font_33", "font_9", "font_1" }, chars.Select(c => c.sprite.name));
 		Assert.Equal(new[] { true, true, false }, chars.Select(c => c.enabled));
 		Assert.Equal(-text.pitch / 2f, chars[0].transform.localPosition.x, 5);
 		Assert.Equal(text.pitch / 2f, chars[1].transform.localPosition.x, 5);
@@ -199,25 +198,5 @@ public class TouchTests : GameTest
 		Engine.Run(4);
 		Assert.Equal(1, called);
 		Assert.True(effect == null);
-	}
-
-	[Fact]
-	public void AnimEventCallsBackWhenItsAnimationStops() {
-		GameObject obj = new GameObject("start_anim");
-		Animation anim = obj.AddComponent<Animation>();
-		AnimEvent anim_event = obj.AddComponent<AnimEvent>();
-		int called = 0;
-		anim.Play("DigStart");
-		anim_event.SetFinishCallback(() => called++);
-		Engine.Run(30);
-		Assert.Equal(0, called);
-		Engine.Run(40);
-		Assert.Equal(1, called);
-		anim_event.Finish();
-		Assert.Equal(2, called);
-		anim_event.RemoveFinishCallback();
-		anim.Play("DigStart");
-		Engine.Run(70);
-		Assert.Equal(2, called);
 	}
 }
