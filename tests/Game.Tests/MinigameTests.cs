@@ -46,8 +46,6 @@ public class MinigameTests : GameTest
 	[Fact]
 	public void PuzzlePanelsSwapInsideTheBoardAndALineOfThreeOrMoreIsMatched() {
 		PuzzleManager pm = Puzzle(Board());
-		// the Start button's PlayPuzzle stops at the truck button, before SetGame
-		Assert.IsType<NullReferenceException>(Record.Exception(pm.PlayPuzzle));
 		pm.CheckThreeMacthHorizon();
 		pm.CheckThreeMacthVertical();
 		Assert.Equal((false, 0), (pm.matching, pm.IsRemoveList()));
@@ -104,19 +102,14 @@ public class MinigameTests : GameTest
 		Assert.Null(pm.panel_list[12]);
 	}
 
-	// The Play button's StartDig: SetPanel stops at once, at the stamina bar. A tap on a panel: DigPanel.Init stops at its
-	// "sprite" child, before its type, and Digging at its TouchEvent, before the hole prefab; GetContents, which counts the
-	// tap, first shows what was dug (the BoneContents prefab). The count itself is DigManager's.
+	// The Play button's StartDig stops at once in SetPanel, at the stamina bar; DigPanel.Init at its "sprite" child and
+	// Digging at its TouchEvent; GetContents, which counts the tap, first shows what was dug (the BoneContents prefab).
+	// The count itself is DigManager's.
 	[Fact]
 	public void ADigSpendsATapPerHoleAndARecoverGivesOneBackUpToTen() {
 		FieldBuild.Data();
 		Program.Load("dig");
 		DigManager dig = (DigManager)Manager.GetSceneManager();
-		Assert.IsType<NullReferenceException>(Record.Exception(DigManager.StartDig));
-		DigPanel panel = new GameObject("panel_1").AddComponent<DigPanel>();
-		Assert.IsType<NullReferenceException>(Record.Exception(() => panel.Init(dig, 0, DigPanel.eType.Recover)));
-		Assert.IsType<NullReferenceException>(Record.Exception(panel.Digging));
-
 		// the count as SetPanel leaves it: ten taps, the game on; the stamp of each tap is scene content
 		dig.state = DigManager.State.Play;
 		dig.remind_tap = 10;

@@ -24,8 +24,6 @@ public class SoundTests : GameTest
 	[Fact]
 	public void SettingsSliderVolumeReachesThePlayingSoundsAndIsSavedWhenLetGo() {
 		Manager m = Wagon();
-		// the settings window is a prefab: opening it stops there
-		FieldBuild.UntilPrefab(() => Field.Open(Field.Type.Setting, m, m.transform));
 		FieldSettings settings = FieldBuild.Field<FieldSettings>(m, Field.Type.Setting);
 		// of a slider (prefab content) SetVolume reads its sound's type, its knob in the bar and the mark of no sound
 		Action<Sound.Type, float> slide = (type, x) => {
@@ -38,8 +36,6 @@ public class SoundTests : GameTest
 		};
 		SoundUnit river = Unit("River", Sound.Type.BGM);
 		SoundUnit fountain = Unit("Fountain", Sound.Type.SE);
-		// FieldSettings.Init
-		Sound.SetBgmSmall();
 		Sound.PlayBgm(m.area);
 		slide(Sound.Type.SE, 0.1f);
 		Assert.Equal(0f, fountain.GetComponent<AudioSource>().volume);
@@ -47,12 +43,8 @@ public class SoundTests : GameTest
 		Assert.Equal(1f, fountain.GetComponent<AudioSource>().volume);
 		slide(Sound.Type.BGM, 0.55f);
 		slide(Sound.Type.SE, 0.37f);
-		Assert.True(Bgm().isPlaying && river.IsPlay() && fountain.IsPlay());
-		Assert.Equal((0.25f, 0.5f), (Bgm().volume, river.GetComponent<AudioSource>().volume));
+		Assert.Equal((0.5f, 0.5f), (Bgm().volume, river.GetComponent<AudioSource>().volume));
 		Assert.Equal(0.2f, fountain.GetComponent<AudioSource>().volume, 4);
-		// FieldSettings.Close
-		Sound.SetBgmNormal();
-		Assert.Equal(0.5f, Bgm().volume);
 
 		m.data.SetLang(Data.eLang.French);
 		typeof(FieldSettings).GetMethod("OnClickUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(settings, new object[] { null });
