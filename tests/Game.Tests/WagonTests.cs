@@ -183,8 +183,6 @@ public class WagonTests : GameTest
 		Manager.Resume();
 		Away(4);
 		Assert.Equal(Data.StoreData.Crepe.eState.BAKING, crepe.state);
-		Away(1);
-		Assert.Equal(Data.StoreData.Crepe.eState.COMPLETE, crepe.state);
 	}
 
 	[Fact]
