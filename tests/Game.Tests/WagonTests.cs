@@ -24,11 +24,11 @@ public class WagonTests : GameTest
 		m = Manager.GetSceneManager();
 		data = m.data;
 		CustomerManager cm = Install<CustomerManager>();
-		FieldBuild.Set(cm, "data", GameObject.Find("Data").GetComponent<Data>());
+		FieldBuild.Set(cm, "data", data);
 		m.customer_mg = CustomerManager.Init(m);
 		ParttimeManager pm = Install<ParttimeManager>();
-		FieldBuild.Set(pm, "cm", GameObject.Find("CustomerManager").GetComponent<CustomerManager>());
-		FieldBuild.Set(pm, "data", GameObject.Find("Data").GetComponent<Data>());
+		FieldBuild.Set(pm, "cm", cm);
+		FieldBuild.Set(pm, "data", data);
 		FieldBuild.Set(pm, "worker", data.worker);
 		Manager.AddResumeCallback(pm.ResumeNotify);
 		m.parttime_mg = ParttimeManager.Init(m);
