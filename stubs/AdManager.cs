@@ -1,4 +1,5 @@
-// Stands in for the ad service (rewarded videos and interstitials), which is not rebuilt: no ad ever loads or shows.
+// Stands in for the ad service (rewarded videos and interstitials), which is not rebuilt: a rewarded video is always
+// ready and counts as watched at once (nothing is shown); no interstitial ever loads or shows.
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -23,18 +24,18 @@ public class AdManager : MonoBehaviour
 
 	public static void LoadVideo()
 	{
-		Debug.Log("AdManager: the ad service is not rebuilt, no video loads");
+		Debug.Log("AdManager: the ad service is not rebuilt, no video is fetched");
 	}
 
 	public static bool IsVideoLoadCompleted()
 	{
-		return false;
+		return true;
 	}
 
 	public static void PlayVideo(UnityAction played, UnityAction failed)
 	{
-		Debug.Log("AdManager: no video to play");
-		failed();
+		Debug.Log("AdManager: video counted as watched");
+		played();
 	}
 
 	public static void LoadInterstitial()

@@ -45,15 +45,15 @@ public class StoreTests : GameTest
 		Assert.Equal((1, 1, 0), (saved.purchase[(int)Purchaser.eTYPE.PANDA], saved.worker[10].level, saved.purchase[(int)Purchaser.eTYPE.DONATION_1]));
 	}
 
+	// the main dog change's video button: the watched video's reward is saved, then the field shows it on its buttons (prefab content)
 	[Fact]
-	public void AFailedCoinVideoLoadsTheNextAndAnInterstitialComesEveryFifthGameUnlessAdsAreRemoved() {
+	public void AWatchedVideoLetsTheMainDogChangeAndAnInterstitialComesEveryFifthGameUnlessAdsAreRemoved() {
 		Manager m = Wagon();
-		Data data = m.data;
-		Assert.False(Manager.IsRunning());
-		// the coin prompt's OK: the paused game goes on, the video fails on the ad stand-in and the failure loads the next one
-		string[] log = Logged(m.CoinVideoOK);
-		Assert.True(Manager.IsRunning());
-		Assert.Equal(new[] { "AdManager: no video to play", "Coin PlayVideoFailed", "AdManager: the ad service is not rebuilt, no video loads" }, log.Select(l => l.Split(" t:")[0]));
+		Assert.Equal(0, m.data.main_change);
+		FieldMainChange change = FieldBuild.Field<FieldMainChange>(m, Field.Type.MainChange);
+		Assert.Throws<NullReferenceException>(change.WatchChangerMovie);
+		Data data = FieldBuild.Restart();
+		Assert.Equal(1, data.main_change);
 
 		// SetResult and Finished count the minigames
 		List<bool> shown = new List<bool>();
