@@ -620,8 +620,10 @@ public class Furniture : Entity
 	{
 		for(int i = 0; i < spots.Count; i++){
 			Spot spot = spots[i];
-			if(!spot.node.IsOccupied(this)){
-				spot.node.Use(furniture);
+			if(spot.node == null || !spot.node.IsOccupied(this)){
+				if(spot.node != null){
+					spot.node.Use(furniture);
+				}
 				foreach(FurnitureParts parts in furniture.sort_targets){
 					parts.SetSortOffset(spot.SortOffset(this, parts));
 				}
@@ -709,8 +711,8 @@ public class Furniture : Entity
 	{
 		foreach(Spot spot in spots){
 			RouteNode node = spot.Node();
-			if(node != null){
-				return node.Contains(purpose, id);
+			if(node != null && node.Contains(purpose, id)){
+				return true;
 			}
 		}
 		return false;
