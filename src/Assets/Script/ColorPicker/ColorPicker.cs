@@ -193,6 +193,8 @@ public class ColorPicker : MonoBehaviour
 	}
 
     private Color[] Data;
+    private Texture2D hsb_texture;
+    private Sprite hsb_sprite;
 
     public class ControlObject
     {
@@ -306,6 +308,8 @@ public class ColorPicker : MonoBehaviour
 		else
 		{
 			picker_pos = controls[(int)Type.Picker].sr.transform.InverseTransformPoint(touch.param.pos);
+			picker_pos.x = Mathf.Clamp(picker_pos.x, 0f, Width);
+			picker_pos.y = Mathf.Clamp(picker_pos.y, 0f, Height);
 			SetPickerColor();
 		}
     }
@@ -367,7 +371,10 @@ public class ColorPicker : MonoBehaviour
 	void CreateHSBTexture(HSBColor color)
 	{
 		int sampling = 256;
+		if (hsb_sprite != null) Destroy(hsb_sprite);
+		if (hsb_texture != null) Destroy(hsb_texture);
 		Texture2D texture = new Texture2D(sampling, sampling, TextureFormat.RGB24, false);
+		hsb_texture = texture;
 		texture.filterMode = FilterMode.Point;
 		Color[] cols = new Color[sampling * sampling];
 		color.s = 0;
@@ -384,7 +391,8 @@ public class ColorPicker : MonoBehaviour
 		}
 		texture.SetPixels(cols);
 		texture.Apply();
-		controls[(int)Type.Picker].sr.sprite = Sprite.Create(texture, new Rect(0, 0, sampling, sampling), new Vector2(0, 0),233f);
+		hsb_sprite = Sprite.Create(texture, new Rect(0, 0, sampling, sampling), new Vector2(0, 0),233f);
+		controls[(int)Type.Picker].sr.sprite = hsb_sprite;
 		Data = cols;
 	}
 }
