@@ -337,6 +337,7 @@ public class Fridge : MonoBehaviour
 				var dish = dishes[index];
 				if(dish.count == 0) dish.food.SetColor(Color.white);
 				fridge_data.Add(m.data.main_area, food.type, index);
+				dish.count++;
 				dish.text.SetText(""+dish.count);
 				dish.text.SetColor(ColorTextDefault);
 				return true;
