@@ -287,7 +287,12 @@ public class FieldCooking : Field {
 					else{
 						var target_kitchen_id = CustomerManager.GetCustomerWaitKitchenId(data.main_area, info.target_customer);
 						if(target_kitchen_id == -1){
-							SetTargetCustomer(info);
+							if(info.crepe_food != Data.eFoodType.NONE){
+								SetTargetCustomer(info);
+							}
+							else{
+								SetTargetDrinkCustomer(info);
+							}
 						}
 						else
 						{
