@@ -221,6 +221,7 @@ public class SpriteClothes : MonoBehaviour {
 	public static Color HeadColor(CharacterParts.Pose pose,int id)
 	{
 		if (pose == CharacterParts.Pose.Sleep_1) {
+			if( id>instance.head_pajamas.Length-1 ) return Color.white;
 			return GetColor(instance.head_pajamas [id]);
 		}
 		return GetColor(instance.head[id]);
@@ -228,6 +229,7 @@ public class SpriteClothes : MonoBehaviour {
 	public static Color TopsColor(CharacterParts.Pose pose,int id)
 	{
 		if (pose == CharacterParts.Pose.Sleep_1) {
+			if( id>instance.tops_pajamas.Length-1 ) return Color.white;
 			return GetColor(instance.tops_pajamas [id]);
 		}
 		return GetColor(instance.tops [id]);
