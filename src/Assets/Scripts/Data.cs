@@ -193,10 +193,10 @@ public class Data : MonoBehaviour {
 		public class Customer {
 			[XmlType("CustomerState")]
 			public enum eState { NONE, GO_PROCESSION, WAIT_PROCESSION, GO_PURCHASE_1, GO_PURCHASE_2, GO_PURCHASE_3, WAIT_PURCHASE_1, WAIT_PURCHASE_2, WAIT_PURCHASE_3, EATING, GO_HOME }
-			// the stages the cooking view shows: from the counter on
+			// the first and last stages the cooking view shows: going to and waiting at the three counters
 			public static class State {
 				public const eState Cooking = eState.GO_PURCHASE_1;
-				public const eState Cooking_Retry = eState.WAIT_PURCHASE_1;
+				public const eState Cooking_Retry = eState.WAIT_PURCHASE_3;
 			}
 			public int id;
 			public Character.Type type = Character.Type.None;

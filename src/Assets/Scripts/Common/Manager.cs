@@ -150,7 +150,7 @@ public class Manager : MonoBehaviour
 		RestoreColor ();
 		RestoreDogs ();
 		if (Tutorial.IsAchieved (Data.MissionData.CategoryType.Lifework, 2)) {
-			if (first_time || diff_time > 60) {
+			if (first_time || diff_time >= 60) {
 				if (diff_time <= 0) {
 					diff_time = GetDifftime ();
 				}
@@ -408,7 +408,7 @@ public class Manager : MonoBehaviour
 
 	protected void BackKey() {
 		if (Application.platform == RuntimePlatform.Android) {
-			if (Input.GetKeyUp (KeyCode.Escape) || Input.GetKey(KeyCode.JoystickButton1)) {
+			if (Input.GetKeyUp (KeyCode.Escape) || Input.GetKeyUp(KeyCode.JoystickButton1)) {
 				_backKey ();
 			}
 		}
@@ -465,7 +465,8 @@ public class Manager : MonoBehaviour
 			} else {
 				character = instance._getCharacter (type, id);
 				if (character == null) {
-					instance._addCharacter (type, id, purpose);
+					character = instance._addCharacter (type, id, purpose);
+					instance.dogs.Add (character);
 				}
 			}
 		}
@@ -477,7 +478,7 @@ public class Manager : MonoBehaviour
 		if (instance != null) {
 			Field field = UI.GetField();
 			Data.StoreData.Customer customer = CustomerManager.GetCustomer(instance.data.main_area, customer_id);
-			if (field != null && field.type == Field.Type.Cooking && customer.state >= Data.StoreData.Customer.State.Cooking && customer.state >= Data.StoreData.Customer.State.Cooking_Retry) {
+			if (field != null && field.type == Field.Type.Cooking && customer.state >= Data.StoreData.Customer.State.Cooking && customer.state <= Data.StoreData.Customer.State.Cooking_Retry) {
 				character = field._addCharacter(customer_id, type, id, clothes, purpose);
 				character.FieldMask();
 			} else {
