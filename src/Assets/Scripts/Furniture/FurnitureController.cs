@@ -480,7 +480,7 @@ public class FurnitureController : MonoBehaviour
 	public static void CreateEffectiveStore()
 	{
 		GameObject prefab = (instance.m.data.main_place == Data.MainPlace.Facility) ? PrefabData.GetEffectiveStore(instance.m.area) : PrefabData.GetEffectiveVilla();
-		int area_max = (instance.m.data.main_area == Data.AreaData.eArea.HARBOR) ? STORE_MAX : STORE_MAX - 1;
+		int area_max = (instance.m.data.main_place == Data.MainPlace.Facility && instance.m.data.main_area == Data.AreaData.eArea.HARBOR) ? STORE_MAX : STORE_MAX - 1;
 		instance.effect_area = new Effective(Instantiate(prefab, instance.m.transform), prefab.name, area_max);
 		if (instance.m.data.main_place == Data.MainPlace.Facility)
 		{
