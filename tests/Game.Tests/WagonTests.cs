@@ -150,6 +150,21 @@ public class WagonTests : GameTest
 		Assert.Empty(data.store_data[(int)Area.TOWN].order_customer);
 	}
 
+	// a baked crepe when every order already has its finished crepe: SetTopping takes the food the fridge holds least of
+	[Fact]
+	public void ABakedCrepeNoOrderNeedsTakesTheLeastStockedFood() {
+		Wagon();
+		Counter(FoodType.STRAWBERRY);
+		Stock(Area.TOWN, FoodType.GRAPE, 3);
+		Stock(Area.TOWN, FoodType.BANANA, 2);
+		Data.StoreData town = data.store_data[(int)Area.TOWN];
+		town.plates[1].cook_crepe.food_type = FoodType.STRAWBERRY;
+		town.plates[1].cook_crepe.SetState(Data.StoreData.Crepe.eState.COMPLETE);
+		typeof(ParttimeManager).GetMethod("SetTopping", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Area.TOWN, 1, 0 });
+		Assert.Equal((FoodType.BANANA, Data.StoreData.Crepe.eState.COMPLETE), (town.plates[0].cook_crepe.food_type, town.plates[0].cook_crepe.state));
+		Assert.Equal(1, town.fridge.GetFoodCount()[(int)FoodType.BANANA]);
+	}
+
 	[Fact]
 	public void EveryCrepeBakesInItsTimeWhileAway() {
 		Data.StoreData store = new Data.StoreData(Area.COUNTRYSIDE);

@@ -1140,6 +1140,10 @@ public class ParttimeManager : MonoBehaviour {
       }
     }
 
+    for( int i=0; i<5; i++ ) {
+      stock_food[i] = Food.IsProtectDragFood(i) ? store.fridge.dishes[i].count - 1 : store.fridge.dishes[i].count;
+    }
+
     //注文分だけ探す
     for( int u=0; u<unOrderFood.Count; u++ ) {
       for( int i=0; i<5; i++ ) {
@@ -1207,7 +1211,7 @@ public class ParttimeManager : MonoBehaviour {
     if( field != null ) {
       for( int j=0; j<field.workers.Count; j++ ) {
         if( field.workers[j].crepe_food != Data.eFoodType.NONE ) {
-          baking_food.Add( store.plates[j].cook_crepe.food_type );
+          baking_food.Add( field.workers[j].crepe_food );
         }
       }
     }
