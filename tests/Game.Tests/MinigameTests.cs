@@ -83,9 +83,9 @@ public class MinigameTests : GameTest
 		PuzzleManager pm = Puzzle(Board());
 		Panel above = pm.GetPanel(18);
 		// EndMatchAnimation takes two matched panels of a column off the board; its new panel above the board (CreatePanel)
-		// needs the scene's longer panel list and the Panel prefab
+		// needs the Panel prefab
 		foreach(int id in new[] { 6, 12 }) {
-			Assert.IsType<IndexOutOfRangeException>(Record.Exception(pm.GetPanel(id).EndMatchAnimation));
+			Assert.IsType<NullReferenceException>(Record.Exception(pm.GetPanel(id).EndMatchAnimation));
 		}
 
 		pm.DropPanel();
@@ -100,6 +100,24 @@ public class MinigameTests : GameTest
 		above.drop_callback();
 		Assert.Equal((6, above, Panel.eMode.STAY), (above.number, pm.panel_list[6], above.mode));
 		Assert.Null(pm.panel_list[12]);
+	}
+
+	// a play under way as SetGame starts it, with the board's score text and time gauge (prefab content)
+	[Fact]
+	public void ThePlayTimeRunsDownWhileTheScoreCountsUp() {
+		PuzzleManager pm = Puzzle(Board());
+		CustomText score_text = new GameObject("text").AddComponent<CustomText>();
+		score_text.Init();
+		FieldBuild.Set(pm, "score_text", score_text);
+		FieldBuild.Set(pm, "gauge_sp", new GameObject("sprite").AddComponent<SpriteRenderer>());
+		FieldBuild.Set(pm, "remaining_time", 30f);
+		pm.game_mode = PuzzleManager.eMode.PLAY;
+		pm.UpdateScore(1000);
+		Engine.Run(60);
+		float remaining = (float)typeof(PuzzleManager).GetField("remaining_time", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pm);
+		Assert.InRange(remaining, 28.9f, 29.1f);
+		int score = (int)typeof(PuzzleManager).GetField("score", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pm);
+		Assert.InRange(score, 1, 999);
 	}
 
 	// The Play button's StartDig stops at once in SetPanel, at the stamina bar; DigPanel.Init at its "sprite" child and

@@ -21,7 +21,7 @@ public class PuzzleManager : Manager {
 
 	public eMode			game_mode				= eMode.IGNORE;
 	private FieldPuzzle		fp						= null;
-	public Panel[]			panel_list				= new Panel[MAX_PANEL];
+	public Panel[]			panel_list				= new Panel[OVER_PANEL];
 	public List<List<int>>	remove_list_ver			= new List<List<int>>();
 	public List<List<int>>	remove_list_hor			= new List<List<int>>();
 
@@ -59,6 +59,7 @@ public class PuzzleManager : Manager {
 	private int				hi_score				= 0;
 	private float			remaining_time			= 0.0f;
 	private float			elapsed_time			= 0.0f;
+	private float			score_elapsed_time		= 0.0f;
 	private int				comb_count				= 0;
 	private float			comb_time				= 0.0f;
 
@@ -456,7 +457,7 @@ public class PuzzleManager : Manager {
 		PuzzleResult obj = Utils.Load("Prefab/Puzzle/BlackWall", transform).GetComponent<PuzzleResult>();
 		obj.name = "Result";
 
-		obj.Init(score, this);
+		obj.Init(reserved_score, this);
 		obj.PlayResultAnimation();
 		if(!play_video){
 			data.InterstitialCount(5);
@@ -1295,11 +1296,11 @@ public class PuzzleManager : Manager {
 
 	private void UpdateScoreText() {
 		if(game_mode == eMode.PLAY && score != reserved_score) {
-			elapsed_time += Time.deltaTime;
-			if(elapsed_time >= UpdateLimit) {
+			score_elapsed_time += Time.deltaTime;
+			if(score_elapsed_time >= UpdateLimit) {
 				score += ChangeValue();
 				SetText(score);
-				elapsed_time = 0f;
+				score_elapsed_time = 0f;
 			}
 		}
 	}
