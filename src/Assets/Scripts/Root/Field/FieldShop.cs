@@ -690,6 +690,9 @@ public class FieldShop : Field {
                     character_area.SetPosition(new Vector2(0.03f, 0.2f));
                 }
             }
+            else {
+                RemoveSales();
+            }
         }
     }
 
