@@ -54,6 +54,16 @@ public class MendTests : GameTest
 		Assert.True(node.IsOccupied(table));
 	}
 
+	// Route.GetPos: a target outside the route's rect moves to the nearest point of the rect's edges
+	[Fact]
+	public void ATargetBesideARouteGoesToTheNearestPointOfItsSide() {
+		Utils.Corner rect = new Utils.Corner(Vector2.zero, new Vector2(2f, 1f));
+		foreach(Vector2 side in new[] { new Vector2(1f, 0.2f), new Vector2(-1f, -0.3f) }) {
+			Vector2 nearest = rect.Nearest(new Vector2(side.x * 2f, side.y));
+			Assert.Equal((side.x, side.y), ((float)Math.Round(nearest.x, 3), (float)Math.Round(nearest.y, 3)));
+		}
+	}
+
 	[Fact]
 	public void SpeechTextFollowsItsPattern() {
 		foreach(Speech.TextPattern p in Enum.GetValues(typeof(Speech.TextPattern))) Assert.NotEmpty(Converter.TextPatternStr(p));

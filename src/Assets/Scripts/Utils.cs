@@ -427,7 +427,7 @@ public static class Utils {
 			list.Add(new Vector2(i, Vector2.Distance(target, vectors[i])));
 		}
 		list.Sort((a, b) => {
-			return (int)a.y - (int)b.y;
+			return a.y.CompareTo(b.y);
 		});
 		return vectors[(int)list[0].x];
 	}
@@ -477,8 +477,8 @@ public static class Utils {
 										}
 										ele.DeepCopy(child_obj, excluded_types);
 										((Array)dstInfo).SetValue(child_obj, index);
-										++index;
 									}
+									++index;
 								}
 							}else if(o.GetType() == typeof(string)){
 								object dstInfo = dst.GetType().GetField(memberInfos[i].Name).GetValue(dst);
@@ -799,9 +799,9 @@ public static class Utils {
 			List<ShortestCoord> list;
 			list = new List<ShortestCoord>();
 			list.Add(new ShortestCoord(vertexs[0], vertexs[1], point));
-			list.Add(new ShortestCoord(vertexs[1], vertexs[2], point));
+			list.Add(new ShortestCoord(vertexs[1], vertexs[3], point));
 			list.Add(new ShortestCoord(vertexs[2], vertexs[3], point));
-			list.Add(new ShortestCoord(vertexs[3], vertexs[0], point));
+			list.Add(new ShortestCoord(vertexs[2], vertexs[0], point));
 			list.Sort((ShortestCoord a, ShortestCoord b) => {
 				return a.dis - b.dis;
 			});
