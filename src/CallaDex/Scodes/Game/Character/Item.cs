@@ -266,7 +266,7 @@ public class Item : MonoBehaviour
     {
         Settings.DataList datas = PoseToSettings[(int)pose].data[(int)Entity.ConvertDir(dir)];
 
-        if (prev_pose != pose)
+        if (prev_pose != pose || prev_index >= datas.list.Count)
         {
             prev_pose = pose;
 
