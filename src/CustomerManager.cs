@@ -734,7 +734,7 @@ public class CustomerManager : MonoBehaviour
         {
             this.data.SetWaitKitchen((int)area_id, -1, customerWaitKitchenId);
             this.data.DeleteOrderCustomer((int)area_id, customer_id);
-            this.AddEating(area_id, customer_id, eOrder.CREPE, like_food);
+            this.AddEating(area_id, customer_id, eOrder.DRINK, like_food);
         }
         else
         {
