@@ -138,7 +138,7 @@ public class FurnitureParts : SortObject {
 
 	public void SetVisibility(bool visibility) {
 		foreach (FurnitureParts parts in this.list) {
-			parts.sr.enabled = visibility;
+			parts.renderer.enabled = visibility;
 		}
 	}
 
