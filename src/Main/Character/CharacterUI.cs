@@ -252,15 +252,15 @@ public class CharacterUI : Character
     {
         if (id == m.data.main_id)
         {
-            if (dog.state == State.Lunch)
+            if (dog != null && dog.state == State.Lunch)
             {
                 _setUIPose(force, UIPose.Lunch);
             }
-            else if (dog.state == State.Sleep)
+            else if (dog != null && dog.state == State.Sleep)
             {
                 _setUIPose(force, UIPose.Sleep);
             }
-            else if (dog.state == State.Shower)
+            else if (dog != null && dog.state == State.Shower)
             {
                 _setUIPose(force, UIPose.Shower);
             }
