@@ -347,7 +347,7 @@ public class PaintController : MonoBehaviour {
 	public void OnColorCancel() {
 		for(int i = 0; i < bt_parts.parts_max; i++) {
 			m.ChangeColor(i, palette_colors[(int)m.data.main_place][i][parts_color[i].setting]);
-			if((int)bt_parts.select == i) {
+			if((int)bt_parts.select == i && palettes.Count > 0) {
 				// 現在選択しているパレットを未選択に
 				palettes[parts_color[i].select].Convex();
 
@@ -394,7 +394,7 @@ public class PaintController : MonoBehaviour {
 			slider.drag_touch = touch;
 			slider.state = PaletteSlider.State.Slide;
 			Vector2 pos = slider.list[(int)PaletteSlider.OBJS.SLIDER].InverseTransformPoint(touch.param.pos);
-			offset = new Vector2(pos.x - slider.list[(int)PaletteSlider.OBJS.CONTENTS].position.x, pos.y - slider.list[(int)PaletteSlider.OBJS.CONTENTS].position.y);
+			offset = new Vector2(pos.x - slider.list[(int)PaletteSlider.OBJS.CONTENTS].localPosition.x, pos.y - slider.list[(int)PaletteSlider.OBJS.CONTENTS].localPosition.y);
 		}
 	}
 
