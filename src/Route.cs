@@ -73,7 +73,8 @@ public class Route : MonoBehaviour {
 		for (float magnitude = 0.05f; magnitude <= 0.5f; magnitude += 0.05f) {
 			for (int angle = 0; angle < 360; angle += 30) {
 				Vector2 tgt_pos = Utils.GetTargetPos(center, magnitude, angle);
-				if (corner.OverlapPoint(tgt_pos) && territory.OverlapPointFurniture(corner, this.furniture) == null) {
+				Utils.Corner tgt_corner = new Utils.Corner(tgt_pos, region_size);
+				if (corner.OverlapPoint(tgt_pos) && territory.OverlapPointFurniture(tgt_corner, this.furniture) == null) {
 					result_p = tgt_pos;
 					return true;
 				}
