@@ -64,7 +64,7 @@ public class RouteNode : Route {
 			action.SetNode(this);
 			Unit unit = new Unit(purpose, id, node, action);
 			this.units.Add(unit);
-			PurposeToUnit.Add((int)purpose, unit);
+			PurposeToUnit[(int)purpose] = unit;
 		}
 	}
 
