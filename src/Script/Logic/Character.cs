@@ -3235,8 +3235,9 @@ public class Character : Entity {
 	}
 
 	public void SetWorkingSpeech() {
-		SetSpeech();
-		speech.SetWorkingText(0.1f, 2.0f, null);
+		if(SetSpeech()) {
+			speech.SetWorkingText(0.1f, 2.0f, null);
+		}
 	}
 
 	public void SetFullSpeech() {
