@@ -65,6 +65,27 @@ public class StoreTests : GameTest
 		Assert.Equal(new[] { 4 }, Enumerable.Range(0, 12).Where(i => shown[i]));
 	}
 
+	// a field closed on an interstitial's turn (its own close is prefab content): with no interstitial shown, the UI's
+	// mission button (disabled while a field is open) takes touches again
+	[Fact]
+	public void WhenNoInterstitialIsShownClosingAFieldGivesTheUITouchBack() {
+		Manager m = Wagon();
+		UI ui = new GameObject("UI").AddComponent<UI>();
+		FieldBuild.Set(typeof(UI), "instance", ui);
+		FieldBuild.Set(ui, "m", m);
+		FieldBuild.Set(ui, "data", m.data);
+		GameObject button = new GameObject("mission");
+		BoxCollider2D collider = button.AddComponent<BoxCollider2D>();
+		button.AddComponent<TouchEvent>();
+		ButtonObject mission = button.AddComponent<ButtonObject>();
+		mission.Init();
+		FieldBuild.Set(ui, "mission_button", mission);
+		for(int i = 0; i < 5; i++) m.data.InterstitialCount(5);
+		UI.SetUITouchEnabled(false);
+		UI.CloseField();
+		Assert.True(collider.enabled);
+	}
+
 	// Review.Pushed needs Review.instance, made only by Review.Create from its prefab; the settings window's links
 	// (SNS, other games, privacy policy) first press their button, part of the window's prefab.
 	[Fact]

@@ -852,6 +852,11 @@ public class UI : MonoBehaviour
 				UI.instance.m.tm.SetMode(TouchManager.Ignore);
 				return;
 			}
+			UI.SetUITouchEnabled(true);
+			if (UIMission.IsOpen() && UIMission.MissionType() == UIMission.Type.Condition)
+			{
+				UIMission.Close();
+			}
 		}
 		else
 		{
