@@ -213,7 +213,7 @@ public partial class Territory : MonoBehaviour
 
             if (t != this && checked_list.FindIndex((Territory a) => {
                     return (a == t);
-                }) != -1)
+                }) == -1)
             {
                 checked_list.Add(t);
 
