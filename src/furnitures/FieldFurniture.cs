@@ -670,6 +670,11 @@ public class FieldFurniture : Field
         stock_count.SetFurnitureStockText ();
 
         int level = data.furniture_stock.level - 1;
+        if (storages[level] != null)
+        {
+            storages[level].RemoveFromTerritory ();
+            Destroy (storages[level].gameObject);
+        }
         storages[level] = CreateStorage(level);
         SetPlusButton ();
         UI.DelCoinUI (price);
