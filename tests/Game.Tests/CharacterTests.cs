@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The rules that the in-place mends of first-commit files gave the jobs.
-public class MendTests : GameTest
+// The characters: their purposes and kinds, the routes they walk and what they say.
+public class CharacterTests : GameTest
 {
 	[Fact]
 	public void EveryPurposeRunsTheEventNamedForIt() {

@@ -11,7 +11,7 @@ public class FieldTests : GameTest
 	// FieldShop.Post lines up the products and saves them, then places the main dog, which Init makes from the character
 	// prefab. FixBuy's first line reads the sales window, made only from its prefab's children.
 	[Fact]
-	public void Job8_TheShopLinesUpItsProductsAndSavesThem() {
+	public void TheShopLinesUpItsProductsAndSavesThem() {
 		FieldShop shop = FieldBuild.Field<FieldShop>(FieldBuild.Manager(FieldBuild.Data()), Field.Type.Shop);
 		Exception e = Assert.Throws<TargetInvocationException>(() => typeof(FieldShop).GetMethod("Post", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shop, null));
 		Assert.IsType<NullReferenceException>(e.InnerException);
@@ -40,7 +40,7 @@ public class FieldTests : GameTest
 
 	// FixAddStorage saves, then shows the count on the field's stock image (prefab content)
 	[Fact]
-	public void Job9_TheFurnitureStorageGrowsForItsPrice() {
+	public void TheFurnitureStorageGrowsForItsPrice() {
 		Data data = FieldBuild.Data();
 		data.SetCoinCount(5000);
 		FieldFurniture room = FieldBuild.Field<FieldFurniture>(FieldBuild.Manager(data), Field.Type.Furniture);
@@ -51,7 +51,7 @@ public class FieldTests : GameTest
 
 	// FinishedAcceptEffect stores the first box (as Post, the field keeps the save data's stock), then smokes the stock image
 	[Fact]
-	public void Job10_BoughtClothesArriveAsOneItemInTheWardrobe() {
+	public void BoughtClothesArriveAsOneItemInTheWardrobe() {
 		Data data = FieldBuild.Data();
 		data.clothes_stock.SetDeliveryBox(DateTime.Now.Ticks, new Clothes.Set(Clothes.Type.Tops, 5));
 		FieldClothes wardrobe = FieldBuild.Field<FieldClothes>(FieldBuild.Manager(data), Field.Type.Clothes);
@@ -64,7 +64,7 @@ public class FieldTests : GameTest
 	// FieldDressup.Fix on the chosen hat for the dog in the dressing room (its id is all Fix reads of it): the stock's
 	// change runs, then the new clothes go onto the dog's parts (character prefab)
 	[Fact]
-	public void Job11_DressingADogPutsTheWornPieceBackAndTakesTheChosenOne() {
+	public void DressingADogPutsTheWornPieceBackAndTakesTheChosenOne() {
 		Data data = FieldBuild.Data();
 		Manager m = FieldBuild.Manager(data);
 		data.SetClothes(0, new Clothes.Set(Clothes.Type.Head, 3));
@@ -83,7 +83,7 @@ public class FieldTests : GameTest
 	// PaintController.Init keeps the manager, then builds its slider from its children (prefab content); each part's
 	// palette choice is restored from the saved colour by SettingColor
 	[Fact]
-	public void Job12_MakeoverPaletteColourBecomesTheWagonsAndIsSelectedNextTime() {
+	public void MakeoverPaletteColourBecomesTheWagonsAndIsSelectedNextTime() {
 		Data data = FieldBuild.Data();
 		Manager m = FieldBuild.Manager(data);
 		PaintController paint = new GameObject("paint").AddComponent<PaintController>();
@@ -128,7 +128,7 @@ public class FieldTests : GameTest
 	}
 
 	[Fact]
-	public void Job15_ANewGameOpensBeforeTheTutorialAndTheTutorialMissionsOpenTheControllers() {
+	public void ANewGameOpensBeforeTheTutorialAndTheTutorialMissionsOpenTheControllers() {
 		Program.Load("wagon_0");
 		Manager m = Manager.GetSceneManager();
 		Assert.False(m.GetComponent<Tutorial>().enabled);

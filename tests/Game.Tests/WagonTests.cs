@@ -91,7 +91,7 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
-	public void Job3_CustomerQueuesOrdersIsServedAndPays() {
+	public void CustomerQueuesOrdersIsServedAndPays() {
 		Wagon();
 		data.SetStoreReg(Area.TOWN, 1);
 		Hire(1, Area.TOWN);
@@ -201,7 +201,7 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
-	public void Job4_HiredWorkerIsAssignedAndLevelsUp() {
+	public void HiredWorkerIsAssignedAndLevelsUp() {
 		Wagon();
 		Hire(1, Area.COUNTRYSIDE);
 		m.parttime_mg.CheckParttimerReg();
@@ -257,7 +257,7 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
-	public void Job5_HarvestWorkerFillsTheFridge() {
+	public void HarvestWorkerFillsTheFridge() {
 		Wagon();
 		Hire(1, Area.COUNTRYSIDE, 8);
 		data.SetWorkingAll(1, -1, -1, 1);
@@ -266,7 +266,7 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
-	public void Job6_FlyerWorkerBringsCustomers() {
+	public void FlyerWorkerBringsCustomers() {
 		Wagon();
 		Hire(1, Area.COUNTRYSIDE, 3);
 		data.SetWorkingAll(1, -1, 1, -1);
@@ -278,7 +278,7 @@ public class WagonTests : GameTest
 	}
 
 	[Fact]
-	public void Job7_MapMarkerTravelsToAnotherWagon() {
+	public void MapMarkerTravelsToAnotherWagon() {
 		Engine.scene_loader = Program.Load;
 		SceneManager.LoadSceneAsync("wagon_0");
 		Engine.Frame();
@@ -300,7 +300,7 @@ public class WagonTests : GameTest
 
 	// The dogs at the villa are prefab characters (CharacterVilla); their motivation is data.
 	[Fact]
-	public void Job19_ADogOnHolidayAtTheVillaGainsMotivationEachSecond() {
+	public void ADogOnHolidayAtTheVillaGainsMotivationEachSecond() {
 		Start("villa");
 		data.AddVillaVisitList(1); // as UIBottomContents.GoHoliday leaves it
 		data.AddCharacterMotivation(1, -Data.MotivationMax);
@@ -312,7 +312,7 @@ public class WagonTests : GameTest
 
 	// RequestCatering stops at its driver, a prefab character (Character.Create).
 	[Fact]
-	public void Job20_CateringIsOneAtATimeAndCancelledOnlyUntilTheDriverLeaves() {
+	public void CateringIsOneAtATimeAndCancelledOnlyUntilTheDriverLeaves() {
 		Wagon();
 		Services services = Install<Services>(); // what Services.Init does with its prefab's instance
 		FieldBuild.Set(services, "m", m);
