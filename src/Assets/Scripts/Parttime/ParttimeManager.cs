@@ -1141,17 +1141,16 @@ public class ParttimeManager : MonoBehaviour {
     }
 
     for( int i=0; i<5; i++ ) {
-      stock_food[i] = Food.IsProtectDragFood(i) ? store.fridge.dishes[i].count - 1 : store.fridge.dishes[i].count;
+      if( Food.IsProtectDragFood(i) ) {
+        stock_food[i] = store.fridge.dishes[i].count - 1;
+      } else {
+        stock_food[i] = store.fridge.dishes[i].count;
+      }
     }
 
     //注文分だけ探す
     for( int u=0; u<unOrderFood.Count; u++ ) {
       for( int i=0; i<5; i++ ) {
-        if( Food.IsProtectDragFood(i) ) {
-          stock_food[i] = store.fridge.dishes[i].count - 1;
-        } else {
-          stock_food[i] = store.fridge.dishes[i].count;
-        }
         if( store.fridge.dishes[i].type == unOrderFood[u] && stock_food[i] > 0 ) {
           store.fridge.Del( area_id, i );
           if( area_id == instance.data.main_area ) {
