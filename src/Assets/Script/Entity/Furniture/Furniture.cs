@@ -619,16 +619,8 @@ public class Furniture : Entity
 	public Spot AddFurniture(Furniture furniture)
 	{
 		for(int i = 0; i < spots.Count; i++){
-			Spot spot = spots[i];
-			if(spot.node == null || !spot.node.IsOccupied(this)){
-				if(spot.node != null){
-					spot.node.Use(furniture);
-				}
-				foreach(FurnitureParts parts in furniture.sort_targets){
-					parts.SetSortOffset(spot.SortOffset(this, parts));
-				}
-
-				Utils.CheckAdd(spot.put_furnitures, furniture);
+			Spot spot = AddFurniture(spots[i], furniture);
+			if(spot != null){
 				return spot;
 			}
 		}
