@@ -33,6 +33,14 @@ static class FieldBuild
 		return m;
 	}
 
+	// as Init instantiates its prefab: the instance, named as the prefab, kept across scenes
+	public static T Install<T>() where T : MonoBehaviour {
+		T c = new GameObject(typeof(T).Name).AddComponent<T>();
+		Set(typeof(T), "instance", c);
+		UnityEngine.Object.DontDestroyOnLoad(c.gameObject);
+		return c;
+	}
+
 	// a field of the target, or a static field when the target is a type
 	public static void Set(object target, string name, object value) {
 		FieldInfo f = null;

@@ -70,8 +70,7 @@ public class StoreTests : GameTest
 	[Fact]
 	public void WhenNoInterstitialIsShownClosingAFieldGivesTheUITouchBack() {
 		Manager m = Wagon();
-		UI ui = new GameObject("UI").AddComponent<UI>();
-		FieldBuild.Set(typeof(UI), "instance", ui);
+		UI ui = FieldBuild.Install<UI>(); // what UI.Init does with its prefab's instance
 		FieldBuild.Set(ui, "m", m);
 		FieldBuild.Set(ui, "data", m.data);
 		GameObject button = new GameObject("mission");

@@ -23,10 +23,10 @@ public class WagonTests : GameTest
 		Program.Load(scene);
 		m = Manager.GetSceneManager();
 		data = m.data;
-		CustomerManager cm = Install<CustomerManager>();
+		CustomerManager cm = FieldBuild.Install<CustomerManager>();
 		FieldBuild.Set(cm, "data", data);
 		m.customer_mg = CustomerManager.Init(m);
-		ParttimeManager pm = Install<ParttimeManager>();
+		ParttimeManager pm = FieldBuild.Install<ParttimeManager>();
 		FieldBuild.Set(pm, "cm", cm);
 		FieldBuild.Set(pm, "data", data);
 		FieldBuild.Set(pm, "worker", data.worker);
@@ -38,14 +38,6 @@ public class WagonTests : GameTest
 	void Wagon() {
 		Start("wagon_0");
 		CrepeManager.Init(data, data.store_data[(int)m.area]);
-	}
-
-	// as Init instantiates its prefab: the instance, named as the prefab, kept across scenes
-	static T Install<T>() where T : MonoBehaviour {
-		T c = new GameObject(typeof(T).Name).AddComponent<T>();
-		FieldBuild.Set(typeof(T), "instance", c);
-		UnityEngine.Object.DontDestroyOnLoad(c.gameObject);
-		return c;
 	}
 
 	// The time away, as the wagon's start runs it: one turn a second.
@@ -284,7 +276,7 @@ public class WagonTests : GameTest
 		Engine.Frame();
 		m = Manager.GetSceneManager();
 		data = m.data;
-		Install<UI>(); // what UI.Init does with its prefab's instance
+		FieldBuild.Install<UI>(); // what UI.Init does with its prefab's instance
 		data.SetStoreReg(Area.TOWN, 1);
 		FieldMap map = FieldBuild.Field<FieldMap>(m, Field.Type.Map);
 		map.ChangeMap(Manager.SceneType.Store, Area.TOWN, 0);
@@ -314,7 +306,7 @@ public class WagonTests : GameTest
 	[Fact]
 	public void CateringIsOneAtATimeAndCancelledOnlyUntilTheDriverLeaves() {
 		Wagon();
-		Services services = Install<Services>(); // what Services.Init does with its prefab's instance
+		Services services = FieldBuild.Install<Services>(); // what Services.Init does with its prefab's instance
 		FieldBuild.Set(services, "m", m);
 		Character dog = new GameObject("dog").AddComponent<Character>();
 		dog.id = data.main_id;
