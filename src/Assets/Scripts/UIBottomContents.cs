@@ -565,6 +565,8 @@ public class UIBottomContents : MonoBehaviour {
 		}
 
 		ranks.Clear();
+		skills.Clear();
+		skills.AddRange (new Transform[] { transform.Find ("Work/b_cooking"), transform.Find ("Work/b_flyer"), transform.Find ("Work/b_harvest") });
 		foreach (Basket b in baskets) {
 			if (b.food != null) {
 				b.food.SetStatus (rect);
@@ -613,6 +615,8 @@ public class UIBottomContents : MonoBehaviour {
 		CreateWorkerBasket (dog_id);
 
 		ranks.Clear();
+		skills.Clear();
+		skills.AddRange (new Transform[] { transform.Find ("Work/b_cooking"), transform.Find ("Work/b_flyer"), transform.Find ("Work/b_harvest") });
 
 		this.InitText ();
 		InitButton();
