@@ -262,23 +262,16 @@ public class DataTests : GameTest
 	}
 
 	[Fact]
-	public void ExportWritesTheAnalysisFilesThenDeletesTheSaveFolder() {
+	public void ExportWritesTheAnalysisFilesBesideTheProjectAndKeepsTheSave() {
 		Data data = FieldBuild.Data();
+		data.SetCoinCount(777);
 		data.Save();
-		System.Collections.Concurrent.ConcurrentQueue<string> written = new System.Collections.Concurrent.ConcurrentQueue<string>();
-		using(FileSystemWatcher watcher = new FileSystemWatcher(save_dir)) {
-			watcher.Created += (sender, e) => written.Enqueue(e.Name);
-			watcher.EnableRaisingEvents = true;
-			Utils.ExportData(data);
-			for(int i = 0; i < 100 && !written.Contains("LayoutFurnitureData.xml"); ++i) {
-				System.Threading.Thread.Sleep(20);
-			}
-		}
-		Assert.False(Directory.Exists(save_dir));
-		Directory.CreateDirectory(save_dir);
-		Assert.Contains("Data.xml", written);
-		Assert.Contains("Worker_12.xml", written);
-		Assert.Contains("LayoutFurnitureData.xml", written);
+		Utils.ExportData(data);
+		string dir = Path.Combine(save_dir, "Analysis");
+		Assert.Equal(777, Utils.Deserialize<Data.Analysis>(Path.Combine(dir, "Data.xml")).coin);
+		Assert.True(File.Exists(Path.Combine(dir, "Worker_12.xml")));
+		Assert.True(File.Exists(Path.Combine(dir, "LayoutFurnitureData.xml")));
+		Assert.Equal(777, FieldBuild.Restart().coin);
 	}
 
 	[Fact]

@@ -593,7 +593,15 @@ public static class Utils {
 		analysis.review = data.review;
 		analysis.game_time = data.game_time;
 
-		string dir = Application.persistentDataPath + "/";
+		string dir = Application.dataPath + "/../Analysis/";
+		if(Directory.Exists(dir)){
+			string[] paths = Directory.GetFiles(dir);
+			foreach(var path in paths){
+				File.SetAttributes(path, FileAttributes.Normal);
+				File.Delete(path);
+			}
+			Directory.Delete(dir);
+		}
 		if(Directory.Exists(dir) == false){
 			Directory.CreateDirectory(dir);
 		}
@@ -620,14 +628,6 @@ public static class Utils {
 		Utils.Serialize(dir + "MissionData.xml", data.missioin_data);
 		filenames.Add(dir + "LayoutFurnitureData.xml");
 		Utils.Serialize(dir + "LayoutFurnitureData.xml", data.layout_furniture_data);
-		if(Directory.Exists(dir)){
-			string[] paths = Directory.GetFiles(dir);
-			foreach(var path in paths){
-				File.SetAttributes(path, FileAttributes.Normal);
-				File.Delete(path);
-			}
-			Directory.Delete(dir);
-		}
 		Log("Finished export data.");
 	}
 
