@@ -22,8 +22,8 @@ public class ScrollBar : MonoBehaviour {
         {
             colors.Add( renderers[ i ].color );
         }
-        SetBarSize( bar_size_per );
         bottom_y = bar.transform.localPosition.y;
+        SetBarSize( bar_size_per );
     }
 
     public void SetBarSize( float bar_size_per )
