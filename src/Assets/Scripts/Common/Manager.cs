@@ -179,7 +179,7 @@ public class Manager : MonoBehaviour
 		
 		if (data.opening == 0) {
 			UI.OpenField (Field.Type.Opening);
-		} else if (first_time || data.store_data [(int)area].first_appearance == 1) {
+		} else if (scene_type == SceneType.Store && (first_time || data.store_data [(int)area].first_appearance == 1)) {
 			AppearanceWagon ();
 		}
 		running = true;
