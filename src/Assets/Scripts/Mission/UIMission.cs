@@ -614,7 +614,7 @@ public class UIMission : MonoBehaviour {
 		new Common.AvatarMissionIcon(Camera.main.transform, UI.GetMissionIconPos(Camera.main.transform), 1.5f, rewind) ;
 	}
 	public void SetEnabled(bool _enabled) {
-		enabled = _enabled ;
+		base.enabled = _enabled ;
 	}
 	public void SetPosition(UIBottomContents.ControllerType type) {
 		Utils.SetPosition(transform, new Vector2(CondControllerX[(int)type], CondControllerY)) ;
